@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace ALROREN.Core.Wcf
+{
+    /// <summary>
+    /// Defines a behavior for serialization.
+    /// </summary>
+    public interface ISerializerBehavior
+    {
+        IDataContractSurrogate DataContractSurrogate { get; }
+
+        DataContractResolver DataContractResolver { get; }
+    }
+}

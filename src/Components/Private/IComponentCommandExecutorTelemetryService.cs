@@ -1,0 +1,9 @@
+namespace CA.Core.Components.Private;
+
+internal interface IComponentCommandExecutorTelemetryService
+{
+    /// <summary>
+    /// Reports one command execution result to telemetry.
+    /// </summary>
+    void SendToTelemetry(ComponentCommandExecutionResult executionResult);
+}

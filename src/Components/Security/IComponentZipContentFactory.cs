@@ -1,0 +1,11 @@
+namespace CA.Core.Components.Security
+{
+    public interface IComponentZipContentFactory
+    {
+        /// <summary>
+        /// Builds content from a component's zip layout.
+        /// </summary>
+        IComponentContent Create(string componentRootPath); 
+    }
+
+}

@@ -1,0 +1,18 @@
+namespace CA.Core.Diagnostics
+{
+    using Telvonex.Core.Logging;
+    using OS;
+
+    public static class IpConfig
+    {
+        public static string CreateIpConfigReport()
+        {
+            Log.Info("Creating IpConfig report");
+
+            // Exceptions from starting ipconfig propagate to the caller.
+            var result = Shell.GetExecutableOutput("ipconfig.exe", "/all");
+            
+            return result;
+        }
+    }
+}

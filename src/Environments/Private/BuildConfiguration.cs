@@ -1,0 +1,6 @@
+namespace CA.Core.Environments.Private;
+
+internal class BuildConfiguration : IBuildConfiguration
+{
+    public bool IsDebug() => Build.IsDebug;
+}

@@ -1,0 +1,9 @@
+using System.Net;
+using Telvonex.Core.Text;
+
+namespace CA.Core.Extensions.System.Net;
+
+public static class DnsEndPointExtensions
+{
+    public static string ToAddressAndPort(this DnsEndPoint dnsEndPoint) => Txt.I($"{dnsEndPoint.Host}:{dnsEndPoint.Port}");
+}

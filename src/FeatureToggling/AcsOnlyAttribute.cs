@@ -1,0 +1,9 @@
+using System;
+
+namespace CA.Core.FeatureToggling
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class AcsOnlyAttribute : Attribute
+	{
+	}
+}

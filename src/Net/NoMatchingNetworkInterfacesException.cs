@@ -1,0 +1,10 @@
+using System;
+
+namespace CA.Core.Net;
+
+public class NoMatchingNetworkInterfacesException : Exception
+{
+    public NoMatchingNetworkInterfacesException(string message) : 
+        base(message)
+    { }
+}

@@ -1,0 +1,6 @@
+namespace CA.Core.Plugins.Private
+{
+	internal sealed class PluginCommandExecutorDefaultSettings : PluginCommandExecutorBaseSettings, IPluginCommandExecutorDefaultSettings
+	{
+	}
+}

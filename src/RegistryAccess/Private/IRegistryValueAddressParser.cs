@@ -1,0 +1,12 @@
+namespace CA.Core.RegistryAccess.Private
+{
+	/// <summary>
+	/// Parse pairs a key path with a value name; Combine joins two path fragments.
+	/// </summary>
+	public interface IRegistryValueAddressParser
+	{
+		RegistryValueAddress Parse(string registryPath, string valueName);
+
+		string Combine(string firstFragment, string secondFragment);
+	}
+}

@@ -1,0 +1,22 @@
+namespace CA.Core.RegistryAccess.Private
+{
+    /// <requirements>Requirement TN_96.</requirements>
+    public class RegistryValueAddress
+    {
+        /// <summary>
+        /// ValuePath is the key to open and ValueName the value inside it; DeleteRootKey also uses
+        /// ValueName as a subkey name.
+        /// </summary>
+        public RegistryValueAddress(string valuePath, string valueName)
+        {
+            this.ValuePath = valuePath;
+            this.ValueName = valueName;
+        }
+
+        /// <requirements>Requirement TN_96.</requirements>
+        public string ValuePath { get; private set; }
+
+        /// <requirements>Requirement TN_96.</requirements>
+        public string ValueName { get; private set; }
+    }
+}

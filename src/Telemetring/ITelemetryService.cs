@@ -1,0 +1,12 @@
+namespace CA.Core.Telemetring
+{
+    /// <summary>
+    /// Starts and stops telemetry collection.
+    /// </summary>
+    public interface ITelemetryService
+    {
+        void Start();
+
+        void Stop();
+    }
+}

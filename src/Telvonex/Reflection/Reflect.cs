@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+
+namespace Telvonex.Reflection
+{
+    /// <summary>
+    /// Provides a number of common reflection functions.
+    /// </summary>
+    public static class Reflect
+    {
+        /// <summary>
+        /// True when type, or any interface it implements, carries an attribute of exactly
+        /// attributeType. Attributes derived from it do not count, and inherited attributes are not
+        /// searched (inherit: false).
+        /// </summary>
+        public static bool HasAttribute(Type type, Type attributeType)
+        {
+            return type.GetCustomAttributes(false)
+                       .FirstOrDefault(t2 => t2.GetType() == attributeType)
+                   != null
+                   ||
+                   null != type.GetInterfaces()
+                               .FirstOrDefault(
+                                   t1 =>
+                                   !(null == t1.GetCustomAttributes(false)
+                                                .FirstOrDefault(t2 => t2.GetType() == attributeType)));
+        }
+    }
+}
