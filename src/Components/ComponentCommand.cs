@@ -1,6 +1,6 @@
 using Telvonex.Core.Contracts;
 using Telvonex.Core.Logging;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using CA.Core.Components.Metadata.Model;
 
 namespace CA.Core.Components

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Xsl;
 using Telvonex.Core.Contracts;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using CA.Core.ConfigurationSheets.Private;
 using CA.Core.Environments;
 

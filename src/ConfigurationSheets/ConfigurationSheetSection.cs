@@ -5,7 +5,7 @@ using System.Xml;
 using Telvonex.Core.Contracts;
 using CA.Core.ConfigurationSheets;
 using CA.Core.ConfigurationSheets.XmlCreator;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using Telvonex.Core.Logging;
 
 namespace CA.Core.ConfigurationSheets

@@ -8,7 +8,7 @@ namespace CA.Core.ConnectionStatus
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Telvonex.Core.Text;
+    using CA.Core.Text;
 
     /// <summary>
     /// Strategy to determine when a connection is ready to use.

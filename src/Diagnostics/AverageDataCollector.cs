@@ -2,7 +2,7 @@ namespace CA.Core.Diagnostics
 {
     using System;
     using System.Collections.Generic;
-    using Telvonex.Core.Text;
+    using CA.Core.Text;
 
     /// <summary>
     /// Keeps one running mean per id. Values arrive as float, ulong or long and are averaged as

@@ -1,4 +1,4 @@
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using System;
 using System.Globalization;
 

@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Net;
 using System.Text;
 using Telvonex.Core.Contracts;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using JetBrains.Annotations;
 
 namespace CA.Core.Text

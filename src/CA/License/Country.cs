@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #pragma warning disable 1591
 
-namespace CA.Core.CA.License
+namespace CA.Core.License
 {
     /// <summary>
     /// Registration country. Identity and hashing rest on Code alone, and Name plays no part.

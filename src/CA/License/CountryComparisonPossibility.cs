@@ -1,4 +1,4 @@
-namespace CA.Core.CA.License
+namespace CA.Core.License
 {
 	/// <summary>
 	/// Enum used to distingush if we are using ISO code or country name for FCC license

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 #pragma warning disable 1591
 
-namespace CA.Core.CA.License
+namespace CA.Core.License
 {
     /// <summary>
     /// Lists for the registration form. The order of the items is the order the form displays.

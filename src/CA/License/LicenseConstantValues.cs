@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
-namespace CA.Core.CA.License
+namespace CA.Core.License
 {
     public static class LicenseConstantValues
     {

@@ -1,6 +1,6 @@
 using System.Reflection;
 
-namespace CA.Core.CA.License
+namespace CA.Core.License
 {
 	/// <summary>
 	/// Possible stages of license usage.

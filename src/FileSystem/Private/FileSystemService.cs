@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Telvonex.Core.Contracts;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using Telvonex.Core.Threading;
 using CA.Core.Lifecycle;
 using CA.Core.Text;

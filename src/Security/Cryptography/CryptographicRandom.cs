@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 using Telvonex.Core.Contracts;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 
 namespace CA.Core.Security.Cryptography;
 

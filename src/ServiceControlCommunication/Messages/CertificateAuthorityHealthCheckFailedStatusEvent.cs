@@ -1,5 +1,5 @@
 using System;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using Newtonsoft.Json;
 
 namespace CA.Core.ServiceControlCommunication.Messages

@@ -1,6 +1,6 @@
 using System.Globalization;
 using Telvonex.Core.Logging;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using CA.Core.Logging;
 
 namespace CA.Core.Threading.JobProcessing

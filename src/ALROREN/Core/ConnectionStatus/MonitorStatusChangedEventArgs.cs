@@ -1,6 +1,6 @@
 using System;
 
-namespace ALROREN.Core.ConnectionStatus
+namespace CA.Core.ConnectionStatus
 {
     /// <summary>
     /// Carries the new status to handlers; the value is fixed at construction and cannot change

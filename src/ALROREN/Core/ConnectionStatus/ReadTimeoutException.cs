@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.IO;
 
-namespace ALROREN.Core.ConnectionStatus
+namespace CA.Core.ConnectionStatus
 {
     /// <summary>
     /// Derives from IOException, so callers catching IOException also catch read timeouts; the

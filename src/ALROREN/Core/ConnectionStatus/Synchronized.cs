@@ -1,4 +1,4 @@
-namespace ALROREN.Core.ConnectionStatus
+namespace CA.Core.ConnectionStatus
 {
     internal class Synchronized<T>
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace ALROREN.Core.Plugins
+namespace CA.Core.Plugins
 {
     /// <summary>
     /// Interface to enumerate the installed plugins.

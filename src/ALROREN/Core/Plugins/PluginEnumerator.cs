@@ -1,10 +1,10 @@
 using Telvonex.Core.DependencyInjection;
-using ALROREN.Core.ApplicationSettings;
+using CA.Core.ApplicationSettings;
 using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace ALROREN.Core.Plugins
+namespace CA.Core.Plugins
 {
     /// <summary>
     /// Class to enumerate the installed plugins.

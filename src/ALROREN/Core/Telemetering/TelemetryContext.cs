@@ -1,4 +1,4 @@
-namespace ALROREN.Core.Telemetering
+namespace CA.Core.Telemetering
 {
     using System;
     using System.Collections.Generic;
@@ -8,16 +8,16 @@ namespace ALROREN.Core.Telemetering
     using Telvonex.Core.DependencyInjection;
     using Telvonex.Core.Logging;
     using Telvonex.Telemetry;
-    using ALROREN.Core.ApplicationSettings;
-    using ALROREN.Core.Common;
-    using ALROREN.Core.Logging.Faults;
-    using ALROREN.Core.OS;
-    using ALROREN.Core.Telemetering.Models;
-    using ALROREN.Core.Telemetering.Private;
-    using ALROREN.Core.Telemetering.Private.TelemetryProcessors;
+    using CA.Core.ApplicationSettings;
+    using CA.Core.Common;
+    using CA.Core.Logging.Faults;
+    using CA.Core.OS;
+    using CA.Core.Telemetering.Models;
+    using CA.Core.Telemetering.Private;
+    using CA.Core.Telemetering.Private.TelemetryProcessors;
 
     /// <summary>
-    /// Class that stores the telemetry context that has been used in ALROREN.Core for release
+    /// Class that stores the telemetry context that has been used in CA.Core for release
     /// </summary>
     [SingleInstance]
     public class TelemetryContext : ITelemetryContext

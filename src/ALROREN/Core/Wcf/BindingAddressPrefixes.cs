@@ -1,4 +1,4 @@
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Defines the valid prefixes that can be used with a binding address.

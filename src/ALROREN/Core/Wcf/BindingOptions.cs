@@ -1,6 +1,6 @@
 using System;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Options that will define how to host a binding.

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Defines a behavior for serialization.

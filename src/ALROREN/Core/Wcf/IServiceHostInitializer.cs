@@ -1,9 +1,9 @@
 using System;
 using System.ServiceModel;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
-    using ALROREN.Core.DynamicProxy;
+    using CA.Core.DynamicProxy;
 
     /// <summary>
     /// Defines a type that will bind types to addresses on a server for client to connect.

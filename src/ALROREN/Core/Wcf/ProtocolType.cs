@@ -1,6 +1,6 @@
 using System.Reflection;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Defines a type of wire protocol.

@@ -1,6 +1,6 @@
 using Telvonex.Core.Contracts;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Defines a serialized event.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ALROREN.Core.Wcf
+namespace CA.Core.Wcf
 {
     /// <summary>
     /// Defines the default values.

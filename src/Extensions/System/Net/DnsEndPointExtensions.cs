@@ -1,5 +1,5 @@
 using System.Net;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 
 namespace CA.Core.Extensions.System.Net;
 

@@ -1,5 +1,5 @@
 using Telvonex.Core.Logging;
-using Telvonex.Core.Text;
+using CA.Core.Text;
 using Telvonex.Telemetry;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.Extensibility;

@@ -1,6 +1,6 @@
 using System;
 
-namespace ALROREN.Core.DeploymentAgent.Private
+namespace CA.Core.DeploymentAgent.Private
 {
 	/// <summary>
 	/// Supplies the deployment agent's address and sign-in credentials.

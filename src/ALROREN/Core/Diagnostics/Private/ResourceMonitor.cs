@@ -4,13 +4,13 @@ using System.Security.Principal;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
 using Telvonex.Core.Threading.CrashOnFaulted;
-using ALROREN.Core.FeatureToggling;
-using ALROREN.Core.Lifecycle;
-using ALROREN.Core.Telemetering;
-using ALROREN.Core.Telemetering.Models;
-using ALROREN.Core.Time;
+using CA.Core.FeatureToggling;
+using CA.Core.Lifecycle;
+using CA.Core.Telemetering;
+using CA.Core.Telemetering.Models;
+using CA.Core.Time;
 
-namespace ALROREN.Core.Diagnostics.Private;
+namespace CA.Core.Diagnostics.Private;
 
 /// <summary>
 /// Only one instance is registered, so the cancellation source and the log interval are shared by

@@ -1,9 +1,9 @@
 using System.Diagnostics;
 using System.Globalization;
 using Telvonex.Core.Logging;
-using ALROREN.Core.Text;
+using CA.Core.Text;
 
-namespace ALROREN.Core.Diagnostics.Private;
+namespace CA.Core.Diagnostics.Private;
 
 internal static class ResourceUsageHelpers
 {

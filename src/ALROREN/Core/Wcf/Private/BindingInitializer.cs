@@ -3,7 +3,7 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     /// <summary>
     /// Defines a type that will define the binding to use for <see cref="ServiceHostInitializer"/>.

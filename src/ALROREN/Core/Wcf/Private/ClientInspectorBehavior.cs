@@ -1,7 +1,7 @@
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     /// <summary>
     /// Defines a behavior that will attach inspector on the client side.

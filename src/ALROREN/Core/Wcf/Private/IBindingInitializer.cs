@@ -1,6 +1,6 @@
 using System.ServiceModel.Channels;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     /// <summary>
     /// Defines a type that will define <see cref="Binding"/> between the client and the server.

@@ -2,7 +2,7 @@ using System;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     /// <summary>
     /// Defines utility for wrapping up standard bindings, changing internal values.

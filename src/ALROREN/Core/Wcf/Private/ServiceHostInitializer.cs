@@ -1,13 +1,13 @@
 using Telvonex.Core.Contracts;
 using Telvonex.Core.Logging;
-using ALROREN.Core.DynamicProxy;
+using CA.Core.DynamicProxy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     /// <summary>
     /// Defines a type that will bind services to addresses.

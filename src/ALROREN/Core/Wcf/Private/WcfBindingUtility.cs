@@ -1,10 +1,10 @@
-using ALROREN.Core.Wcf;
+using CA.Core.Wcf;
 using System;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Security.Tokens;
 
-namespace ALROREN.Core.Wcf.Private
+namespace CA.Core.Wcf.Private
 {
     class WcfBindingUtility : IWcfBindingUtility
     {

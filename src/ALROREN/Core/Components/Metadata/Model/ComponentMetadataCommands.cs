@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
 using JetBrains.Annotations;
 
-namespace ALROREN.Core.Components.Metadata.Model
+namespace CA.Core.Components.Metadata.Model
 {
     /// <summary>
     ///     Represents the various commands that can be executed to manage a component on a remote machine.

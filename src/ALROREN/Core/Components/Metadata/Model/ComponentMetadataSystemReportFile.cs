@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 
-namespace ALROREN.Core.Components.Metadata.Model;
+namespace CA.Core.Components.Metadata.Model;
 
 /// <summary>
 ///     Represents a directory in a component to be included in the system report.

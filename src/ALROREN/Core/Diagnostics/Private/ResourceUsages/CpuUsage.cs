@@ -2,10 +2,10 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using Telvonex.Core.Logging;
-using ALROREN.Core.OS;
-using ALROREN.Core.Telemetering;
+using CA.Core.OS;
+using CA.Core.Telemetering;
 
-namespace ALROREN.Core.Diagnostics.Private.ResourceUsages;
+namespace CA.Core.Diagnostics.Private.ResourceUsages;
 
 internal class CpuUsage : IResourceUsage
 {

@@ -1,9 +1,9 @@
 using System.Diagnostics;
 using Telvonex.Core.Logging;
-using ALROREN.Core.Telemetering;
-using ALROREN.Core.Text;
+using CA.Core.Telemetering;
+using CA.Core.Text;
 
-namespace ALROREN.Core.Diagnostics.Private.ResourceUsages;
+namespace CA.Core.Diagnostics.Private.ResourceUsages;
 
 /// <summary>
 /// This usage adds nothing to telemetry; it only writes disk figures to the log.

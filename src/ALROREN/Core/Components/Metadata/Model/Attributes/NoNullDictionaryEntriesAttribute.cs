@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace ALROREN.Core.Components.Metadata.Model.Attributes;
+namespace CA.Core.Components.Metadata.Model.Attributes;
 
 /// <summary>
 /// Validation attribute to ensure that a dictionary does not contain any null keys or values.

@@ -3,7 +3,7 @@ using System.Collections;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
-namespace ALROREN.Core.Components.Metadata.Model.Attributes;
+namespace CA.Core.Components.Metadata.Model.Attributes;
 
 /// <summary>
 /// Validation attribute to ensure that a collection does not contain any null items.

@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace ALROREN.Core.Components.Metadata.Model.Attributes;
+namespace CA.Core.Components.Metadata.Model.Attributes;
 
 /// <summary>
 /// Validation attribute to ensure each item in a collection of strings matches a certain pattern.

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using ALROREN.Core.Components.Metadata.Model.Attributes;
+using CA.Core.Components.Metadata.Model.Attributes;
 using JetBrains.Annotations;
 
-namespace ALROREN.Core.Components.Metadata.Model.ServiceApi;
+namespace CA.Core.Components.Metadata.Model.ServiceApi;
 
 /// <summary>
 ///     Represents the restrictions applied to a channel access.

@@ -1,6 +1,6 @@
 using JetBrains.Annotations;
 
-namespace ALROREN.Core.Components.Metadata.Model.ServiceApi;
+namespace CA.Core.Components.Metadata.Model.ServiceApi;
 
 /// <summary>
 ///     Represents the configuration of a channel.

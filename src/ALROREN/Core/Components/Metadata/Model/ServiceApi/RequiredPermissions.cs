@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using ALROREN.Core.Components.Metadata.Model.Attributes;
+using CA.Core.Components.Metadata.Model.Attributes;
 using JetBrains.Annotations;
 
-namespace ALROREN.Core.Components.Metadata.Model.ServiceApi;
+namespace CA.Core.Components.Metadata.Model.ServiceApi;
 
 /// <summary>
 ///     Represents the required permissions to use a ServiceAPI service.
