@@ -120,10 +120,7 @@ namespace CA.Core.LogTranslation
                 // this needs the resolver set up before any translation happens.
                 case AlarmType.UnexpectedServerShutdown:
                     var productInformation = ServiceResolver.Resolve<IProductInformation>(); 
-                    // The product name is filled in by FormatUI first, and the result is then
-                    // passed to string.Format as a format with no arguments.
-                    return string.Format(CultureInfo.CurrentCulture,
-                        Properties.Resources.Alarm_UnexpectedServerShutdown.FormatUI(productInformation.ProductName));
+                    return Properties.Resources.Alarm_UnexpectedServerShutdown.FormatUI(productInformation.ProductName);
                 case AlarmType.UnexpectedServiceShutdown:
                     // Reuses the local declared in the case above, since switch sections share one
                     // scope.

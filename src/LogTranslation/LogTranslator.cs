@@ -5,10 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
-using Telvonex.Core.Model.Package;
-using Telvonex.Deployment.Registration;
-using Telvonex.Management.Components;
-using Telvonex.PropertyTools;
 using CA.Core.LogTranslation.Private;
 using CA.Core.Properties;
 using WindowsClientApi.Common;
@@ -17,7 +13,6 @@ using WindowsClientApi.Common.DetailedLogHandling;
 using WindowsClientApi.Common.LogHandling.Dtos;
 using WindowsClientApi.Services.Common;
 using WindowsClientApi.Services.RuleHandling.Triggers;
-using WindowsClientApi.Shared.ClientSystemIntegration;
 
 namespace CA.Core.LogTranslation
 {
@@ -1497,14 +1492,14 @@ namespace CA.Core.LogTranslation
             descriptions.Add(DetailedLogType.UpdateServiceScheduleDisabled,
                 new LogValue(
                     Resources.Log_UpdateServiceScheduleDisabled));
-            // Only the old schedule day is converted to a day name; the new day is inserted as its
-            // raw stored value.
+            // Both schedule days are converted to day names.
             descriptions.Add(DetailedLogType.UpdateServiceScheduleUpdated,
                 new LogValue(
                     Resources.Log_UpdateServiceScheduleModified,
                     LogKey.OldScheduleDay, LogKey.NewScheduleDay) {
                     KeyTranslations = new Dictionary<LogKey, GetKeyTranslationFunc> {
-                        { LogKey.OldScheduleDay, (keys, value) => GetDayFromInt(value)}
+                        { LogKey.OldScheduleDay, (keys, value) => GetDayFromInt(value)},
+                        { LogKey.NewScheduleDay, (keys, value) => GetDayFromInt(value)}
                     }
                 });
         }

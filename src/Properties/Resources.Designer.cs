@@ -83,4 +83,1185 @@ internal class Resources
     ///   Looks up a localized string similar to Seconds.
     /// </summary>
     internal static string Seconds => ResourceManager.GetString("Seconds", resourceCulture);
+
+    /// <summary>
+    ///   Looks up a localized string similar to Alarm.
+    /// </summary>
+    internal static string AlarmLogModel_LogGroupType => ResourceManager.GetString("AlarmLogModel_LogGroupType", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action failing in rule {0}: {1}.
+    /// </summary>
+    internal static string Alarm_ActionFailingRule => ResourceManager.GetString("Alarm_ActionFailingRule", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Auxiliary device status down: {0}.
+    /// </summary>
+    internal static string Alarm_AuxDeviceStatusDown_Description => ResourceManager.GetString("Alarm_AuxDeviceStatusDown_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera status down: {0}.
+    /// </summary>
+    internal static string Alarm_CameraStatusDown => ResourceManager.GetString("Alarm_CameraStatusDown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate authority about to expire: {0}.
+    /// </summary>
+    internal static string Alarm_CertificateAuthorityAboutToExpire => ResourceManager.GetString("Alarm_CertificateAuthorityAboutToExpire", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate authority expired: {0}.
+    /// </summary>
+    internal static string Alarm_CertificateAuthorityExpired => ResourceManager.GetString("Alarm_CertificateAuthorityExpired", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Database backup corrupt.
+    /// </summary>
+    internal static string Alarm_DatabaseBackupCorrupt => ResourceManager.GetString("Alarm_DatabaseBackupCorrupt", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Database transactions high: {0}.
+    /// </summary>
+    internal static string Alarm_DatabaseTransactionsHigh => ResourceManager.GetString("Alarm_DatabaseTransactionsHigh", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Device status down: {0} {1}.
+    /// </summary>
+    internal static string Alarm_DeviceStatusDown_Description => ResourceManager.GetString("Alarm_DeviceStatusDown_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk access denied: {0}.
+    /// </summary>
+    internal static string Alarm_DiskAccessDenied => ResourceManager.GetString("Alarm_DiskAccessDenied", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk full: {0}.
+    /// </summary>
+    internal static string Alarm_DiskFull => ResourceManager.GetString("Alarm_DiskFull", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to 802.1X CA certificate about to expire: {0}.
+    /// </summary>
+    internal static string Alarm_Dot1XCACertificateAboutToExpire => ResourceManager.GetString("Alarm_Dot1XCACertificateAboutToExpire", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to 802.1X CA certificate expired: {0}.
+    /// </summary>
+    internal static string Alarm_Dot1XCACertificateExpired => ResourceManager.GetString("Alarm_Dot1XCACertificateExpired", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Failover disk access error: {0}.
+    /// </summary>
+    internal static string Alarm_FailoverDiskAccessError => ResourceManager.GetString("Alarm_FailoverDiskAccessError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Failover disk full: {0}.
+    /// </summary>
+    internal static string Alarm_FailoverDiskFull => ResourceManager.GetString("Alarm_FailoverDiskFull", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Intruding disk data: {0}.
+    /// </summary>
+    internal static string Alarm_IntrudingDiskData => ResourceManager.GetString("Alarm_IntrudingDiskData", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Mail not sent to {0}.
+    /// </summary>
+    internal static string Alarm_MailNotSent => ResourceManager.GetString("Alarm_MailNotSent", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Maximum number of record actions reached: rule {0}, action {1}.
+    /// </summary>
+    internal static string Alarm_MaxRecordActionsReached => ResourceManager.GetString("Alarm_MaxRecordActionsReached", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Media profiles missing: {0}.
+    /// </summary>
+    internal static string Alarm_MediaProfilesMissing => ResourceManager.GetString("Alarm_MediaProfilesMissing", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion detection: {0}.
+    /// </summary>
+    internal static string Alarm_MotionDetection => ResourceManager.GetString("Alarm_MotionDetection", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording audio error: {0}.
+    /// </summary>
+    internal static string Alarm_RecordingAudioError_Description => ResourceManager.GetString("Alarm_RecordingAudioError_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording error: {0}.
+    /// </summary>
+    internal static string Alarm_RecordingError_Description => ResourceManager.GetString("Alarm_RecordingError_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export disk space shortage: {0}.
+    /// </summary>
+    internal static string Alarm_RecordingExportDiskSpaceShortage => ResourceManager.GetString("Alarm_RecordingExportDiskSpaceShortage", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export failed: {0}.
+    /// </summary>
+    internal static string Alarm_RecordingExportFailed => ResourceManager.GetString("Alarm_RecordingExportFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Remote access connection error.
+    /// </summary>
+    internal static string Alarm_RemoteAccessConnectionError => ResourceManager.GetString("Alarm_RemoteAccessConnectionError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Remote access credentials mismatch.
+    /// </summary>
+    internal static string Alarm_RemoteAccessCredentialsMismatch => ResourceManager.GetString("Alarm_RemoteAccessCredentialsMismatch", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule not executable: {0}.
+    /// </summary>
+    internal static string Alarm_RuleNotExecutable => ResourceManager.GetString("Alarm_RuleNotExecutable", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Server status down: {0}.
+    /// </summary>
+    internal static string Alarm_ServerStatusDown => ResourceManager.GetString("Alarm_ServerStatusDown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Streaming failure due to internal server error: {0}.
+    /// </summary>
+    internal static string Alarm_StreamingFailureDueToInternalServerError_Description => ResourceManager.GetString("Alarm_StreamingFailureDueToInternalServerError_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to System alarm.
+    /// </summary>
+    internal static string Alarm_SystemAlarm_Title => ResourceManager.GetString("Alarm_SystemAlarm_Title", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Trigger failing in rule {0}: {1}. The rule is disabled.
+    /// </summary>
+    internal static string Alarm_TriggerFailingRuleDisable => ResourceManager.GetString("Alarm_TriggerFailingRuleDisable", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Trigger failing in rule {0}: {1}. The rule is not disabled.
+    /// </summary>
+    internal static string Alarm_TriggerFailingRuleNoDisable => ResourceManager.GetString("Alarm_TriggerFailingRuleNoDisable", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to The {0} server shut down unexpectedly.
+    /// </summary>
+    internal static string Alarm_UnexpectedServerShutdown => ResourceManager.GetString("Alarm_UnexpectedServerShutdown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to The {0} service shut down unexpectedly.
+    /// </summary>
+    internal static string Alarm_UnexpectedServiceShutdown => ResourceManager.GetString("Alarm_UnexpectedServiceShutdown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Windows Firewall is on.
+    /// </summary>
+    internal static string Alarm_WindowsFirewallOn_Description => ResourceManager.GetString("Alarm_WindowsFirewallOn_Description", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Audit.
+    /// </summary>
+    internal static string AuditLogModel_LogGroupType => ResourceManager.GetString("AuditLogModel_LogGroupType", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Closed device configuration tab: {0}.
+    /// </summary>
+    internal static string Closed_device_configuration_tab => ResourceManager.GetString("Closed_device_configuration_tab", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Event.
+    /// </summary>
+    internal static string EventLogModel_LogGroupType => ResourceManager.GetString("EventLogModel_LogGroupType", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Create restore points canceled for device {0} ({1}).
+    /// </summary>
+    internal static string LogTranslator_CreateRestorePointsCanceled => ResourceManager.GetString("LogTranslator_CreateRestorePointsCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Create restore points error for device {0} ({1}).
+    /// </summary>
+    internal static string LogTranslator_CreateRestorePointsError => ResourceManager.GetString("LogTranslator_CreateRestorePointsError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Create restore points finished for device {0} ({1}).
+    /// </summary>
+    internal static string LogTranslator_CreateRestorePointsFinished => ResourceManager.GetString("LogTranslator_CreateRestorePointsFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Create restore points was started for device {0} ({1}).
+    /// </summary>
+    internal static string LogTranslator_CreateRestorePointsWasStarted => ResourceManager.GetString("LogTranslator_CreateRestorePointsWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording is redacted.
+    /// </summary>
+    internal static string LogTranslator_Recording_is_redacted => ResourceManager.GetString("LogTranslator_Recording_is_redacted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Access point in event detected off: {0}.
+    /// </summary>
+    internal static string Log_AccessPointInEventDetectedOff => ResourceManager.GetString("Log_AccessPointInEventDetectedOff", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Access point in event detected on: {0}.
+    /// </summary>
+    internal static string Log_AccessPointInEventDetectedOn => ResourceManager.GetString("Log_AccessPointInEventDetectedOn", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Access point out event detected off: {0}.
+    /// </summary>
+    internal static string Log_AccessPointOutEventDetectedOff => ResourceManager.GetString("Log_AccessPointOutEventDetectedOff", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Access point out event detected on: {0}.
+    /// </summary>
+    internal static string Log_AccessPointOutEventDetectedOn => ResourceManager.GetString("Log_AccessPointOutEventDetectedOn", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action access door: {0}.
+    /// </summary>
+    internal static string Log_ActionAccessDoor => ResourceManager.GetString("Log_ActionAccessDoor", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action lock door: {0}.
+    /// </summary>
+    internal static string Log_ActionLockDoor => ResourceManager.GetString("Log_ActionLockDoor", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action not activated: action {0}, rule {1}.
+    /// </summary>
+    internal static string Log_ActionNotActivated => ResourceManager.GetString("Log_ActionNotActivated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action not deactivated: action {0}, rule {1}.
+    /// </summary>
+    internal static string Log_ActionNotDeactivated => ResourceManager.GetString("Log_ActionNotDeactivated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action not started: action {0}, rule {1}.
+    /// </summary>
+    internal static string Log_ActionNotStarted => ResourceManager.GetString("Log_ActionNotStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action not stopped: action {0}, rule {1}.
+    /// </summary>
+    internal static string Log_ActionNotStopped => ResourceManager.GetString("Log_ActionNotStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Action unlock door: {0}.
+    /// </summary>
+    internal static string Log_ActionUnlockDoor => ResourceManager.GetString("Log_ActionUnlockDoor", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Audio transmission started (ACS API): {0}.
+    /// </summary>
+    internal static string Log_AudioTransmissionStartedAcsApi => ResourceManager.GetString("Log_AudioTransmissionStartedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Autotracking disabled: {0}.
+    /// </summary>
+    internal static string Log_AutotrackingDisabled => ResourceManager.GetString("Log_AutotrackingDisabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Autotracking enabled: {0}.
+    /// </summary>
+    internal static string Log_AutotrackingEnabled => ResourceManager.GetString("Log_AutotrackingEnabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Autotracking started: {0}.
+    /// </summary>
+    internal static string Log_AutotrackingStarted => ResourceManager.GetString("Log_AutotrackingStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Autotracking stopped: {0}.
+    /// </summary>
+    internal static string Log_AutotrackingStopped => ResourceManager.GetString("Log_AutotrackingStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn camera added: {0}.
+    /// </summary>
+    internal static string Log_BodyWornCameraAdded => ResourceManager.GetString("Log_BodyWornCameraAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn camera removed: {0}.
+    /// </summary>
+    internal static string Log_BodyWornCameraRemoved => ResourceManager.GetString("Log_BodyWornCameraRemoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn recording upload failed: from {0}, to {1}, camera {2}.
+    /// </summary>
+    internal static string Log_BodyWornRecordingUploadFailed => ResourceManager.GetString("Log_BodyWornRecordingUploadFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn recording upload started: {0}.
+    /// </summary>
+    internal static string Log_BodyWornRecordingUploadStarted => ResourceManager.GetString("Log_BodyWornRecordingUploadStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn recording uploaded: from {0}, to {1}, camera {2}.
+    /// </summary>
+    internal static string Log_BodyWornRecordingUploaded => ResourceManager.GetString("Log_BodyWornRecordingUploaded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn upload limit reached: {0}.
+    /// </summary>
+    internal static string Log_BodyWornUploadLimitReached => ResourceManager.GetString("Log_BodyWornUploadLimitReached", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn user added: {0}.
+    /// </summary>
+    internal static string Log_BodyWornUserAdded => ResourceManager.GetString("Log_BodyWornUserAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Body worn user edited: {0}.
+    /// </summary>
+    internal static string Log_BodyWornUserEdited => ResourceManager.GetString("Log_BodyWornUserEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Bookmark added: {0}.
+    /// </summary>
+    internal static string Log_BookmarkAdded => ResourceManager.GetString("Log_BookmarkAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Bookmark deleted: {0}.
+    /// </summary>
+    internal static string Log_BookmarkDeleted => ResourceManager.GetString("Log_BookmarkDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Bookmark edited: {0}.
+    /// </summary>
+    internal static string Log_BookmarkEdited => ResourceManager.GetString("Log_BookmarkEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to CA settings updated: {0}.
+    /// </summary>
+    internal static string Log_CASettingsUpdated => ResourceManager.GetString("Log_CASettingsUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to CA settings was updated: {0}.
+    /// </summary>
+    internal static string Log_CASettingsWasUpdated => ResourceManager.GetString("Log_CASettingsWasUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Call answer: {0}.
+    /// </summary>
+    internal static string Log_CallAnswer => ResourceManager.GetString("Log_CallAnswer", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Call end: {0}.
+    /// </summary>
+    internal static string Log_CallEnd => ResourceManager.GetString("Log_CallEnd", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Call ignore: {0}.
+    /// </summary>
+    internal static string Log_CallIgnore => ResourceManager.GetString("Log_CallIgnore", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera added: {0}.
+    /// </summary>
+    internal static string Log_CameraAdded => ResourceManager.GetString("Log_CameraAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera disabled: {0}.
+    /// </summary>
+    internal static string Log_CameraDisabled => ResourceManager.GetString("Log_CameraDisabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera edited: {0}.
+    /// </summary>
+    internal static string Log_CameraEdited => ResourceManager.GetString("Log_CameraEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera enabled: {0}.
+    /// </summary>
+    internal static string Log_CameraEnabled => ResourceManager.GetString("Log_CameraEnabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera motion detection edited: {0}.
+    /// </summary>
+    internal static string Log_CameraMotionDetectionEdited => ResourceManager.GetString("Log_CameraMotionDetectionEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera removed: {0}.
+    /// </summary>
+    internal static string Log_CameraRemoved => ResourceManager.GetString("Log_CameraRemoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera status down: {0}.
+    /// </summary>
+    internal static string Log_CameraStatusDown => ResourceManager.GetString("Log_CameraStatusDown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Camera status up: {0}.
+    /// </summary>
+    internal static string Log_CameraStatusUp => ResourceManager.GetString("Log_CameraStatusUp", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate settings updated: {0}.
+    /// </summary>
+    internal static string Log_CertificateSettingsUpdated => ResourceManager.GetString("Log_CertificateSettingsUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate settings was updated: {0}.
+    /// </summary>
+    internal static string Log_CertificateSettingsWasUpdated => ResourceManager.GetString("Log_CertificateSettingsWasUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate was saved.
+    /// </summary>
+    internal static string Log_CertificateWasSaved => ResourceManager.GetString("Log_CertificateWasSaved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Certificate was saved with key.
+    /// </summary>
+    internal static string Log_CertificateWasSavedWithKey => ResourceManager.GetString("Log_CertificateWasSavedWithKey", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Collect data canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CollectDataCanceled => ResourceManager.GetString("Log_CollectDataCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Collect data error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CollectDataError => ResourceManager.GetString("Log_CollectDataError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Collect data finished for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CollectDataFinished => ResourceManager.GetString("Log_CollectDataFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Collect data started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CollectDataStarted => ResourceManager.GetString("Log_CollectDataStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Collect data was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CollectDataWasStarted => ResourceManager.GetString("Log_CollectDataWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Continuous recording edited: {0}.
+    /// </summary>
+    internal static string Log_ContinuousRecordingEdited => ResourceManager.GetString("Log_ContinuousRecordingEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Create restore point started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_CreateRestorePointStarted => ResourceManager.GetString("Log_CreateRestorePointStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Delete certificates canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DeleteCertificatesCanceled => ResourceManager.GetString("Log_DeleteCertificatesCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Delete certificates failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DeleteCertificatesFailed => ResourceManager.GetString("Log_DeleteCertificatesFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Delete certificates started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DeleteCertificatesStarted => ResourceManager.GetString("Log_DeleteCertificatesStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Delete certificates successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DeleteCertificatesSuccessful => ResourceManager.GetString("Log_DeleteCertificatesSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Delete certificates was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DeleteCertificatesWasStarted => ResourceManager.GetString("Log_DeleteCertificatesWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Deletion locked: camera {0}, user {1}.
+    /// </summary>
+    internal static string Log_DeletionLocked => ResourceManager.GetString("Log_DeletionLocked", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Deletion unlocked: camera {0}, user {1}.
+    /// </summary>
+    internal static string Log_DeletionUnlocked => ResourceManager.GetString("Log_DeletionUnlocked", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Device restart started: {0}.
+    /// </summary>
+    internal static string Log_DeviceRestartStarted => ResourceManager.GetString("Log_DeviceRestartStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Device user operation started.
+    /// </summary>
+    internal static string Log_DeviceUserOperationStarted => ResourceManager.GetString("Log_DeviceUserOperationStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Directory entry search performed (ACS API): user {0}, session {1}.
+    /// </summary>
+    internal static string Log_DirectoryEntrySearchPerformedAcsApi => ResourceManager.GetString("Log_DirectoryEntrySearchPerformedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disable 802.1X canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DisableDot1XCanceled => ResourceManager.GetString("Log_DisableDot1XCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disable 802.1X failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DisableDot1XFailed => ResourceManager.GetString("Log_DisableDot1XFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disable 802.1X started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DisableDot1XStarted => ResourceManager.GetString("Log_DisableDot1XStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disable 802.1X successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DisableDot1XSuccessful => ResourceManager.GetString("Log_DisableDot1XSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disable 802.1X was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_DisableDot1XWasStarted => ResourceManager.GetString("Log_DisableDot1XWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Discovered device address changed: MAC address {0}, address {1}.
+    /// </summary>
+    internal static string Log_DiscoveredDeviceAddressChanged => ResourceManager.GetString("Log_DiscoveredDeviceAddressChanged", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk access denied: {0}.
+    /// </summary>
+    internal static string Log_DiskAccessDenied => ResourceManager.GetString("Log_DiskAccessDenied", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk full: {0}.
+    /// </summary>
+    internal static string Log_DiskFull => ResourceManager.GetString("Log_DiskFull", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk not found: {0}.
+    /// </summary>
+    internal static string Log_DiskNotFound => ResourceManager.GetString("Log_DiskNotFound", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Door event detected off: {0}.
+    /// </summary>
+    internal static string Log_DoorEventDetectedOff => ResourceManager.GetString("Log_DoorEventDetectedOff", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Door event detected on: {0}.
+    /// </summary>
+    internal static string Log_DoorEventDetectedOn => ResourceManager.GetString("Log_DoorEventDetectedOn", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to 802.1X settings updated: {0}.
+    /// </summary>
+    internal static string Log_Dot1XSettingsUpdated => ResourceManager.GetString("Log_Dot1XSettingsUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to 802.1X settings was updated: {0}.
+    /// </summary>
+    internal static string Log_Dot1XSettingsWasUpdated => ResourceManager.GetString("Log_Dot1XSettingsWasUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Empty views deleted.
+    /// </summary>
+    internal static string Log_EmptyViewsDeleted => ResourceManager.GetString("Log_EmptyViewsDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Enable 802.1X canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_EnableDot1XCanceled => ResourceManager.GetString("Log_EnableDot1XCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Enable 802.1X failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_EnableDot1XFailed => ResourceManager.GetString("Log_EnableDot1XFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Enable 802.1X started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_EnableDot1XStarted => ResourceManager.GetString("Log_EnableDot1XStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Enable 802.1X successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_EnableDot1XSuccessful => ResourceManager.GetString("Log_EnableDot1XSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Enable 802.1X was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_EnableDot1XWasStarted => ResourceManager.GetString("Log_EnableDot1XWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Error.
+    /// </summary>
+    internal static string Log_Error => ResourceManager.GetString("Log_Error", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source added: {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceAdded => ResourceManager.GetString("Log_ExternalDataSourceAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source added (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceAddedAcsApi => ResourceManager.GetString("Log_ExternalDataSourceAddedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source edited: {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceEdited => ResourceManager.GetString("Log_ExternalDataSourceEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source key updated (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceKeyUpdatedAcsApi => ResourceManager.GetString("Log_ExternalDataSourceKeyUpdatedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source name updated (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceNameUpdatedAcsApi => ResourceManager.GetString("Log_ExternalDataSourceNameUpdatedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source removed: {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceRemoved => ResourceManager.GetString("Log_ExternalDataSourceRemoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External data source removed (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ExternalDataSourceRemovedAcsApi => ResourceManager.GetString("Log_ExternalDataSourceRemovedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External live stream started: user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_ExternalLiveStreamStarted => ResourceManager.GetString("Log_ExternalLiveStreamStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External playback started: user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_ExternalPlaybackStarted => ResourceManager.GetString("Log_ExternalPlaybackStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to External recording export: from {0}, to {1}, camera {2}.
+    /// </summary>
+    internal static string Log_ExternalRecordingExport => ResourceManager.GetString("Log_ExternalRecordingExport", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Factory reset canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_FactoryResetCanceled => ResourceManager.GetString("Log_FactoryResetCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Factory reset failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_FactoryResetFailed => ResourceManager.GetString("Log_FactoryResetFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Factory reset finished for device {0} ({1}).
+    /// </summary>
+    internal static string Log_FactoryResetFinished => ResourceManager.GetString("Log_FactoryResetFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Factory reset started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_FactoryResetStarted => ResourceManager.GetString("Log_FactoryResetStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Factory reset was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_FactoryResetWasStarted => ResourceManager.GetString("Log_FactoryResetWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Firmware downloading.
+    /// </summary>
+    internal static string Log_FirmwareDownloading => ResourceManager.GetString("Log_FirmwareDownloading", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Firmware importing.
+    /// </summary>
+    internal static string Log_FirmwareImporting => ResourceManager.GetString("Log_FirmwareImporting", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS disable canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsDisableCanceled => ResourceManager.GetString("Log_HttpsDisableCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS disable failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsDisableFailed => ResourceManager.GetString("Log_HttpsDisableFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS disable started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsDisableStarted => ResourceManager.GetString("Log_HttpsDisableStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS disable successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsDisableSuccessful => ResourceManager.GetString("Log_HttpsDisableSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS disable was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsDisableWasStarted => ResourceManager.GetString("Log_HttpsDisableWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS enable canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsEnableCanceled => ResourceManager.GetString("Log_HttpsEnableCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS enable failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsEnableFailed => ResourceManager.GetString("Log_HttpsEnableFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS enable started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsEnableStarted => ResourceManager.GetString("Log_HttpsEnableStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS enable successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsEnableSuccessful => ResourceManager.GetString("Log_HttpsEnableSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS enable was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsEnableWasStarted => ResourceManager.GetString("Log_HttpsEnableWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS lost connection for device {0} ({1}).
+    /// </summary>
+    internal static string Log_HttpsLostConnection => ResourceManager.GetString("Log_HttpsLostConnection", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS settings updated: {0}.
+    /// </summary>
+    internal static string Log_HttpsSettingsUpdated => ResourceManager.GetString("Log_HttpsSettingsUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to HTTPS settings was updated: {0}.
+    /// </summary>
+    internal static string Log_HttpsSettingsWasUpdated => ResourceManager.GetString("Log_HttpsSettingsWasUpdated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O port active: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_IOPortActive => ResourceManager.GetString("Log_IOPortActive", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O port added: {0}.
+    /// </summary>
+    internal static string Log_IOPortAdded => ResourceManager.GetString("Log_IOPortAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O port edited: {0}.
+    /// </summary>
+    internal static string Log_IOPortEdited => ResourceManager.GetString("Log_IOPortEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O port inactive: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_IOPortInactive => ResourceManager.GetString("Log_IOPortInactive", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O port removed: {0}.
+    /// </summary>
+    internal static string Log_IOPortRemoved => ResourceManager.GetString("Log_IOPortRemoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O reset active: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_IOResetActive => ResourceManager.GetString("Log_IOResetActive", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to I/O reset inactive: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_IOResetInactive => ResourceManager.GetString("Log_IOResetInactive", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Info.
+    /// </summary>
+    internal static string Log_Info => ResourceManager.GetString("Log_Info", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Install certificates canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_InstallCertificatesCanceled => ResourceManager.GetString("Log_InstallCertificatesCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Install certificates failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_InstallCertificatesFailed => ResourceManager.GetString("Log_InstallCertificatesFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Install certificates started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_InstallCertificatesStarted => ResourceManager.GetString("Log_InstallCertificatesStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Install certificates successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_InstallCertificatesSuccessful => ResourceManager.GetString("Log_InstallCertificatesSuccessful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Install certificates was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_InstallCertificatesWasStarted => ResourceManager.GetString("Log_InstallCertificatesWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Installation verifier cancelled.
+    /// </summary>
+    internal static string Log_InstallationVerifierCancelled => ResourceManager.GetString("Log_InstallationVerifierCancelled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Installation verifier failed.
+    /// </summary>
+    internal static string Log_InstallationVerifierFailed => ResourceManager.GetString("Log_InstallationVerifierFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Installation verifier finished.
+    /// </summary>
+    internal static string Log_InstallationVerifierFinished => ResourceManager.GetString("Log_InstallationVerifierFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Installation verifier started.
+    /// </summary>
+    internal static string Log_InstallationVerifierStarted => ResourceManager.GetString("Log_InstallationVerifierStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Intruding disk data: {0}.
+    /// </summary>
+    internal static string Log_IntrudingDiskData => ResourceManager.GetString("Log_IntrudingDiskData", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job canceled: {0}.
+    /// </summary>
+    internal static string Log_JobCanceled => ResourceManager.GetString("Log_JobCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job canceling: {0}.
+    /// </summary>
+    internal static string Log_JobCanceling => ResourceManager.GetString("Log_JobCanceling", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job failed: {0}.
+    /// </summary>
+    internal static string Log_JobFailed => ResourceManager.GetString("Log_JobFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job finished: {0}.
+    /// </summary>
+    internal static string Log_JobFinished => ResourceManager.GetString("Log_JobFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job ongoing: {0}.
+    /// </summary>
+    internal static string Log_JobOngoing => ResourceManager.GetString("Log_JobOngoing", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Job pending: {0}.
+    /// </summary>
+    internal static string Log_JobPending => ResourceManager.GetString("Log_JobPending", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to License added: product {0}, license key {1}.
+    /// </summary>
+    internal static string Log_LicenseAdded => ResourceManager.GetString("Log_LicenseAdded", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to License added grace: product {0}, license key {1}.
+    /// </summary>
+    internal static string Log_LicenseAddedGrace => ResourceManager.GetString("Log_LicenseAddedGrace", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to License grace conversion: product {0}, license key {1}.
+    /// </summary>
+    internal static string Log_LicenseGraceConversion => ResourceManager.GetString("Log_LicenseGraceConversion", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Live streaming started: {0}.
+    /// </summary>
+    internal static string Log_LiveStreamingStarted => ResourceManager.GetString("Log_LiveStreamingStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Live streaming started (ACS API): {0}.
+    /// </summary>
+    internal static string Log_LiveStreamingStartedAcsApi => ResourceManager.GetString("Log_LiveStreamingStartedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Live streaming stopped: {0}.
+    /// </summary>
+    internal static string Log_LiveStreamingStopped => ResourceManager.GetString("Log_LiveStreamingStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Live view settings edited.
+    /// </summary>
+    internal static string Log_LiveViewSettingsEdited => ResourceManager.GetString("Log_LiveViewSettingsEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Manual recording edited: {0}.
+    /// </summary>
+    internal static string Log_ManualRecordingEdited => ResourceManager.GetString("Log_ManualRecordingEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Manual recording started: {0}.
+    /// </summary>
+    internal static string Log_ManualRecordingStarted => ResourceManager.GetString("Log_ManualRecordingStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Manual recording stopped: {0}.
+    /// </summary>
+    internal static string Log_ManualRecordingStopped => ResourceManager.GetString("Log_ManualRecordingStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Media profiles edited.
+    /// </summary>
+    internal static string Log_MediaProfilesEdited => ResourceManager.GetString("Log_MediaProfilesEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion detection edited: {0}.
+    /// </summary>
+    internal static string Log_MotionDetectionEdited => ResourceManager.GetString("Log_MotionDetectionEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion detection off: {0}.
+    /// </summary>
+    internal static string Log_MotionDetectionOff => ResourceManager.GetString("Log_MotionDetectionOff", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion detection on: {0}.
+    /// </summary>
+    internal static string Log_MotionDetectionOn => ResourceManager.GetString("Log_MotionDetectionOn", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion windows not found: {0}.
+    /// </summary>
+    internal static string Log_MotionWindowsNotFound => ResourceManager.GetString("Log_MotionWindowsNotFound", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Nightly restore point canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_NightlyRestorePointCanceled => ResourceManager.GetString("Log_NightlyRestorePointCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Nightly restore point finished for device {0} ({1}).
+    /// </summary>
+    internal static string Log_NightlyRestorePointFinished => ResourceManager.GetString("Log_NightlyRestorePointFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Nightly restore point no changes for device {0} ({1}).
+    /// </summary>
+    internal static string Log_NightlyRestorePointNoChanges => ResourceManager.GetString("Log_NightlyRestorePointNoChanges", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Nightly restore point started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_NightlyRestorePointStarted => ResourceManager.GetString("Log_NightlyRestorePointStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Nightly restore points error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_NightlyRestorePointsError => ResourceManager.GetString("Log_NightlyRestorePointsError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to On screen control triggered (ACS API): control {0}, camera {1}.
+    /// </summary>
+    internal static string Log_OnScreenControlTriggeredAcsApi => ResourceManager.GetString("Log_OnScreenControlTriggeredAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Output activated: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_OutputActivated => ResourceManager.GetString("Log_OutputActivated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Output inactivated: port {0}, state {1}.
+    /// </summary>
+    internal static string Log_OutputInactivated => ResourceManager.GetString("Log_OutputInactivated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Playback changed: from {0}, to {1}, camera {2}.
+    /// </summary>
+    internal static string Log_PlaybackChanged => ResourceManager.GetString("Log_PlaybackChanged", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Playback started: user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_PlaybackStarted => ResourceManager.GetString("Log_PlaybackStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Playback started (ACS API): user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_PlaybackStartedAcsApi => ResourceManager.GetString("Log_PlaybackStartedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Playback stopped: user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_PlaybackStopped => ResourceManager.GetString("Log_PlaybackStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Proxy post buffer overload.
+    /// </summary>
+    internal static string Log_ProxyPostBufferOverload => ResourceManager.GetString("Log_ProxyPostBufferOverload", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording audio failure: {0}.
+    /// </summary>
+    internal static string Log_RecordingAudioFailure => ResourceManager.GetString("Log_RecordingAudioFailure", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export already started.
+    /// </summary>
+    internal static string Log_RecordingExportAlreadyStarted => ResourceManager.GetString("Log_RecordingExportAlreadyStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export completed: recordings {0}, export {1}.
+    /// </summary>
+    internal static string Log_RecordingExportCompleted => ResourceManager.GetString("Log_RecordingExportCompleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export completed no recordings.
+    /// </summary>
+    internal static string Log_RecordingExportCompletedNoRecordings => ResourceManager.GetString("Log_RecordingExportCompletedNoRecordings", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export configuration edited.
+    /// </summary>
+    internal static string Log_RecordingExportConfigurationEdited => ResourceManager.GetString("Log_RecordingExportConfigurationEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export disk space shortage: {0}.
+    /// </summary>
+    internal static string Log_RecordingExportDiskSpaceShortage => ResourceManager.GetString("Log_RecordingExportDiskSpaceShortage", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export failed: {0}.
+    /// </summary>
+    internal static string Log_RecordingExportFailed => ResourceManager.GetString("Log_RecordingExportFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording export started: {0}.
+    /// </summary>
+    internal static string Log_RecordingExportStarted => ResourceManager.GetString("Log_RecordingExportStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording fail camera access: {0}.
+    /// </summary>
+    internal static string Log_RecordingFailCameraAccess => ResourceManager.GetString("Log_RecordingFailCameraAccess", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording failure: {0}.
+    /// </summary>
+    internal static string Log_RecordingFailure => ResourceManager.GetString("Log_RecordingFailure", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording search performed (ACS API): user {0}, session {1}.
+    /// </summary>
+    internal static string Log_RecordingSearchPerformedAcsApi => ResourceManager.GetString("Log_RecordingSearchPerformedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording snapshot (ACS API): user {0}, camera {1}.
+    /// </summary>
+    internal static string Log_RecordingSnapshotAcsApi => ResourceManager.GetString("Log_RecordingSnapshotAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording started: {0}.
+    /// </summary>
+    internal static string Log_RecordingStarted => ResourceManager.GetString("Log_RecordingStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording stopped: {0}.
+    /// </summary>
+    internal static string Log_RecordingStopped => ResourceManager.GetString("Log_RecordingStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording storage settings edited.
+    /// </summary>
+    internal static string Log_RecordingStorageSettingsEdited => ResourceManager.GetString("Log_RecordingStorageSettingsEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Remoting certificate renew failed.
+    /// </summary>
+    internal static string Log_RemotingCertificateRenewFailed => ResourceManager.GetString("Log_RemotingCertificateRenewFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Remoting certificate renew success.
+    /// </summary>
+    internal static string Log_RemotingCertificateRenewSuccess => ResourceManager.GetString("Log_RemotingCertificateRenewSuccess", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Renew certificates communication error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RenewCertificatesCommunicationError => ResourceManager.GetString("Log_RenewCertificatesCommunicationError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Renew certificates failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RenewCertificatesFailed => ResourceManager.GetString("Log_RenewCertificatesFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Renew certificates successful for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RenewCertificatesSuccesful => ResourceManager.GetString("Log_RenewCertificatesSuccesful", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restart device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestartDevice => ResourceManager.GetString("Log_RestartDevice", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restart device canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestartDeviceCanceled => ResourceManager.GetString("Log_RestartDeviceCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restart device error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestartDeviceError => ResourceManager.GetString("Log_RestartDeviceError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restart device finished for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestartDeviceFinished => ResourceManager.GetString("Log_RestartDeviceFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restart device started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestartDeviceStarted => ResourceManager.GetString("Log_RestartDeviceStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restore devices canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestoreDevicesCanceled => ResourceManager.GetString("Log_RestoreDevicesCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restore devices error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestoreDevicesError => ResourceManager.GetString("Log_RestoreDevicesError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restore devices finished for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestoreDevicesFinished => ResourceManager.GetString("Log_RestoreDevicesFinished", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restore devices started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestoreDevicesStarted => ResourceManager.GetString("Log_RestoreDevicesStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Restore devices was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RestoreDevicesWasStarted => ResourceManager.GetString("Log_RestoreDevicesWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Retrieve device configuration for device {0} ({1}).
+    /// </summary>
+    internal static string Log_RetrieveDeviceConfiguration => ResourceManager.GetString("Log_RetrieveDeviceConfiguration", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule created: {0}.
+    /// </summary>
+    internal static string Log_RuleCreated => ResourceManager.GetString("Log_RuleCreated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule deleted: {0}.
+    /// </summary>
+    internal static string Log_RuleDeleted => ResourceManager.GetString("Log_RuleDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule edited: {0}.
+    /// </summary>
+    internal static string Log_RuleEdited => ResourceManager.GetString("Log_RuleEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule not executable: {0}.
+    /// </summary>
+    internal static string Log_RuleNotExecutable => ResourceManager.GetString("Log_RuleNotExecutable", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule stopped unexpectedly: {0}.
+    /// </summary>
+    internal static string Log_RuleStoppedUnexpectedly => ResourceManager.GetString("Log_RuleStoppedUnexpectedly", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Schedule created: {0}.
+    /// </summary>
+    internal static string Log_ScheduleCreated => ResourceManager.GetString("Log_ScheduleCreated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Schedule deleted: {0}.
+    /// </summary>
+    internal static string Log_ScheduleDeleted => ResourceManager.GetString("Log_ScheduleDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Schedule edited: {0}.
+    /// </summary>
+    internal static string Log_ScheduleEdited => ResourceManager.GetString("Log_ScheduleEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Schedule set used (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ScheduleSetUsedAcsApi => ResourceManager.GetString("Log_ScheduleSetUsedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Schedule unset used (ACS API): {0}.
+    /// </summary>
+    internal static string Log_ScheduleUnsetUsedAcsApi => ResourceManager.GetString("Log_ScheduleUnsetUsedAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Server language changed: {0}.
+    /// </summary>
+    internal static string Log_ServerLanguageChanged => ResourceManager.GetString("Log_ServerLanguageChanged", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set date and time for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDateTime => ResourceManager.GetString("Log_SetDateTime", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set date and time canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDateTimeCanceled => ResourceManager.GetString("Log_SetDateTimeCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set date and time event log for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDateTimeEventLog => ResourceManager.GetString("Log_SetDateTimeEventLog", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set date and time failed for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDateTimeFailed => ResourceManager.GetString("Log_SetDateTimeFailed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set date and time started event log for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDateTimeStartedEventLog => ResourceManager.GetString("Log_SetDateTimeStartedEventLog", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set device configuration canceled for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDeviceConfigurationCanceled => ResourceManager.GetString("Log_SetDeviceConfigurationCanceled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set device configuration error for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDeviceConfigurationError => ResourceManager.GetString("Log_SetDeviceConfigurationError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set device configuration started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDeviceConfigurationStarted => ResourceManager.GetString("Log_SetDeviceConfigurationStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set device configuration success for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDeviceConfigurationSuccess => ResourceManager.GetString("Log_SetDeviceConfigurationSuccess", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Set device configuration was started for device {0} ({1}).
+    /// </summary>
+    internal static string Log_SetDeviceConfigurationWasStarted => ResourceManager.GetString("Log_SetDeviceConfigurationWasStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Snapshot (ACS API): camera {0}, user {1}.
+    /// </summary>
+    internal static string Log_SnapshotAcsApi => ResourceManager.GetString("Log_SnapshotAcsApi", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Software upgrade check interval changed to every startup.
+    /// </summary>
+    internal static string Log_SoftwareUpgradeCheckIntervalChangedToEveryStartup => ResourceManager.GetString("Log_SoftwareUpgradeCheckIntervalChangedToEveryStartup", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Software upgrade check interval changed to never.
+    /// </summary>
+    internal static string Log_SoftwareUpgradeCheckIntervalChangedToNever => ResourceManager.GetString("Log_SoftwareUpgradeCheckIntervalChangedToNever", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Software upgrade check performed.
+    /// </summary>
+    internal static string Log_SoftwareUpgradeCheckPerformed => ResourceManager.GetString("Log_SoftwareUpgradeCheckPerformed", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Speak started: {0}.
+    /// </summary>
+    internal static string Log_SpeakStarted => ResourceManager.GetString("Log_SpeakStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Speak stopped: {0}.
+    /// </summary>
+    internal static string Log_SpeakStopped => ResourceManager.GetString("Log_SpeakStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to System backup started: {0}.
+    /// </summary>
+    internal static string Log_SystemBackup_Started => ResourceManager.GetString("Log_SystemBackup_Started", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Combined system errors.
+    /// </summary>
+    internal static string Log_SystemEvent_Combined => ResourceManager.GetString("Log_SystemEvent_Combined", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk access denied.
+    /// </summary>
+    internal static string Log_SystemEvent_DiskAccessDenied => ResourceManager.GetString("Log_SystemEvent_DiskAccessDenied", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk access denied to directory {0}: off.
+    /// </summary>
+    internal static string Log_SystemEvent_DiskAccessDenied_With_Directory_Off => ResourceManager.GetString("Log_SystemEvent_DiskAccessDenied_With_Directory_Off", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk access denied to directory {0}: on.
+    /// </summary>
+    internal static string Log_SystemEvent_DiskAccessDenied_With_Directory_On => ResourceManager.GetString("Log_SystemEvent_DiskAccessDenied_With_Directory_On", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Disk full.
+    /// </summary>
+    internal static string Log_SystemEvent_DiskFull => ResourceManager.GetString("Log_SystemEvent_DiskFull", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Lost connection: {0}.
+    /// </summary>
+    internal static string Log_SystemEvent_LostConnection => ResourceManager.GetString("Log_SystemEvent_LostConnection", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording audio error: {0}.
+    /// </summary>
+    internal static string Log_SystemEvent_RecordingAudioError => ResourceManager.GetString("Log_SystemEvent_RecordingAudioError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Recording error: {0}.
+    /// </summary>
+    internal static string Log_SystemEvent_RecordingError => ResourceManager.GetString("Log_SystemEvent_RecordingError", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Unknown system event.
+    /// </summary>
+    internal static string Log_SystemEvent_Unknown => ResourceManager.GetString("Log_SystemEvent_Unknown", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Trigger not started: trigger {0}, rule {1}.
+    /// </summary>
+    internal static string Log_TriggerNotStarted => ResourceManager.GetString("Log_TriggerNotStarted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Trigger not stopped: trigger {0}, rule {1}.
+    /// </summary>
+    internal static string Log_TriggerNotStopped => ResourceManager.GetString("Log_TriggerNotStopped", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Update service manual update.
+    /// </summary>
+    internal static string Log_UpdateServiceManualUpdate => ResourceManager.GetString("Log_UpdateServiceManualUpdate", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Update service schedule disabled.
+    /// </summary>
+    internal static string Log_UpdateServiceScheduleDisabled => ResourceManager.GetString("Log_UpdateServiceScheduleDisabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Update service schedule enabled.
+    /// </summary>
+    internal static string Log_UpdateServiceScheduleEnabled => ResourceManager.GetString("Log_UpdateServiceScheduleEnabled", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Update service schedule modified: from {0} to {1}.
+    /// </summary>
+    internal static string Log_UpdateServiceScheduleModified => ResourceManager.GetString("Log_UpdateServiceScheduleModified", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View created: {0}.
+    /// </summary>
+    internal static string Log_ViewCreated => ResourceManager.GetString("Log_ViewCreated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View deleted: {0}.
+    /// </summary>
+    internal static string Log_ViewDeleted => ResourceManager.GetString("Log_ViewDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View edited: {0}.
+    /// </summary>
+    internal static string Log_ViewEdited => ResourceManager.GetString("Log_ViewEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View edited name changed: view {0}, new name {1}.
+    /// </summary>
+    internal static string Log_ViewEditedNameChanged => ResourceManager.GetString("Log_ViewEditedNameChanged", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View folder created: {0}.
+    /// </summary>
+    internal static string Log_ViewFolderCreated => ResourceManager.GetString("Log_ViewFolderCreated", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View folder deleted: {0}.
+    /// </summary>
+    internal static string Log_ViewFolderDeleted => ResourceManager.GetString("Log_ViewFolderDeleted", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View folder edited: {0}.
+    /// </summary>
+    internal static string Log_ViewFolderEdited => ResourceManager.GetString("Log_ViewFolderEdited", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View folder edited name changed: view {0}, new name {1}.
+    /// </summary>
+    internal static string Log_ViewFolderEditedNameChanged => ResourceManager.GetString("Log_ViewFolderEditedNameChanged", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View folder moved: {0}.
+    /// </summary>
+    internal static string Log_ViewFolderMoved => ResourceManager.GetString("Log_ViewFolderMoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to View moved: {0}.
+    /// </summary>
+    internal static string Log_ViewMoved => ResourceManager.GetString("Log_ViewMoved", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Motion detection: {0}.
+    /// </summary>
+    internal static string MotionDetection_Title => ResourceManager.GetString("MotionDetection_Title", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Opened device configuration tab: {0}.
+    /// </summary>
+    internal static string Opened_device_configuration_tab => ResourceManager.GetString("Opened_device_configuration_tab", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule turned off: {0}.
+    /// </summary>
+    internal static string RuleTurnedOff => ResourceManager.GetString("RuleTurnedOff", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Rule turned on: {0}.
+    /// </summary>
+    internal static string RuleTurnedOn => ResourceManager.GetString("RuleTurnedOn", resourceCulture);
+    /// <summary>
+    ///   Looks up a localized string similar to Unknown.
+    /// </summary>
+    internal static string Unknown => ResourceManager.GetString("Unknown", resourceCulture);
 }
