@@ -1,0 +1,138 @@
+namespace CA.Core.Tests
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.Linq;
+
+    using CA.Core.LogTranslation;
+    using CA.Core.LogTranslation.Private;
+    using CA.Core.Tests.Host;
+
+    using WindowsClientApi.Common.AlarmHandling;
+    using WindowsClientApi.Common.DetailedLogHandling;
+    using WindowsClientApi.Common.LogHandling.Dtos;
+
+    using Xunit;
+
+    public class LogTranslationTests
+    {
+        private static string Describe(DetailedLogType type, params (LogKey Key, string Value)[] values)
+        {
+            using (new LanguageScope(CultureInfo.InvariantCulture))
+            {
+                return TestHost.Resolve<ILogTranslator>().ToDescription(values.ToDictionary(v => v.Key, v => v.Value), type);
+            }
+        }
+
+        [Fact]
+        public void LOG_1_TranslatesDetailedLogEntriesAndSearchesLogTypes()
+        {
+            Assert.Equal("Camera added: Cam 1.", Describe(DetailedLogType.CameraAdded, (LogKey.CameraName, "Cam 1")));
+            Assert.Equal("Restart device finished for device Store (10.0.0.5).",
+                Describe(DetailedLogType.RestartDeviceFinished, (LogKey.DeviceAddress, "10.0.0.5"), (LogKey.DeviceKeysStore, "Store")));
+
+            var translator = TestHost.Resolve<ILogTranslator>();
+            Assert.Contains(DetailedLogType.CameraAdded, translator.FindDetailedLogTypes("CAMERA ADDED"));
+            Assert.Equal(new[] { LogCategoryType.Error }, translator.FindCategory("err"));
+        }
+
+        [Fact]
+        public void LOG_2_TranslatesAlarmCategoriesDescriptionsAndMessages()
+        {
+            var translator = TestHost.Resolve<IAlarmTranslator>();
+            var keys = new Dictionary<LogKey, string> { { LogKey.MotionDeviceName, "Door" } };
+
+            Assert.Equal("Motion detection: Door", translator.ToCategory(AlarmType.MotionDetected, "title", keys));
+            Assert.Equal("System alarm", translator.ToCategory(AlarmType.StorageProblems, "title", keys));
+            Assert.Equal("Fired", translator.ToDescription(AlarmType.AlarmActionFired, "Fired", keys));
+            Assert.Equal("Action failing in rule Night: Mail.", AlarmMessageTranslator.Translate(AlarmType.ActionFailingRule, null,
+                key => key == AlarmKey.ActionRule ? "Night" : "Mail"));
+        }
+
+        [Fact]
+        public void LOG_3_TranslatesStreamingAlarmKeysThroughTheFirstTranslatorThatKnowsThem()
+        {
+            // The factory is internal and the InternalsVisibleTo items of src/CA.Core.csproj are not
+            // emitted (GenerateAssemblyInfo is false), so it is reached by reflection.
+            var translations = (IDictionary)typeof(ILogTranslator).Assembly
+                .GetType("CA.Core.Streaming.StreamingAlarmTranslationsFactory")
+                .GetMethod("CreateKeyTranslationsDictionary")
+                .Invoke(null, new object[]
+                {
+                    new ILogKeyTranslator[]
+                    {
+                        new KeyTranslator(LogKey.InputChangedTitle, "1", "Door"),
+                        new KeyTranslator(LogKey.InputChangedState, "1", "Open"),
+                        new KeyTranslator(LogKey.InputChangedState, "1", "Closed"),
+                    },
+                });
+            string Translate(LogKey key, string value) => (string)((Delegate)translations[key]).DynamicInvoke(null, value);
+
+            Assert.Equal("Door", Translate(LogKey.InputChangedTitle, "1"));
+            Assert.Equal("Open", Translate(LogKey.InputChangedState, "1"));
+            Assert.Null(Translate(LogKey.InputChangedState, "2"));
+        }
+
+        [Fact]
+        public void UpdateServiceScheduleShowsBothDaysAsDayNames()
+        {
+            Assert.Equal("Update service schedule modified: from Sunday to Monday.",
+                Describe(DetailedLogType.UpdateServiceScheduleUpdated, (LogKey.OldScheduleDay, "0"), (LogKey.NewScheduleDay, "1")));
+        }
+
+        [Theory]
+        [InlineData(null, "Job pending: -.")]
+        [InlineData("x", "Job pending: Unknown.")]
+        [InlineData("7", "Job pending: Unknown.")]
+        public void JobEntryShowsDashForMissingAndUnknownForUntranslatableJobType(string jobType, string expected)
+        {
+            Assert.Equal(expected, Describe(DetailedLogType.JobPending, (LogKey.JobType, jobType)));
+        }
+
+        [Fact]
+        public void UnknownTypesGiveUnknownTextOrThrowForCategory()
+        {
+            Assert.Equal("Unknown", Describe((DetailedLogType)100000));
+            Assert.Equal("Unknown", TestHost.Resolve<IAlarmTranslator>().ToDescription(AlarmType.MotionDetected, "m", new Dictionary<LogKey, string>()));
+            Assert.Equal("Unknown", AlarmMessageTranslator.Translate((AlarmType)100000, "m", key => "x"));
+            Assert.Throws<System.ArgumentOutOfRangeException>(() => TestHost.Resolve<ILogTranslator>().ToCategory((LogCategoryType)100000));
+        }
+
+        [Fact]
+        public void SearchDoesNotMatchPlaceholders()
+        {
+            Assert.Empty(TestHost.Resolve<ILogTranslator>().FindDetailedLogTypes("{0}"));
+        }
+
+        [Fact]
+        public void ShutdownMessagesNameTheHostProduct()
+        {
+            Assert.Equal("The Example Camera Station server shut down unexpectedly.",
+                AlarmMessageTranslator.Translate(AlarmType.UnexpectedServerShutdown, null, key => null));
+            Assert.Equal("The Example Camera Station service shut down unexpectedly.",
+                AlarmMessageTranslator.Translate(AlarmType.UnexpectedServiceShutdown, null, key => null));
+        }
+
+        private sealed class KeyTranslator : ILogKeyTranslator
+        {
+            private readonly LogKey key;
+            private readonly string keyValue;
+            private readonly string result;
+
+            public KeyTranslator(LogKey key, string keyValue, string result)
+            {
+                this.key = key;
+                this.keyValue = keyValue;
+                this.result = result;
+            }
+
+            public bool TryGetValue(LogKey key, string keyValue, out string result)
+            {
+                result = key == this.key && keyValue == this.keyValue ? this.result : null;
+                return result != null;
+            }
+        }
+    }
+}
