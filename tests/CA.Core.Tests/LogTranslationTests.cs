@@ -109,6 +109,8 @@ namespace CA.Core.Tests
         [Fact]
         public void ShutdownMessagesNameTheHostProduct()
         {
+            // AlarmMessageTranslator resolves the product information from the container the host built.
+            TestHost.Resolve<ApplicationSettings.IProductInformation>();
             Assert.Equal("The Example Camera Station server shut down unexpectedly.",
                 AlarmMessageTranslator.Translate(AlarmType.UnexpectedServerShutdown, null, key => null));
             Assert.Equal("The Example Camera Station service shut down unexpectedly.",
