@@ -293,6 +293,25 @@ namespace CA.Core.IO
             return Uri.TryCreate(path, UriKind.Absolute, out pathUri) && pathUri.IsUnc;
         }
 
+        /// <summary>
+        /// Checks if the specified path is a network share path: "\\server\share", also in the DOS device
+        /// forms "\\?\UNC\server\share" and "\\.\UNC\server\share", with none of
+        /// <see cref="ForbiddenNetworkShareCharacters"/> after the prefix.
+        /// </summary>
+        public static bool IsNetworkSharePath(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return false;
+
+            int prefixLength = path.StartsWith(@"\\?\UNC\", StringComparison.OrdinalIgnoreCase)
+                               || path.StartsWith(@"\\.\UNC\", StringComparison.OrdinalIgnoreCase) ? 8 : 2;
+            if (!path.StartsWith(@"\\", StringComparison.Ordinal))
+                return false;
+
+            string rest = path.Substring(prefixLength);
+            return rest.Length > 0 && rest.IndexOfAny(ForbiddenNetworkShareCharacters.ToCharArray()) < 0;
+        }
+
 
         #region Safe File Naming Methods
 

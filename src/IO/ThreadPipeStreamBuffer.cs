@@ -81,8 +81,11 @@ namespace CA.Core.IO
                 if (count - written > 0)
                 {
                     // The recursive call gets whatever time is left from the original timeout,
-                    // never less than 0, so the whole write stays within one budget.
-                    var nextTimeout = Math.Max(0, timeout - (int)(DateTime.Now - begin).TotalMilliseconds);
+                    // never less than 0, so the whole write stays within one budget. An infinite
+                    // timeout stays infinite.
+                    var nextTimeout = timeout == Timeout.Infinite
+                        ? Timeout.Infinite
+                        : Math.Max(0, timeout - (int)(DateTime.Now - begin).TotalMilliseconds);
                     Write(buffer, offset + written, count - written, nextTimeout);
                 }
             }

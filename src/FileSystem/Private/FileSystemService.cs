@@ -14,6 +14,7 @@ using Telvonex.Core.Logging;
 using CA.Core.Text;
 using Telvonex.Core.Threading;
 using CA.Core.Lifecycle;
+using CA.Core.IO;
 using CA.Core.Text;
 using CA.Core.Threading.JobProcessing;
 
@@ -246,7 +247,7 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
         }
         catch (Exception ex) when (ex.IsNotFatal())
         {
-            Log.Warn("Failed to get files from folder {0}, {1}", path, ex.Message);
+            Log.Warn("Failed to get directories from folder {0}, {1}", path, ex.Message);
         }
 
         return new string[] { };
@@ -576,16 +577,11 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
         {
             try
             {
-                var fileStreamOptions = new FileStreamOptions 
-                { 
-                    Mode = mode, 
-                    Access = access, 
-                    Share = share, 
-                    PreallocationSize = preallocationSize 
-                };
                 // The inner FileStream gets no internal buffer size of its own, so the
-                // BufferedStream sets the buffering.
-                fileStream = new BufferedStream(new FileStream(path, fileStreamOptions), bufferSize);
+                // BufferedStream sets the buffering. net48 has no FileStreamOptions: the same values
+                // go to the constructor (4096 is its default buffer size), and preallocationSize,
+                // a size hint only, is not handed on.
+                fileStream = new BufferedStream(new FileStream(path, mode, access, share, 4096), bufferSize);
                 log.Debug("Created file stream '{0}'", path);
             }
             catch (UnauthorizedAccessException ex)

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.Core.Logging;
+using CA.Core.FileSystem;
 using Telvonex.Core.Threading;
 
 namespace CA.Core.IO.Private

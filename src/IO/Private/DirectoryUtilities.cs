@@ -36,8 +36,8 @@ namespace CA.Core.IO.Private
 
             try
             {
-                // Deletes the containing folder of path, recursively, not path itself.
-                string directory = Path.GetDirectoryName(path);
+                // Deletes the folder path itself, recursively.
+                string directory = path;
 
                 if (!string.IsNullOrEmpty(directory))
                     Directory.Delete(directory, true);

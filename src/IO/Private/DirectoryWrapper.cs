@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using CA.Core.FileSystem;
 
 namespace CA.Core.IO.Private
 {

@@ -1,0 +1,9 @@
+namespace CA.Core.IO
+{
+  public interface IDriveInfoFactory
+  {
+    IDriveInfo GetDriveInfo(string drivePath);
+
+    IDriveInfo[] GetDrives();
+  }
+}

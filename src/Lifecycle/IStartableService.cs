@@ -1,0 +1,1 @@
+namespace CA.Core.Lifecycle { public interface IStartableService { void Start(); } }

@@ -1,0 +1,1 @@
+namespace CA.Core.Lifecycle { public interface IStoppableService { void Stop(); } }
