@@ -37,6 +37,7 @@ public static class ProcessHelper
                     // Up to 5 attempts with a 5 second wait each, so about 25 seconds at most per
                     // process.
                     const int maxAttempts = 5;
+                    var killed = false;
                     for (var attempt = 0; attempt < maxAttempts; attempt++)
                     {
                         Log.Info("Trying to kill attempt {0} of {1}", attempt + 1, maxAttempts);
@@ -64,13 +65,15 @@ public static class ProcessHelper
                         else
                         {
                             Log.Info("The process is killed.");
-                            return true;
+                            killed = true;
+                            break;
                         }
                     }
 
-                    // Only the first process with a matching path is handled, because the method
-                    // returns from inside the loop.
-                    return false;
+                    // Every process with a matching path is handled; one that survives makes the
+                    // result false.
+                    if (!killed)
+                        return false;
                 }
             }
         }

@@ -1,7 +1,9 @@
 using System;
+using Telvonex.Core.DependencyInjection;
 
 namespace CA.Core.IO.Private
 {
+  [ExcludeRegistration]
   internal sealed class Scope : IDisposable
   {
     /// <summary>
