@@ -158,7 +158,7 @@ namespace CA.Core.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, service.ReadAllFileBytes(file));
             Assert.Equal(new[] { Path.GetDirectoryName(file) }, service.GetDirectories(dir));
             Assert.Equal(DirectoryAccess.Exists, service.CheckDirectoryAccess(dir, null, null));
-            Assert.Equal(DirectoryAccess.InvalidPath, service.CheckDirectoryAccess(Path.Combine(dir, "none", "\0"), null, null));
+            Assert.Equal(DirectoryAccess.InvalidPath, service.CheckDirectoryAccess(file, null, null));
             Assert.True(service.TryDeleteFile(file));
             Assert.True(service.IsDirectoryEmpty(Path.GetDirectoryName(file)));
         }
