@@ -1,5 +1,6 @@
 // Stand-in for the outside Telvonex.DependencyInjection.ServiceResolver: an Autofac container that the
-// host builds once over the assemblies it names. Every concrete class is registered as its interfaces,
+// host builds once over the assemblies it names. Every concrete class that has a public constructor is
+// registered as its interfaces,
 // [SingleInstance] ones (on the class or on one of its interfaces) as one shared instance, and
 // [ExcludeRegistration] ones are skipped.
 namespace Telvonex.DependencyInjection
@@ -59,6 +60,7 @@ namespace Telvonex.DependencyInjection
             type.IsClass
             && !type.IsAbstract
             && !type.ContainsGenericParameters
+            && type.GetConstructors().Length > 0
             && !type.IsDefined(typeof(CompilerGeneratedAttribute), false)
             && !type.IsDefined(typeof(ExcludeRegistrationAttribute), false)
             && !typeof(Attribute).IsAssignableFrom(type)
