@@ -258,6 +258,9 @@ public sealed class SoftwareVersion : IComparable
     /// </summary>
     public override int GetHashCode()
     {
-        return versionText?.GetHashCode(StringComparison.CurrentCulture) ?? 0;
+        // Agrees with Equals: "1.02" and "1.2" parse to the same Version, so they hash the same.
+        return Version != null
+            ? Version.GetHashCode() ^ (Info?.GetHashCode(StringComparison.CurrentCulture) ?? 0)
+            : versionText?.GetHashCode(StringComparison.CurrentCulture) ?? 0;
     }
 }

@@ -42,8 +42,10 @@ namespace CA.Core.Common
             IReadOnlyList<TEvent> events, IReadOnlyList<TRecording> recordings,
             out IReadOnlyList<TEvent> remainingEvents, out IReadOnlyList<TRecording> remainingRecordings)
         {
-            // Each call appends to the same instance lists without clearing them, so results from
-            // an earlier Connect call on this instance carry into the next one.
+            connections.Clear();
+            eventsWithoutConnections.Clear();
+            recordingsWithoutConnections.Clear();
+
             allEvents = events.Convert(e => new EventInterval(e, getEventStartTime(e), getEventStopTime(e)));
             allRecordings = recordings.Convert(r => new RecordingInterval(
                 r, getRecordingStartTime(r), getRecordingStopTime(r), getRecordingPriority(r)));

@@ -18,6 +18,11 @@ public static class UriHelper
 
     public static readonly string[] HttpAndHttpsSchemes = { HttpScheme, HttpsScheme };
 
+    public static bool IsUri(string address)
+    {
+        return Uri.TryCreate(address, UriKind.Absolute, out _);
+    }
+
     public static bool IsWebUri(string address)
     {
         if (Uri.TryCreate(address, UriKind.Absolute, out Uri result))

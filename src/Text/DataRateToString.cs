@@ -20,9 +20,8 @@ namespace CA.Core.Text
 
         public static string GetBitrateText(long rate)
         {
-            // A negative rate cast to ulong wraps to a very large value instead of showing a minus
-            // sign.
-            return DataSizeToString.GetBitSizeText((ulong)rate) + PerSecond;
+            // A negative rate is shown by magnitude with a leading minus sign, as GetByteSizeText does.
+            return (rate < 0 ? "-" + DataSizeToString.GetBitSizeText((ulong)-rate) : DataSizeToString.GetBitSizeText((ulong)rate)) + PerSecond;
         }
 
         public static string GetBitrateText(ulong rate)

@@ -24,7 +24,7 @@ namespace CA.Core.Text
                 return GetByteSizeText((ulong)size);
             }
 
-            return "-" + GetByteSizeText((ulong)-size);
+            return "-" + GetByteSizeText((ulong)-(long)size);
         }
 
         /// <summary>

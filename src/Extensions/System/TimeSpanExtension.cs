@@ -14,6 +14,12 @@ public static class TimeSpanExtension
             return zeroValue;
         }
 
+        // Rounded as a whole first, so 1:59.6 reads "2 minutes" and not "1 minute 60 seconds".
+        if (duration.TotalSeconds >= 1.0)
+        {
+            duration = TimeSpan.FromSeconds(Math.Round(duration.TotalSeconds));
+        }
+
         var sb = new StringBuilder();
         if (duration.Days == 1)
         {

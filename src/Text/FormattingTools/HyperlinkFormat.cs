@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using CA.Core.Logging;
+using Telvonex.Core.Logging;
 using CA.Core.Net;
 
 namespace CA.Core.Text.FormattingTools

@@ -27,7 +27,7 @@ namespace CA.Core.Extensions.System.Net
 
             var packetBytes = new byte[totalBytes];
 
-            if (totalBytes > FragmentMaxSize)
+            if (totalBytes >= FragmentMaxSize)
             {
                 await ReadFragmentsAsync(stream, totalBytes, packetBytes, ct);
                 return packetBytes;

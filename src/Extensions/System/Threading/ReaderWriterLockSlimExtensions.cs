@@ -38,11 +38,11 @@ namespace CA.Core.Extensions.System.Threading
             if (instance.IsReadLockHeld || instance.IsWriteLockHeld)
                 return operation();
 
-            // If EnterReadLock throws, ExitReadLock in finally also runs without the lock held and
-            // throws SynchronizationLockException.
+            // Entered before try, so a failed EnterReadLock is not hidden by an ExitReadLock
+            // without the lock held.
+            instance.EnterReadLock();
             try
             {
-                instance.EnterReadLock();
                 return operation();
             }
             finally
@@ -81,9 +81,9 @@ namespace CA.Core.Extensions.System.Threading
             if (instance.IsWriteLockHeld)
                 return operation();
 
+            instance.EnterWriteLock();
             try
             {
-                instance.EnterWriteLock();
                 return operation();
             }
             finally

@@ -238,11 +238,11 @@ public static class TaskEx2
         var tcs = new TaskCompletionSource<TResult[]>();
 
         Task.Factory
-            .ContinueWhenAll(tasks.ToArray(), _ =>
+            .ContinueWhenAll(tasks.ToArray(), all =>
             {
                 // Keeps only tasks that ran to completion, in input order. Result therefore
                 // neither blocks nor throws here. If every task failed, the array is empty.
-                var results= tasks
+                var results= all
                     .Where(t => t.Exception == null && t.IsCanceled == false)
                     .Select(t => t.Result)
                     .ToArray();
@@ -264,9 +264,9 @@ public static class TaskEx2
         var tcs = new TaskCompletionSource<Task[]>();
 
         Task.Factory
-            .ContinueWhenAll(tasks.ToArray(), _ =>
+            .ContinueWhenAll(tasks.ToArray(), all =>
             {
-                var results = tasks
+                var results = all
                     .Where(t => t.Exception == null && t.IsCanceled == false)
                     .ToArray();
 
@@ -286,10 +286,10 @@ public static class TaskEx2
         var tcs = new TaskCompletionSource<Task[]>();
 
         Task.Factory
-            .ContinueWhenAll(tasks.ToArray(), _ =>
+            .ContinueWhenAll(tasks.ToArray(), all =>
             {
                 // Canceled tasks have no Exception, so they are left out of the failed set.
-                var results = tasks
+                var results = all
                     .Where(t => t.Exception != null)
                     .ToArray();
 
@@ -309,10 +309,10 @@ public static class TaskEx2
         var tcs = new TaskCompletionSource<Task[]>();
 
         Task.Factory
-            .ContinueWhenAll(tasks.ToArray(), _ =>
+            .ContinueWhenAll(tasks.ToArray(), all =>
             {
                 // Tasks that faulted are excluded even if they were canceled through an exception.
-                var results = tasks
+                var results = all
                     .Where(t => t.Exception == null && t.IsCanceled)
                     .ToArray();
 
