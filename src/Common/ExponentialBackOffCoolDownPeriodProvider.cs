@@ -28,7 +28,7 @@ namespace CA.Core.Common
         void Reset();
     }
 
-    internal class ExponentialBackOffCoolDownPeriodProvider : IExponentialBackOffCoolDownPeriodProvider
+    internal class ExponentialBackOffCoolDownPeriodProvider : IExponentialBackOffCoolDownPeriodProvider, IManualExponentialBackOffCoolDownPeriodProvider
     {
         /// <summary>
         /// The period doubles after each failure past the first.
