@@ -216,8 +216,8 @@ namespace CA.Core.Threading
             finally
             {
                 // Signal to all the other threads that we are done.
-                readyEvent.Set();
                 IsDone = true;
+                readyEvent.Set();
             }
         }
     }

@@ -164,9 +164,7 @@ namespace CA.Core.Threading
         /// <returns>An enumerable of indice index.</returns>
         private static IEnumerable<int> CreateIntegerRange(int startIndex, int length)
         {
-            // The loop stops at length, not startIndex + length, so a start of 2 with length 5
-            // yields 2, 3 and 4 only.
-            for (var i = startIndex; i < length; i++)
+            for (var i = startIndex; i < startIndex + length; i++)
             {
                 yield return i;
             }

@@ -46,7 +46,7 @@ namespace CA.Core.Threading
 			{
 				// The base Wait() runs before the field is read, so a reader never returns before
 				// SetResult. If SetResult is never called, this getter blocks forever.
-				Wait();
+				Wait(Timeout.Infinite);
 
 				return result;
 			}

@@ -79,6 +79,7 @@ namespace CA.Core.Timers
          DateTime nextTime;
          TimeSpan duration;
          Boolean wasSignalled;
+         TValue result = null;
          do
          {
             lock (this.syncRoot)
@@ -117,10 +118,11 @@ namespace CA.Core.Timers
                   throw new SchedulerStoppedException();
             }
 
-         } while (wasSignalled == true);
+         // A timed-out wait means the element under nextTime is now due, unless Clear or another
+         // waiter took it meanwhile; then the wait starts again.
+         } while (wasSignalled == true || !this.TryReturnAndRemove(nextTime, out result));
 
-         // Reached only when the wait timed out, meaning the element under nextTime is now due.
-         return this.ReturnAndRemove(nextTime);
+         return result;
       }
 
       /// <summary>
@@ -148,13 +150,15 @@ namespace CA.Core.Timers
             this.signal.Close();
       }
 
-      private TValue ReturnAndRemove(DateTime nextTime)
+      private Boolean TryReturnAndRemove(DateTime nextTime, out TValue result)
       {
          lock (this.syncRoot)
          {
-            var result = this.sortedList[nextTime];
+            if (!this.sortedList.TryGetValue(nextTime, out result))
+               return false;
+
             this.sortedList.Remove(nextTime);
-            return result;
+            return true;
          }
       }
    }

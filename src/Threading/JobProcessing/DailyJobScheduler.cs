@@ -96,6 +96,10 @@ namespace CA.Core.Threading.JobProcessing
                 {
                     Log.Debug("Disposing");
                     jobTimer.Dispose();
+                    if (isActivated)
+                    {
+                        jobProcessor.Stop();
+                    }
                 }
 
                 isDisposed = true;
@@ -104,7 +108,10 @@ namespace CA.Core.Threading.JobProcessing
 
         private void ThrowIfDisposed()
         {
-            ObjectDisposedException.ThrowIf(isDisposed, this);
+            if (isDisposed)
+            {
+                throw new ObjectDisposedException(GetType().FullName);
+            }
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
+using System.Collections;
 using System.Globalization;
 using Telvonex.Core.Logging;
 using CA.Core.Text;
-using CA.Core.Logging;
 
 namespace CA.Core.Threading.JobProcessing
 {
