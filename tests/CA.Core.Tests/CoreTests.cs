@@ -128,6 +128,19 @@ namespace CA.Core.Tests
         }
 
         [Fact]
+        public void CORE_9_ConcurrentSetHoldsEachItemOnce()
+        {
+            var set = new CA.Core.Collections.ConcurrentSet<string>();
+            Parallel.For(0, 100, i => set.TryAdd("item" + (i % 10)));
+
+            Assert.Equal(10, set.Count);
+            Assert.False(set.TryAdd("item3"));
+            Assert.True(set.TryRemove("item3"));
+            Assert.False(set.Contains("item3"));
+            Assert.Equal(9, set.Count());
+        }
+
+        [Fact]
         public void CORE_10_CreatesNameBasedGuidsAndBacksOff()
         {
             var guids = TestHost.Resolve<IGuidHelpers>();

@@ -145,7 +145,7 @@ namespace CA.Core.Tests
             Assert.True(File.Exists(sibling));
         }
 
-        [Fact(Skip = "FileSystemService is not yet brought in: needs Telvonex.Core.Threading and JobProcessor (issue 13)")]
+        [Fact]
         public void IO_7_FileSystemServiceFilesDirsAndStreams()
         {
             var service = TestHost.Resolve<IFileSystemService>();
