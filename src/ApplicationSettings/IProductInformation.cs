@@ -24,6 +24,11 @@ public interface IProductInformation
 
     string ProductVersion { get; }
 
+    /// <summary>
+    /// The file version of the product, e.g. "5.12.3"; versioned folders are named after it.
+    /// </summary>
+    string FileVersion { get; }
+
     string Copyright { get; }
 
     /// <summary>

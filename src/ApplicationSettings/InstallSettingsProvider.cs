@@ -39,7 +39,7 @@ namespace CA.Core.ApplicationSettings
         }
 
         /// <summary>
-        /// Writes the private _providers field through reflection. It returns false when settings
+        /// Writes the private _providers (Mono: providers) field through reflection. It returns false when settings
         /// is null, the field is not found or the write throws a non-fatal exception.
         /// </summary>
         private static bool SetProviders(object settings, object providerCollection)
@@ -50,8 +50,10 @@ namespace CA.Core.ApplicationSettings
                 {
                     var typeInfo = Assembly.GetAssembly(typeof(ApplicationSettingsBase));
                     var applicationSettingsBase = typeInfo?.GetType("System.Configuration.ApplicationSettingsBase");
+                    // The .NET Framework names the field _providers, Mono names it providers.
                     var fieldInfo = applicationSettingsBase?.GetField("_providers",
-                        BindingFlags.Instance | BindingFlags.NonPublic);
+                        BindingFlags.Instance | BindingFlags.NonPublic)
+                        ?? applicationSettingsBase?.GetField("providers", BindingFlags.Instance | BindingFlags.NonPublic);
 
                     if (fieldInfo != null)
                     {

@@ -23,7 +23,9 @@ namespace CA.Core.ApplicationSettings
 
     public class UpgradableSettingsProvider : SettingsProvider, IApplicationSettingsProvider
     {
-        private readonly object syncRoot = new object();
+        private static readonly object SharedSyncRoot = new object();
+
+        private readonly object syncRoot = SharedSyncRoot;
 
         private static readonly string SettingsRoot = "configuration";
 
@@ -34,8 +36,8 @@ namespace CA.Core.ApplicationSettings
         private static readonly string SettingsFileName = "user.config";
 
         /// <summary>
-        /// The user document is static, so all provider instances share one cached copy, but each
-        /// instance locks its own syncRoot; two instances do not exclude each other.
+        /// The user document is static, so all provider instances share one cached copy, and all
+        /// of them lock the one shared syncRoot.
         /// </summary>
         private static XmlDocument userconfigXML = null;
 
@@ -235,15 +237,15 @@ namespace CA.Core.ApplicationSettings
                 propertyValue = spc[property.Name];
             }
 
-            // When no previous file exists, version is null and the path call below throws; this
-            // runs even when the first lookup already found the value.
-            string latestfolder = GetLatestUsedFileInFolderPath(GetUserAppSettingsFolderPathCustomVersion(version));
+            // When no previous file exists, version is null and there is no older folder to look in;
+            // this runs even when the first lookup already found the value.
+            string latestfolder = version == null ? null : GetLatestUsedFileInFolderPath(GetUserAppSettingsFolderPathCustomVersion(version));
             if (propertyValue == null && latestfolder != null) {
                 spc = GetUserSettingValuesFromOldSettingsFile(latestfolder, properties, spc);
                 propertyValue = spc[property.Name];
             }
 
-            string latestCoreFolder = GetLatestUsedFileInFolderPath(GetCoreUserAppSettingsFolderPathCustomVersion(version));
+            string latestCoreFolder = version == null ? null : GetLatestUsedFileInFolderPath(GetCoreUserAppSettingsFolderPathCustomVersion(version));
             if (propertyValue == null && latestCoreFolder != null) {
                 spc = GetUserSettingValuesFromOldSettingsFile(latestCoreFolder, properties, spc);
                 propertyValue = spc[property.Name];
@@ -672,7 +674,9 @@ namespace CA.Core.ApplicationSettings
             XmlDocument doc = new XmlDocument();
             // An invalid path yields an empty document rather than null, so callers' null checks
             // never trigger for load failures.
-            if (!FileUtilities.IsValidFilePath(path)) {
+            // On this platform a rooted path such as /home/x/user.config is valid too; the check
+            // accepts only drive and UNC paths.
+            if (!FileUtilities.IsValidFilePath(path) && !(Path.DirectorySeparatorChar == '/' && path != null && Path.IsPathRooted(path))) {
                 Log.Info("Unable to load settings because the path {0} is invalid", path);
                 return doc;
             }
@@ -694,7 +698,7 @@ namespace CA.Core.ApplicationSettings
         // Reteive the value of the specified setting from the XML document
         private string GetValue(SettingsProperty setting, string sectionName)
         {
-            string value = string.Empty;
+            string value = null;
             XmlNode settingNode = null;
             XmlDocument config;
             string settingsType;
@@ -721,8 +725,8 @@ namespace CA.Core.ApplicationSettings
                 if (settingNodeFirstChild != null) {
                     XmlNode serializeAs = settingNode.Attributes.GetNamedItem(@"serializeAs");
                     if (serializeAs != null) {
-                        // A node with no first child leaves value as the empty string, and since
-                        // value is never null here, the default is not applied in that case.
+                        // A node with no first child or no serializeAs leaves value null, so the
+                        // default is applied below.
                         if (StringToSerializeAs(serializeAs.Value) == SettingsSerializeAs.Xml) {
                             value = settingNodeFirstChild.InnerXml;
                         }

@@ -32,7 +32,7 @@ namespace CA.Core.Localization
             catch (ArgumentException ex)
             {
                 // Unknown or empty culture names fall back to "en" + separator + "US".
-                Telvonex.Core.Logging.Log.Warn("Invalid language name: {0}", ex);
+                Telvonex.Core.Logging.Log.Warn("Invalid language name: {0}. {1}", language, ex);
             }
 
             return GetDefaultLanguageCode(separator);

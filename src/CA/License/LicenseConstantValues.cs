@@ -49,8 +49,8 @@ namespace CA.Core.License
             // When the pattern does not match, group 2 is empty and Substring throws. A group
             // shorter than two digits throws too. Example: "ACS1234-0312-..." gives 3.
             int yearsOfSupport = Int32.Parse(match.Groups[2].Value.Substring(0, 2), CultureInfo.InvariantCulture);
-            // The values 0 and 10 both come out as 1 year.
-            return yearsOfSupport == 0 || yearsOfSupport == 10 ? 1 : yearsOfSupport;
+            // An unset value (0) comes out as 1 year.
+            return yearsOfSupport == 0 ? 1 : yearsOfSupport;
         }
 
 

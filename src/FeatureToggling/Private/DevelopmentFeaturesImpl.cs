@@ -13,31 +13,31 @@ internal class DevelopmentFeaturesImpl : IDevelopmentFeatures
         _productInformation = productInformation;
     }
 
-    public bool SingleInstance => Private.DevelopmentFeatures.SingleInstance;
-    public bool AccWsDev => Private.DevelopmentFeatures.AccWsDev;
-    public bool DisableWebSecurity => Private.DevelopmentFeatures.DisableWebSecurity;
-    public bool SendAlarmsOnStreamingError => Private.DevelopmentFeatures.SendAlarmsOnStreamingError;
-    public bool EnableAsf => Private.DevelopmentFeatures.EnableAsf;
-    public bool BypassAnalyticscg => Private.DevelopmentFeatures.BypassAnalyticscg;
-    public bool CACertificatePinning => Private.DevelopmentFeatures.CACertificatePinning;
-    public bool AllowEditCameraConnectionConfiguration => Private.DevelopmentFeatures.AllowEditCameraConnectionConfiguration;
-    public bool SendDetailedWindowsClientApiCallTelemetry => Private.DevelopmentFeatures.SendDetailedWindowsClientApiCallTelemetry;
-    public bool AllowComponentInstallationWithPartialValidation => Private.DevelopmentFeatures.AllowComponentInstallationWithPartialValidation;
-    public bool SendInstalledDevicesEvents => Private.DevelopmentFeatures.SendInstalledDevicesEvents;
-    public bool DisableComponentSignatureValidation => Private.DevelopmentFeatures.DisableComponentSignatureValidation;
-    public bool RouteViaApiGateway => Private.DevelopmentFeatures.RouteViaApiGateway;
-    public bool EnableAllowInternetAccessCheckBox => Private.DevelopmentFeatures.EnableAllowInternetAccessCheckBox;
-    public bool SRAv2EnableLocal => Private.DevelopmentFeatures.SRAv2EnableLocal;
-    public bool SdCardStorage => Private.DevelopmentFeatures.SdCardStorage;
-    public bool AllowAoaOnMultiSensorCameras => Private.DevelopmentFeatures.AllowAoaOnMultiSensorCameras;
-    public bool AllowOnvifMediaVersion20 => Private.DevelopmentFeatures.AllowOnvifMediaVersion20;
-    public bool EnableSecureVault => Private.DevelopmentFeatures.EnableSecureVault;
-    public bool AllowLoopbackOnvifDevice => Private.DevelopmentFeatures.AllowLoopbackOnvifDevice;
-    public bool EnableComponentManagerIntegration => Private.DevelopmentFeatures.EnableComponentManagerIntegration;
-    public bool EnableEventCategoryAccessPermission => Private.DevelopmentFeatures.EnableEventCategoryAccessPermission;
-    public bool MicrosoftAuthentication => Private.DevelopmentFeatures.MicrosoftAuthentication;
-    public bool EnableClientCommandsApi => Private.DevelopmentFeatures.EnableClientCommandsApi;
-    public bool Cameron => Private.DevelopmentFeatures.Cameron;
+    public bool SingleInstance => DevelopmentFeatures.SingleInstance;
+    public bool AccWsDev => DevelopmentFeatures.AccWsDev;
+    public bool DisableWebSecurity => DevelopmentFeatures.DisableWebSecurity;
+    public bool SendAlarmsOnStreamingError => DevelopmentFeatures.SendAlarmsOnStreamingError;
+    public bool EnableAsf => DevelopmentFeatures.EnableAsf;
+    public bool BypassAnalyticscg => DevelopmentFeatures.BypassAnalyticscg;
+    public bool CACertificatePinning => DevelopmentFeatures.CACertificatePinning;
+    public bool AllowEditCameraConnectionConfiguration => DevelopmentFeatures.AllowEditCameraConnectionConfiguration;
+    public bool SendDetailedWindowsClientApiCallTelemetry => DevelopmentFeatures.SendDetailedWindowsClientApiCallTelemetry;
+    public bool AllowComponentInstallationWithPartialValidation => DevelopmentFeatures.AllowComponentInstallationWithPartialValidation;
+    public bool SendInstalledDevicesEvents => DevelopmentFeatures.SendInstalledDevicesEvents;
+    public bool DisableComponentSignatureValidation => DevelopmentFeatures.DisableComponentSignatureValidation;
+    public bool RouteViaApiGateway => DevelopmentFeatures.RouteViaApiGateway;
+    public bool EnableAllowInternetAccessCheckBox => DevelopmentFeatures.EnableAllowInternetAccessCheckBox;
+    public bool SRAv2EnableLocal => DevelopmentFeatures.SRAv2EnableLocal;
+    public bool SdCardStorage => DevelopmentFeatures.SdCardStorage;
+    public bool AllowAoaOnMultiSensorCameras => DevelopmentFeatures.AllowAoaOnMultiSensorCameras;
+    public bool AllowOnvifMediaVersion20 => DevelopmentFeatures.AllowOnvifMediaVersion20;
+    public bool EnableSecureVault => DevelopmentFeatures.EnableSecureVault;
+    public bool AllowLoopbackOnvifDevice => DevelopmentFeatures.AllowLoopbackOnvifDevice;
+    public bool EnableComponentManagerIntegration => DevelopmentFeatures.EnableComponentManagerIntegration;
+    public bool EnableEventCategoryAccessPermission => DevelopmentFeatures.EnableEventCategoryAccessPermission;
+    public bool MicrosoftAuthentication => DevelopmentFeatures.MicrosoftAuthentication;
+    public bool EnableClientCommandsApi => DevelopmentFeatures.EnableClientCommandsApi;
+    public bool Cameron => DevelopmentFeatures.Cameron;
 
     public bool GetFromName(string name) => DevelopmentFeaturesHelper.Get(name);
 

@@ -1,5 +1,4 @@
 using CA.Core.ApplicationSettings;
-using CA.Core.Logging;
 using CA.Core.RegistryAccess;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,3 @@
-using CA.Core.Logging;
 using System.Globalization;
 
 namespace CA.Core.Localization.Private

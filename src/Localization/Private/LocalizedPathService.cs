@@ -17,9 +17,9 @@ namespace CA.Core.Localization.Private
         /// Empty until InitializeLanguageSettings has run; Combine then gives just the assembly
         /// directory.
         /// </summary>
-        public string ResourcePath => System.IO.Path.Combine(locations.ApplicationAssemblyDirectory, localizationService.ActivatedLanguageCode);
+        public string ResourcePath => System.IO.Path.Combine(locations.ApplicationAssemblyDirectory, localizationService.ActivatedLanguageCode ?? string.Empty);
 
-        public string ServerResourcePath => System.IO.Path.Combine(locations.ApplicationAssemblyDirectory, localizationService.ActivatedServerLanguageCode);
+        public string ServerResourcePath => System.IO.Path.Combine(locations.ApplicationAssemblyDirectory, localizationService.ActivatedServerLanguageCode ?? string.Empty);
 
         public string FallbackResourcePath => System.IO.Path.Combine(locations.ApplicationAssemblyDirectory, localizationService.FallbackLanguageCode);
     }

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Win32;
 
-namespace CA.Core.RegistryAccess.Private
+namespace CA.Core.RegistryAccess
 {
 	/// <summary>
 	/// Interface for registry key wrapper designed to enable testing.
@@ -35,7 +35,18 @@ namespace CA.Core.RegistryAccess.Private
 		/// <summary>
 		/// Here the flag decides whether a missing value throws.
 		/// </summary>
-		[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Naming", "CA1702:CompoundWordsShouldBeCasedCorrectly", MessageId = "SubKey", Justification = "We are casing this exactly like Microsoft's own classes do.")]
-		void DeleteValue(string valueName, bool throwOnMissingSubKey);
+		void DeleteValue(string valueName, bool throwOnMissingValue);
+
+		/// <summary>
+		/// The full name of the key, hive included, as RegistryKey.Name gives it.
+		/// </summary>
+		string Name { get; }
+
+		RegistryValueKind GetValueKind(string valueName);
+
+		/// <summary>
+		/// Opens a subkey read-only; null when it does not exist.
+		/// </summary>
+		IRegistryKeyWrapper OpenSubKey(string subKeyName);
 	}
 }

@@ -1,4 +1,4 @@
-namespace CA.Core.RegistryAccess.Private
+namespace CA.Core.RegistryAccess
 {
 	/// <summary>
 	/// Parse pairs a key path with a value name; Combine joins two path fragments.

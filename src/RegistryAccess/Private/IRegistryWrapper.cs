@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 
-namespace CA.Core.RegistryAccess.Private
+namespace CA.Core.RegistryAccess
 {
 	/// <summary>
 	/// An interface used to accessing registry keys and their values.
@@ -14,5 +14,10 @@ namespace CA.Core.RegistryAccess.Private
 		IRegistryKeyWrapper OpenRegistryKey(RegistryHive registryHive, RegistryView registryView, string keyName, bool writable = false);
 
 		IRegistryKeyWrapper CreateRegistryKey(RegistryHive registryHive, RegistryView registryView, string keyName);
+
+		/// <summary>
+		/// Creates (or opens) the key so that only administrators and the system may access it.
+		/// </summary>
+		IRegistryKeyWrapper CreateProtectedRegistryKey(RegistryHive registryHive, RegistryView registryView, string keyName);
 	}
 }

@@ -1,4 +1,4 @@
-namespace CA.Core.RegistryAccess.Private
+namespace CA.Core.RegistryAccess
 {
     /// <requirements>Requirement TN_96.</requirements>
     public class RegistryValueAddress
