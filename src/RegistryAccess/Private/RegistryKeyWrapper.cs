@@ -24,7 +24,19 @@ namespace CA.Core.RegistryAccess.Private
 
         public RegistryValueKind GetValueKind(string valueName) => registryKey.GetValueKind(valueName);
 
-        public void SetValue(string keyName, object value, RegistryValueKind valueKind) => registryKey.SetValue(keyName, value, valueKind);
+        public void SetValue(string keyName, object value, RegistryValueKind valueKind)
+        {
+            // Unknown means "infer the kind from the value"; Mono's registry accepts that only
+            // through the two-argument SetValue.
+            if (valueKind == RegistryValueKind.Unknown)
+            {
+                registryKey.SetValue(keyName, value);
+            }
+            else
+            {
+                registryKey.SetValue(keyName, value, valueKind);
+            }
+        }
 
         public void DeleteSubKeyTree(string subKeyName, bool throwOnMissingSubKey) => registryKey.DeleteSubKeyTree(subKeyName, throwOnMissingSubKey);
 
