@@ -766,6 +766,9 @@ namespace CA.Core.ApplicationSettings
                 return;
             }
 
+            // Mono serializes a dirty value again from its deserialized form, so that form is
+            // loaded first; otherwise a value read from a file is written back empty.
+            _ = propVal.PropertyValue;
             string settingsType = UserSettings;
             XmlDocument config = UserconfigXML;
 
