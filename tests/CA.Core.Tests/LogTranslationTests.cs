@@ -111,9 +111,9 @@ namespace CA.Core.Tests
         {
             // AlarmMessageTranslator resolves the product information from the container the host built.
             TestHost.Resolve<ApplicationSettings.IProductInformation>();
-            Assert.Equal("The Example Camera Station server shut down unexpectedly.",
+            Assert.Equal("The TELVONEX Camera Station server shut down unexpectedly.",
                 AlarmMessageTranslator.Translate(AlarmType.UnexpectedServerShutdown, null, key => null));
-            Assert.Equal("The Example Camera Station service shut down unexpectedly.",
+            Assert.Equal("The TELVONEX Camera Station service shut down unexpectedly.",
                 AlarmMessageTranslator.Translate(AlarmType.UnexpectedServiceShutdown, null, key => null));
         }
 
