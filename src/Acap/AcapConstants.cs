@@ -1,6 +1,5 @@
 using System;
 using Telvonex.Core.Contracts;
-using CA.Core.Remote;
 
 namespace CA.Core.Acap
 {

@@ -1,7 +1,6 @@
 namespace CA.Core.Acap;
 
 using Telvonex.Core.Contracts;
-using Telvonex.Core.Contracts.Private;
 
 using CA.Core.Acap.Constants;
 using CA.Core.Acap.Private;

@@ -37,11 +37,11 @@ public static class PublishedAcapVersionService
             {
                 case AcapType.VideoMotionDetection4:
                     ftpUrl = string.Format(
-                        CultureInfo.InvariantCulture, AcapConstants.FtpAcapBaseUrl + "{0}/latest/ver.txt", "VMD4");
+                        CultureInfo.InvariantCulture, Private.AcapConstants.FtpAcapBaseUrl + "{0}/latest/ver.txt", "VMD4");
                     break;
                 case AcapType.VideoMotionDetection2:
                     ftpUrl = string.Format(
-                        CultureInfo.InvariantCulture, AcapConstants.FtpAcapBaseUrl + "{0}/latest/ver.txt", "VMD2");
+                        CultureInfo.InvariantCulture, Private.AcapConstants.FtpAcapBaseUrl + "{0}/latest/ver.txt", "VMD2");
                     break;
                 // Metadata and every other type have no published version file, so they return 0.0
                 // without a request.
@@ -57,14 +57,14 @@ public static class PublishedAcapVersionService
                 // The HTTP status is not checked. An error body that does not parse as a version
                 // gives 0.0.
                 var response = await client.GetAsync(ftpUrl, ct);
-                var version = await response.Content.ReadAsStringAsync(ct);
+                var version = await response.Content.ReadAsStringAsync();
                 Log.Debug("Latest published {0} ACAP Version is {1}", acapAcapTyp, version);
                 return Version.TryParse(version, out var verno) ? verno : VersionZero;
             }
         }
         catch (TaskCanceledException tce)
         {
-            Log.Warn("Timeout ({0} s) occurred while checking Acap version at {1}.", requestTimeOutInSeconds, tce);
+            Log.Warn("Timeout ({0} s) occurred while checking Acap version at {1}. Exception: {2}", requestTimeOutInSeconds, ftpUrl, tce);
         }
         catch (Exception e) when (e.IsNotFatal())
         {

@@ -13,31 +13,31 @@ public static class FirmwareValidator
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersion =
         new SoftwareVersion(
-            fieldOne: "4",
-            fieldTwo: "30",
-            fieldThree: null,
-            fieldFour: null,
-            reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+            major: "4",
+            minor: "30",
+            build: null,
+            revision: null,
+            infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     /// <summary>
     /// Some devices has lower minimum firmware requirements.
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersionForA8004AndA8105 = new SoftwareVersion(
-        fieldOne: "1",
-        fieldTwo: "65",
-        fieldThree: "4",
-        fieldFour: "1",
-        reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+        major: "1",
+        minor: "65",
+        build: "4",
+        revision: "1",
+        infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     /// <summary>
     /// Some devices has lower minimum firmware requirements.
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersionForA8207 = new SoftwareVersion(
-        fieldOne: "1",
-        fieldTwo: "92",
-        fieldThree: "1",
-        fieldFour: null,
-        reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+        major: "1",
+        minor: "92",
+        build: "1",
+        revision: null,
+        infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     public static bool IsObsoleteFirmwareVersion(string firmwareVersion, ProductType productType, string model)
     {

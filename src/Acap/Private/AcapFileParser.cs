@@ -193,17 +193,17 @@ internal class AcapFileParser : IAcapFileParser
         {
             PropertyNameCaseInsensitive = true
         };
-        // Names are matched case-insensitively. Missing sections give nulls, and those raise a
-        // NullReferenceException that is not converted to a parse error.
+        // Names are matched case-insensitively. Missing sections give nulls, which reach the
+        // ManifestAcapApplicationInfo checks and so become a parse error.
         var content = JsonSerializer.Deserialize<AppInfo>(json, options);
         try
         {
             return new ManifestAcapApplicationInfo(
-                content.AcapPackageConf.AcapSetup.AppName,
-                content.AcapPackageConf.AcapSetup.Architecture,
-                content.AcapPackageConf.AcapSetup.FriendlyName,
-                content.AcapPackageConf.AcapSetup.ApplicationId, content.AcapPackageConf.AcapSetup.Version,
-                content.AcapPackageConf.AcapConfiguration.HttpConfig[0].HttpCgiPaths);
+                content?.AcapPackageConf?.AcapSetup?.AppName,
+                content?.AcapPackageConf?.AcapSetup?.Architecture,
+                content?.AcapPackageConf?.AcapSetup?.FriendlyName,
+                content?.AcapPackageConf?.AcapSetup?.ApplicationId, content?.AcapPackageConf?.AcapSetup?.Version,
+                content?.AcapPackageConf?.AcapConfiguration?.HttpConfig?.FirstOrDefault()?.HttpCgiPaths);
         }
         catch (Exception e) when (e.GetType().FullName == "Telvonex.Core.Contracts.ParameterException")
         {

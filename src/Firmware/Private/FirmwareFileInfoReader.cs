@@ -199,9 +199,8 @@ namespace CA.Core.Firmware.Private
             ct.ThrowIfCancellationRequested();
             byte[] buffer = new byte[length];
             await stream.ReadAsync(buffer, 0, length, ct);
-            // The bytes are converted as-is, including any padding. Callers trim the result where
-            // a clean value is needed.
-            return Encoding.ASCII.GetString(buffer);
+            // The fixed-length fields are NUL-padded; the padding is trimmed here, as Trim() keeps it.
+            return Encoding.ASCII.GetString(buffer).Trim(char.MinValue);
         }
     }
 }

@@ -111,11 +111,12 @@ namespace CA.Core.Firmware.Private
 
             sourceStream.Position = 0;
             IList<SoftwareVersion> extractedVersions = new List<SoftwareVersion>();
-            // A short final read leaves stale bytes from the previous chunk in the buffer, and
-            // those are decoded too.
-            while (sourceStream.Read(checkChunk, 0, DataCheckSize) != 0)
+            // Only the bytes of this read are decoded, so a short final read leaves out the stale
+            // bytes from the previous chunk.
+            int read;
+            while ((read = sourceStream.Read(checkChunk, 0, DataCheckSize)) != 0)
             {
-                var dataBuffer = Encoding.ASCII.GetString(checkChunk);
+                var dataBuffer = Encoding.ASCII.GetString(checkChunk, 0, read);
                 // Matching the previous chunk plus the current one finds a value that straddles a
                 // boundary, but the first match in the earlier chunk is found again on the next
                 // pass; the duplicate check below keeps it once.

@@ -153,14 +153,14 @@ internal class NvrDetectionService : INvrDetectionService
 
     private static string GetVendorFromOemString(OemStringsContainer oemStringsContainer)
     {
-        // Takes the bracket contents after "8[", e.g. "8[Acme]" yields "Acme". The pattern has no
-        // anchor, so "18[x]" also matches.
-        return GetValueFromOemString(oemStringsContainer, @"8\[(.*?)\]");
+        // Takes the bracket contents after "8[", e.g. "8[Acme]" yields "Acme". A digit before the
+        // tag number is ruled out, so "18[x]" does not match.
+        return GetValueFromOemString(oemStringsContainer, @"(?<!\d)8\[(.*?)\]");
     }
 
     private static string GetNameFromOemString(OemStringsContainer oemStringsContainer)
     {
-        return GetValueFromOemString(oemStringsContainer, @"9\[(.*?)\]");
+        return GetValueFromOemString(oemStringsContainer, @"(?<!\d)9\[(.*?)\]");
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ internal class NvrDetectionService : INvrDetectionService
     {
         // Field 12 holds a Base64 model name; an empty field skips decoding and gives an empty
         // model.
-        var encodedNvrModel = GetValueFromOemString(oemStringsContainer, @"12\[(.*?)\]");
+        var encodedNvrModel = GetValueFromOemString(oemStringsContainer, @"(?<!\d)12\[(.*?)\]");
 
         if (!string.IsNullOrEmpty(encodedNvrModel))
         {
