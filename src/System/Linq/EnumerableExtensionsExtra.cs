@@ -122,12 +122,12 @@ namespace System.Linq
         }
 
         /// <summary>
-        /// True when the sequence has no items.
+        /// True when the sequence has no items
         /// </summary>
         public static bool IsEmpty<TSource>(this IEnumerable<TSource> source) => !source.Any();
 
         /// <summary>
-        /// True when any item matches the predicate (the same as Any).
+        /// True when any item matches the predicate
         /// </summary>
         public static bool Contains<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> predicate) => source.Any(predicate);
     }
