@@ -81,7 +81,7 @@ public static class FirmwareValidator
         {
             ProductType.Camera or ProductType.Encoder or ProductType.TightRope or ProductType.Radar or
             ProductType.DeviceWithConnectionSupervision or ProductType.LedDriverUnit or ProductType.AudioDevice or ProductType.PoweredSerialEthernetBridge => false,
-            ProductType.DoorStation or ProductType.EncoderPower or ProductType.LidarSensor or ProductType.RemoteIo or ProductType.ScanningDevices or
+            ProductType.DoorStation or ProductType.DoorController or ProductType.EncoderPower or ProductType.LidarSensor or ProductType.RemoteIo or ProductType.ScanningDevices or
             ProductType.SpeakerPoints or ProductType.BodyWorn or ProductType.Thermometer or ProductType.RadioInterface or ProductType.SpeedDome or
             ProductType.IrHeating or ProductType.Proscan or ProductType.AccessController or ProductType.NetworkSwitch or ProductType.Recorder or
             ProductType.Intercom or ProductType.Siren or ProductType.Microphone or ProductType.Decoder or ProductType.Mount => true,

@@ -1,7 +1,6 @@
 namespace CA.Core.Tests
 {
     using System.IO;
-    using System.Reflection;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -9,9 +8,12 @@ namespace CA.Core.Tests
     using System.Threading.Tasks;
 
     using CA.Core.Acap;
+    using CA.Core.Acap.Private;
     using CA.Core.Firmware;
     using CA.Core.Nvr;
+    using CA.Core.Nvr.Private;
     using CA.Core.ProductTypes;
+    using CA.Core.Remoting;
     using CA.Core.Tests.Host;
 
     using ICSharpCode.SharpZipLib.GZip;
@@ -36,19 +38,10 @@ namespace CA.Core.Tests
             "{\"acapPackageConf\":{\"setup\":{\"appName\":\"vmd\",\"architecture\":\"aarch64\",\"friendlyName\":\"VMD\"," +
             "\"appId\":\"143440\",\"version\":\"4.3.3\"},\"configuration\":{\"httpConfig\":[{\"name\":\"vmd.cgi\"}]}}}";
 
-        private static readonly Assembly Core = typeof(IAcapFileParser).Assembly;
-
-        // Internal classes are reached by reflection: the InternalsVisibleTo items of src/CA.Core.csproj
-        // are not emitted (GenerateAssemblyInfo is false).
-        private static object Create(string typeName, params object[] args) => Activator.CreateInstance(Core.GetType(typeName), args);
-
-        private static object Resolve(string typeName) =>
-            typeof(TestHost).GetMethod(nameof(TestHost.Resolve)).MakeGenericMethod(Core.GetType(typeName)).Invoke(null, null);
-
         // The parser with the services the container gives it; the bundled-resource loader (IO issue,
-        // not built yet) is not used by these calls.
-        private static IAcapFileParser Parser() => (IAcapFileParser)Create(
-            "CA.Core.Acap.Private.AcapFileParser", Resolve("CA.Core.Acap.Private.IFileReader"), Resolve("CA.Core.Acap.Private.IPackageConfFileParser"), null);
+        // kept out until issue 13 brings in LongRunningTask) is not used by these calls.
+        private static IAcapFileParser Parser() =>
+            new AcapFileParser(TestHost.Resolve<IFileReader>(), TestHost.Resolve<IPackageConfFileParser>(), null);
 
         private static byte[] Package(string entryName, string content, bool gzip)
         {
@@ -248,16 +241,23 @@ namespace CA.Core.Tests
             Assert.Equal("ABC", new HardwareId("ABC.2").GetPrimary().ToString());
         }
 
-        // NvrDetectionService as its properties use it, with the OEM strings and product values that
-        // WMI would give (WMI does not run here).
-        private static NvrInformation Detect(params string[] oemStrings)
+        private sealed class OemStrings : IModelAccess
         {
-            var service = Create("CA.Core.Nvr.Private.NvrDetectionService", null, null, TestHost.Resolve<INvrDecoder>());
-            var oem = Create("CA.Core.Nvr.Private.OemStringsContainer", new object[] { oemStrings });
-            var product = Create("CA.Core.Nvr.Private.ComputerSystemProductInfo", "Board Maker", "SN-42", "Board 1");
-            return (NvrInformation)service.GetType().GetMethod("CreateNvrInformation", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(service, new[] { oem, product });
+            private readonly string[] strings;
+
+            public OemStrings(string[] strings) => this.strings = strings;
+
+            public OemStringsContainer ReadOemString() => new OemStringsContainer(strings);
         }
+
+        private sealed class Product : IDeviceAccess
+        {
+            public ComputerSystemProductInfo ReadDeviceInformation() => new ComputerSystemProductInfo("Board Maker", "SN-42", "Board 1");
+        }
+
+        // The service with the OEM strings and product values that WMI would give (WMI does not run here).
+        private static INvrDetectionService Detect(params string[] oemStrings) =>
+            new NvrDetectionService(new OemStrings(oemStrings), new Product(), TestHost.Resolve<INvrDecoder>());
 
         [Fact]
         public void PKG_6_DetectsTheNvrAndDecodesItsName()
@@ -317,14 +317,14 @@ namespace CA.Core.Tests
         [Fact]
         public void PKG_8_RemotingDtoConverters()
         {
-            var version = (IDtoConverter)Create("CA.Core.Remoting.VersionDtoConverter");
+            var version = new VersionDtoConverter();
             Assert.Equal(typeof(string), version.TryGetDtoType(typeof(Version)));
             Assert.Null(version.TryGetDtoType(typeof(string)));
             Assert.Equal("1.2.3", version.ToDto(new Version(1, 2, 3), typeof(Version), new DataContext()));
             Assert.Equal(new Version(1, 2, 3), version.FromDto("1.2.3", typeof(Version), new DataContext()));
 
             var inner = new ResultsConverter();
-            var remote = (IDtoConverter)Create("CA.Core.Remoting.RemoteResultsDtoConverter", inner);
+            var remote = new RemoteResultsDtoConverter(inner);
             Assert.Null(remote.TryGetDtoType(typeof(IResults<int>)));
             Assert.Equal(typeof(Guid), remote.TryGetDtoType(typeof(IRemoteResults<int>)));
             Assert.Equal(typeof(IResults<int>), inner.AskedType);
