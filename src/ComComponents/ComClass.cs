@@ -133,9 +133,6 @@ namespace CA.Core.ComComponents
             {
                 if (clsidRootKey != null)
                 {
-                    // Status is set before InprocServer32 is checked, so a class with a broken
-                    // entry counts as registered yet makes every later FilePath read throw.
-                    this.registrationStatus = RegistrationStatus.Registered;
                     // Passing null reads the key's default value, which may be absent and yield
                     // null.
                     this.registryName = (string)clsidRootKey.GetValue(null);
@@ -146,6 +143,8 @@ namespace CA.Core.ComComponents
                     }
 
                     this.filePath = (string)serverRootKey.GetValue(null);
+                    // Set only after InprocServer32 was read, so a broken entry stays Unknown.
+                    this.registrationStatus = RegistrationStatus.Registered;
                 }
                 else
                 {

@@ -30,7 +30,7 @@ namespace CA.Core.Components
             FeatureToggles = featureToggles;
             Lifecycle = lifecycle;
             InitialDisabledStatus = initialDisabledStatus;
-            Requirements = requirements;
+            Requirements = requirements ?? Array.Empty<string>();
         }
 
         public string Id { get; }
@@ -69,8 +69,8 @@ namespace CA.Core.Components
         public bool InitialDisabledStatus { get; }
 
         /// <summary>
-        /// Optional, and without Populate the DefaultValue is not applied on read, so an absent key
-        /// leaves this null.
+        /// Optional; an absent key gives an empty list (the constructor replaces null), like
+        /// PreviousIds.
         /// </summary>
         [JsonProperty(Required = Required.Default)]
         [DefaultValue(new string[] {})]

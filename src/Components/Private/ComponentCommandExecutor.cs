@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.Core.Logging;
-using CA.Core.ExceptionTelemetry;
 using CA.Core.Processes;
 using CA.Core.Telemetering;
 using Newtonsoft.Json;

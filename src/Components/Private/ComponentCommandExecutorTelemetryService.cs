@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using CA.Core.ExceptionTelemetry;
 using Telvonex.Core.DependencyInjection;
 using CA.Core.Telemetering;
 using Newtonsoft.Json;
@@ -25,7 +24,7 @@ internal class ComponentCommandExecutorTelemetryService : IComponentCommandExecu
 
     public void SendToTelemetry(ComponentCommandExecutionResult executionResult)
     {
-        TelemetryProperties CreateTelemetryProperties() => CreateTelemetryProperties(
+        TelemetryProperties BuildProperties() => CreateTelemetryProperties(
             executionResult.CommandType,
             executionResult.ComponentContext,
             executionResult.ExitCode,
@@ -40,10 +39,10 @@ internal class ComponentCommandExecutorTelemetryService : IComponentCommandExecu
         // events, not exceptions; any other exception is sent as an exception.
         if (ShouldSendExceptionToTelemetry(executionResult.CaughtException))
         {
-            Telemetry.Exception(
+            Telemetering.Telemetry.Exception(
                 TelemetryCategory.AcsComponent,
                 executionResult.CaughtException,
-                CreateTelemetryProperties());
+                BuildProperties());
         }
         else
         {
@@ -51,10 +50,10 @@ internal class ComponentCommandExecutorTelemetryService : IComponentCommandExecu
             // often; any unexpected exception from GetStatus is still reported.
             if (IsLowFrequentCommand(executionResult.CommandType))
             {
-                Telemetry.Event(
+                Telemetering.Telemetry.Event(
                     TelemetryCategory.AcsComponent,
                     "AcsComponentCommandExecution",
-                    CreateTelemetryProperties());
+                    BuildProperties());
             }
         }
     }

@@ -181,9 +181,9 @@ namespace CA.Core.DynamicProxy.Private
         }
 
         /// <summary>
-        /// This class wraps our <see cref="IInterceptor"/> in a Castle <see cref="Castle.Core.Interceptor.IInterceptor"/>.
+        /// This class wraps our <see cref="IInterceptor"/> in a Castle <see cref="Castle.DynamicProxy.IInterceptor"/>.
         /// </summary>
-        private class CastleInterceptor : Castle.Core.Interceptor.IInterceptor
+        private class CastleInterceptor : Castle.DynamicProxy.IInterceptor
         {
             private readonly IInterceptor interceptor;
 
@@ -192,7 +192,7 @@ namespace CA.Core.DynamicProxy.Private
                 this.interceptor = interceptor;
             }
 
-            public void Intercept(Castle.Core.Interceptor.IInvocation castleInvocation)
+            public void Intercept(Castle.DynamicProxy.IInvocation castleInvocation)
             {
                 // A new wrapper is made per call, so nothing stored on it carries over to the next
                 // call.
@@ -202,14 +202,14 @@ namespace CA.Core.DynamicProxy.Private
         }
 
         /// <summary>
-        /// This class wraps Castle interceptor's <see cref="Castle.Core.Interceptor.IInvocation"/> interface object in our <see cref="IInvocation"/>.
+        /// This class wraps Castle interceptor's <see cref="Castle.DynamicProxy.IInvocation"/> interface object in our <see cref="IInvocation"/>.
         /// </summary>
-        /// <remarks>The only difference between our and Castle's interface is the addition of the <see cref="Castle.Core.Interceptor.IInvocation.Proceed">Proceed</see> method.</remarks>
+        /// <remarks>The only difference between our and Castle's interface is the addition of the <see cref="Castle.DynamicProxy.IInvocation.Proceed">Proceed</see> method.</remarks>
         private class Invocation : IInvocation
         {
-            private readonly Castle.Core.Interceptor.IInvocation invocation;
+            private readonly Castle.DynamicProxy.IInvocation invocation;
 
-            public Invocation(Castle.Core.Interceptor.IInvocation invocation)
+            public Invocation(Castle.DynamicProxy.IInvocation invocation)
             {
                 this.invocation = invocation;
             }

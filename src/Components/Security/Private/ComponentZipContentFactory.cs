@@ -80,7 +80,7 @@ namespace CA.Core.Components.Security.Private
 
                 return new ComponentContent(
                     componentRootPath,
-                    openZipEntryStream: () =>
+                    componentZipFileStreamFunc: () =>
                         ZipFileStream.OpenFileInArchive(componentRootPath, "plugin.zip"),
                     signature,
                     leaveCert,
@@ -102,7 +102,7 @@ namespace CA.Core.Components.Security.Private
                     + "and/or 'certificate.crt'");
                 componentContent = new ComponentContent(
                     componentRootPath,
-                    openZipEntryStream: () => ZipFileStream.OpenArchive(componentRootPath),
+                    componentZipFileStreamFunc: () => ZipFileStream.OpenArchive(componentRootPath),
                     null,
                     null,
                     null,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.Text.Json.Serialization;
 using CA.Core.Components.Metadata.Model.Attributes;
 using JetBrains.Annotations;
 
