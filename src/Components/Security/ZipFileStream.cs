@@ -2,12 +2,14 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.IO.Compression;
+using Telvonex.Core.DependencyInjection;
 
 namespace CA.Core.Components.Security
 {
     /// <summary>
     /// Represents a <see cref="Stream"/> to an archived file.
     /// </summary>
+    [ExcludeRegistration]
     public class ZipFileStream : Stream
     {
         private readonly Stream internalStream;
