@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using CA.Core.ApplicationSettings;
 using CA.Core.Certificates;
-using CA.Core.Environments;
+using CA.Core.Telemetering;
 
 namespace CA.Core.Components.Private;
 
