@@ -21,7 +21,7 @@ internal class CertificateStore : ICertificateStore
 	public CertificateStore(Func<StoreName, StoreLocation, IX509StoreWrapper> certificateStoreProvider)
 	{
 		this.certificateStoreProvider = certificateStoreProvider;
-		subjectDistinguishedName = "CN=PribeVo root certificate";
+		subjectDistinguishedName = CertificateAuthorityConstants.SubjectName;
 	}
 
 	/// <summary>

@@ -13,31 +13,31 @@ public static class FirmwareValidator
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersion =
         new SoftwareVersion(
-            fieldOne: "4",
-            fieldTwo: "30",
-            fieldThree: null,
-            fieldFour: null,
-            reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+            major: "4",
+            minor: "30",
+            build: null,
+            revision: null,
+            infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     /// <summary>
     /// Some devices has lower minimum firmware requirements.
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersionForA8004AndA8105 = new SoftwareVersion(
-        fieldOne: "1",
-        fieldTwo: "65",
-        fieldThree: "4",
-        fieldFour: "1",
-        reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+        major: "1",
+        minor: "65",
+        build: "4",
+        revision: "1",
+        infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     /// <summary>
     /// Some devices has lower minimum firmware requirements.
     /// </summary>
     private static readonly SoftwareVersion MinimumFirmwareVersionForA8207 = new SoftwareVersion(
-        fieldOne: "1",
-        fieldTwo: "92",
-        fieldThree: "1",
-        fieldFour: null,
-        reservedField: '\0'.ToString(CultureInfo.InvariantCulture));
+        major: "1",
+        minor: "92",
+        build: "1",
+        revision: null,
+        infoText: '\0'.ToString(CultureInfo.InvariantCulture));
 
     public static bool IsObsoleteFirmwareVersion(string firmwareVersion, ProductType productType, string model)
     {
@@ -81,7 +81,7 @@ public static class FirmwareValidator
         {
             ProductType.Camera or ProductType.Encoder or ProductType.TightRope or ProductType.Radar or
             ProductType.DeviceWithConnectionSupervision or ProductType.LedDriverUnit or ProductType.AudioDevice or ProductType.PoweredSerialEthernetBridge => false,
-            ProductType.DoorStation or ProductType.EncoderPower or ProductType.LidarSensor or ProductType.RemoteIo or ProductType.ScanningDevices or
+            ProductType.DoorStation or ProductType.DoorController or ProductType.EncoderPower or ProductType.LidarSensor or ProductType.RemoteIo or ProductType.ScanningDevices or
             ProductType.SpeakerPoints or ProductType.BodyWorn or ProductType.Thermometer or ProductType.RadioInterface or ProductType.SpeedDome or
             ProductType.IrHeating or ProductType.Proscan or ProductType.AccessController or ProductType.NetworkSwitch or ProductType.Recorder or
             ProductType.Intercom or ProductType.Siren or ProductType.Microphone or ProductType.Decoder or ProductType.Mount => true,

@@ -73,19 +73,16 @@ namespace CA.Core.Certificates.HttpsBindings
             public Guid AppId;
 
             /// <summary>
-            /// Fixed 256-byte fields keep the managed layout the same size as the native struct
-            /// read by PtrToStructure.
+            /// The store and CTL names are PWSTR pointers in the native struct, so the managed
+            /// layout has the native size read by PtrToStructure.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-            public byte[] pSslCertStoreName;
+            public IntPtr pSslCertStoreName;
 
             public int DefaultCertCheckMode;
             public int DefaultRevocationFreshnessTime;
             public int DefaultRevocationUrlRetrievalTimeout;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-            public byte[] pDefaultSslCtlIdentifier;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-            public byte[] pDefaultSslCtlStoreName;
+            public IntPtr pDefaultSslCtlIdentifier;
+            public IntPtr pDefaultSslCtlStoreName;
             public int DefaultFlags;
         }
 

@@ -83,7 +83,7 @@ public class CertificateFileWriter : ICertificateFileWriter
 		try
 		{
 			using TextWriter writer = new StreamWriter(path);
-			PemWriter pemWriter = new(writer);
+			Org.BouncyCastle.OpenSsl.PemWriter pemWriter = new(writer);
 			pemWriter.WriteObject(pemObject);
 		}
 		catch (Exception e) when (e.IsNotFatal())

@@ -36,7 +36,7 @@ namespace CA.Core.Certificates.Private
             {
                 var certificate = CreateX509Certificate(file);
 
-                if (file.CertificateType == CertificateType.CertificateAuthority &&
+                if (file.CertificateType == CertificateType.CA &&
                     !CertificateCAService.HasCertificateAuthorityExtension(certificate))
                 {
                     Log.Info("CA certificate without proper extension.");
@@ -73,7 +73,7 @@ namespace CA.Core.Certificates.Private
                 {
                     certificateResult.Add(new PreInstallCertificate(file.CertFilePath, PreInstallCertificateStatus.Canceled, file.CertificateType, file.Password, null));
                 }
-                else if (file.RawFile.Length == 0)
+                else if (file.RawFile == null || file.RawFile.Length == 0)
                 {
                     certificateResult.Add(new PreInstallCertificate(file.CertFilePath, PreInstallCertificateStatus.InvalidFileFormat, file.CertificateType, file.Password, null));
                 }
@@ -85,7 +85,7 @@ namespace CA.Core.Certificates.Private
 
                         // This is the reverse of the single-file check: a certificate carrying the
                         // CA extension may not be installed under a non-CA type.
-                        if (file.CertificateType != CertificateType.CertificateAuthority && CertificateCAService.HasCertificateAuthorityExtension(certificate))
+                        if (file.CertificateType != CertificateType.CA && CertificateCAService.HasCertificateAuthorityExtension(certificate))
                         {
                             Log.Info("CA certificate installed as CS.");
                             certificateResult.Add(new PreInstallCertificate(file.CertFilePath, PreInstallCertificateStatus.InvalidCS, file.CertificateType, file.Password, null));

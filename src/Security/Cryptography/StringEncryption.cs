@@ -142,8 +142,8 @@ namespace CA.Core.Security.Cryptography
             var keyMaterial = Rfc2898DeriveBytes.Pbkdf2(password, salti, 1000, HashAlgorithmName.SHA1, 48);
 #pragma warning restore CA5379 // Do Not Weaken Cryptographic Algorithms
 
-            defaultKey = keyMaterial[..32];
-            initializationVector = keyMaterial[32..];
+            defaultKey = keyMaterial.Take(32).ToArray();
+            initializationVector = keyMaterial.Skip(32).ToArray();
         }
 
         private static string ByteArrayToString(IEnumerable<byte> arr)

@@ -14,9 +14,9 @@ namespace CA.Core.Security.Cryptography
    /// </summary>
    public static class SymmetricStringEncryption
    {
-      private static readonly string FolderPath = Environment.ExpandEnvironmentVariables("%PROGRAMDATA%" +
-                                                                    @"\Example Vendor" +
-                                                                    @"\Device Manager Server");
+      private static readonly string FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                                                                    "Example Vendor",
+                                                                    "Device Manager Server");
       /// <summary>
       /// Caches the key text under its file path, so the file is read at most once per process
       /// unless the cache drops the entry.
