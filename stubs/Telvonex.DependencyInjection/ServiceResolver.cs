@@ -64,6 +64,7 @@ namespace Telvonex.DependencyInjection
             && !typeof(Attribute).IsAssignableFrom(type)
             && !typeof(Exception).IsAssignableFrom(type)
             && !typeof(Delegate).IsAssignableFrom(type)
-            && type.GetInterfaces().Length > 0;
+            && type.GetInterfaces().Length > 0
+            && type.GetConstructors().Length > 0;
     }
 }
