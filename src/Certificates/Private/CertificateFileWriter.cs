@@ -16,7 +16,8 @@ public class CertificateFileWriter : ICertificateFileWriter
 {
 	/// <summary>
 	/// Export fails when the certificate has no exportable private key; that error escapes
-	/// unwrapped because it happens before the try.
+	/// unwrapped because it happens before the try. The PFX is protected by the empty password:
+	/// Mono writes a PFX without a password that no reader can open.
 	/// </summary>
 	public void WritePfxWithPrivateKey(
 		X509Certificate2 certificate,
@@ -24,7 +25,7 @@ public class CertificateFileWriter : ICertificateFileWriter
 	{
 		ArgumentNullException.ThrowIfNull(certificate, nameof(certificate));
 
-		var pfxBytes = certificate.Export(X509ContentType.Pfx);
+		var pfxBytes = certificate.Export(X509ContentType.Pfx, string.Empty);
 		try
 		{
 			System.IO.File.WriteAllBytes(destinationPath, pfxBytes);
