@@ -10,6 +10,7 @@ namespace CA.Core.Tests
     using CA.Core.Certificates;
     using CA.Core.Certificates.HttpsBindings;
     using CA.Core.Certificates.Private;
+    using CA.Core.FileSystem;
     using CA.Core.Net;
     using CA.Core.OS;
     using CA.Core.Tests.Host;
@@ -20,7 +21,6 @@ namespace CA.Core.Tests
     using Org.BouncyCastle.Crypto.Operators;
     using Org.BouncyCastle.Crypto.Parameters;
     using Org.BouncyCastle.Math;
-    using Org.BouncyCastle.OpenSsl;
     using Org.BouncyCastle.Pkcs;
     using Org.BouncyCastle.Security;
     using Org.BouncyCastle.X509;
@@ -102,29 +102,23 @@ namespace CA.Core.Tests
         [Fact]
         public void CERT_3_WritesTheServerChainAndKeyAndReadsThemBack()
         {
-            var writer = TestHost.Resolve<ICertificateFileWriter>();
             var folder = Path.Combine(Path.GetTempPath(), "ca-core-cert-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            var writer = TestHost.Resolve<ICertificateFileWriter>();
+            var files = new ServerCertificateFileSystemService(TestHost.Resolve<IFileSystemService>(), new FolderLocations(folder), writer);
             using var root = MakeCertificate("CN=CA.Core test chain root", true);
             using var leaf = MakeCertificate("CN=CA.Core test chain leaf", false, root);
             try
             {
-                writer.WritePemCertificate(new CertificateChain(new[] { PublicOnly(root) }, leaf), Path.Combine(folder, "server.crt"));
-                writer.WritePemPrivateKey(leaf, Path.Combine(folder, "server.key.pem"));
+                files.WriteCertificateAndKeyToFile(new CertificateChain(new[] { PublicOnly(root) }, leaf));
+                using (var chain = files.GetServerCertificatesWithPrivateKey())
+                {
+                    Assert.Equal(leaf.Thumbprint, chain.LeafCertificate.Thumbprint);
+                    Assert.True(chain.LeafCertificate.HasPrivateKey);
+                    Assert.Equal(root.Thumbprint, chain.IntermediateCertificates.Single().Thumbprint);
+                }
+
                 writer.WritePfxWithPrivateKey(leaf, Path.Combine(folder, "server.pfx"));
-
-                using (var pem = File.OpenRead(Path.Combine(folder, "server.crt")))
-                {
-                    var chain = new X509CertificateParser().ReadCertificates(pem).Cast<Org.BouncyCastle.X509.X509Certificate>();
-                    Assert.Equal(new[] { leaf.Thumbprint, root.Thumbprint }, chain.Select(c => new X509Certificate2(c.GetEncoded()).Thumbprint));
-                }
-
-                using (var key = File.OpenText(Path.Combine(folder, "server.key.pem")))
-                {
-                    var privateKey = (RsaPrivateCrtKeyParameters)new PemReader(key).ReadObject();
-                    Assert.Equal(leaf.GetRSAPublicKey().ExportParameters(false).Modulus, privateKey.Modulus.ToByteArrayUnsigned());
-                }
-
                 using var pfx = new X509Certificate2(Path.Combine(folder, "server.pfx"), string.Empty);
                 Assert.Equal(leaf.Thumbprint, pfx.Thumbprint);
                 Assert.True(pfx.HasPrivateKey);
@@ -224,12 +218,10 @@ namespace CA.Core.Tests
             // httpapi.dll is Windows-only: the calls are checked by reading; the endpoint and the
             // SSL set struct handed to it are checked here.
             Assert.NotNull(TestHost.Resolve<IHttpsBinder>());
-            var assembly = typeof(IHttpsBinder).Assembly;
-            Assert.Equal(IntPtr.Size == 8 ? 88 : 56, Marshal.SizeOf(assembly.GetType("CA.Core.Certificates.HttpsBindings.NativeMethods+HttpServiceConfigSslSet")));
+            Assert.Equal(IntPtr.Size == 8 ? 88 : 56, Marshal.SizeOf<NativeMethods.HttpServiceConfigSslSet>());
 
-            var endpointType = assembly.GetType("CA.Core.Certificates.HttpsBindings.UnmanagedIpEndpoint");
-            using var endpoint = (IDisposable)Activator.CreateInstance(endpointType, new IPEndPoint(IPAddress.Parse("10.1.2.3"), 443));
-            var pointer = (IntPtr)endpointType.GetProperty("IpPointer").GetValue(endpoint);
+            using var endpoint = new UnmanagedIpEndpoint(new IPEndPoint(IPAddress.Parse("10.1.2.3"), 443));
+            var pointer = endpoint.IpPointer;
             Assert.Equal(new byte[] { 0x01, 0xBB, 10, 1, 2, 3 }, Enumerable.Range(2, 6).Select(i => Marshal.ReadByte(pointer, i)));
         }
 
@@ -288,6 +280,21 @@ namespace CA.Core.Tests
         }
 
         private static X509Certificate2 PublicOnly(X509Certificate2 certificate) => new X509Certificate2(certificate.RawData);
+
+        private sealed class FolderLocations : ICertificateLocations
+        {
+            public FolderLocations(string folder) => CertificateFolder = folder;
+
+            public string CertificateFolder { get; }
+
+            public string CertificateAuthorityFile => Path.Combine(CertificateFolder, "ca.cert.pem");
+
+            public string ServerCertificateFile => Path.Combine(CertificateFolder, "server.crt");
+
+            public string ServerCertificateKey => Path.Combine(CertificateFolder, "server.key.pem");
+
+            public string LicenseSystemPayloadSigningCertificateFile => Path.Combine(CertificateFolder, "apicert");
+        }
 
         private sealed class MachineFacts : ISystemInformationService
         {

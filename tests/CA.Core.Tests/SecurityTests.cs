@@ -1,7 +1,6 @@
 namespace CA.Core.Tests
 {
     using System.IO;
-    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.Text;
 
@@ -105,8 +104,7 @@ namespace CA.Core.Tests
         {
             // SetProcessMitigationPolicy is in Windows' kernel32: the call is checked by reading; the
             // policy struct must have the native size of one DWORD.
-            var policy = typeof(CA.Core.Security.NativeMethods).GetNestedType("PROCESS_MITIGATION_REDIRECTION_TRUST_POLICY", BindingFlags.NonPublic);
-            Assert.Equal(4, Marshal.SizeOf(policy));
+            Assert.Equal(4, Marshal.SizeOf<CA.Core.Security.NativeMethods.PROCESS_MITIGATION_REDIRECTION_TRUST_POLICY>());
         }
 
         [Theory]
