@@ -102,14 +102,14 @@ namespace CA.Core.Tests
         [Fact]
         public void CERT_3_WritesTheServerChainAndKeyAndReadsThemBack()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "ca-core-cert-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var writer = TestHost.Resolve<ICertificateFileWriter>();
-            var files = new ServerCertificateFileSystemService(TestHost.Resolve<IFileSystemService>(), new FolderLocations(folder), writer);
             using var root = MakeCertificate("CN=CA.Core test chain root", true);
             using var leaf = MakeCertificate("CN=CA.Core test chain leaf", false, root);
+            var folder = Path.Combine(Path.GetTempPath(), "ca-core-cert-" + Guid.NewGuid().ToString("N"));
+            var writer = TestHost.Resolve<ICertificateFileWriter>();
+            var files = new ServerCertificateFileSystemService(TestHost.Resolve<IFileSystemService>(), new FolderLocations(folder), writer);
             try
             {
+                Directory.CreateDirectory(folder);
                 files.WriteCertificateAndKeyToFile(new CertificateChain(new[] { PublicOnly(root) }, leaf));
                 using (var chain = files.GetServerCertificatesWithPrivateKey())
                 {
