@@ -1,27 +1,21 @@
 using System.Collections.Generic;
 using System.Net;
 
-namespace CA.Core.Net
+namespace CA.Core.Net;
+
+/// <summary>
+/// Facts about this machine's network: host name, loopbacks and the IPv4 addresses of its Wi-Fi and
+/// Ethernet interfaces.
+/// </summary>
+public interface INetworkConfigurationInformationService
 {
-    /// <summary>
-    /// Facts about the local network configuration.
-    /// </summary>
-    public interface INetworkConfigurationInformationService
-    {
-        IPAddress LoopBack { get; }
+    IPAddress LoopBack { get; }
 
-        IPAddress IPv6Loopback { get; }
+    IPAddress IPv6Loopback { get; }
 
-        string LocalHost { get; }
+    string LocalHost { get; }
 
-        /// <summary>
-        /// The host name of this computer, or empty when it cannot be read.
-        /// </summary>
-        string Hostname { get; }
+    string Hostname { get; }
 
-        /// <summary>
-        /// The IPv4 addresses of the running Wi-Fi and Ethernet interfaces.
-        /// </summary>
-        IList<IPAddress> GetLocalIPAddresses();
-    }
+    IList<IPAddress> GetLocalIPAddresses();
 }

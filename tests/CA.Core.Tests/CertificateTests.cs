@@ -10,7 +10,6 @@ namespace CA.Core.Tests
     using CA.Core.Certificates;
     using CA.Core.Certificates.HttpsBindings;
     using CA.Core.Certificates.Private;
-    using CA.Core.FileSystem;
     using CA.Core.Net;
     using CA.Core.OS;
     using CA.Core.Tests.Host;
@@ -104,9 +103,9 @@ namespace CA.Core.Tests
         {
             using var root = MakeCertificate("CN=CA.Core test chain root", true);
             using var leaf = MakeCertificate("CN=CA.Core test chain leaf", false, root);
-            var folder = Path.Combine(Path.GetTempPath(), "ca-core-cert-" + Guid.NewGuid().ToString("N"));
+            var files = TestHost.Resolve<IServerCertificateFileSystemService>();
             var writer = TestHost.Resolve<ICertificateFileWriter>();
-            var files = new ServerCertificateFileSystemService(TestHost.Resolve<IFileSystemService>(), new FolderLocations(folder), writer);
+            var folder = TestHost.Resolve<ICertificateLocations>().CertificateFolder;
             try
             {
                 Directory.CreateDirectory(folder);
@@ -117,6 +116,8 @@ namespace CA.Core.Tests
                     Assert.True(chain.LeafCertificate.HasPrivateKey);
                     Assert.Equal(root.Thumbprint, chain.IntermediateCertificates.Single().Thumbprint);
                 }
+
+                Assert.Equal(leaf.Thumbprint, TestHost.Resolve<IServerCertificateService>().GetServerCertificatesWithPrivateKey().LeafCertificate.Thumbprint);
 
                 writer.WritePfxWithPrivateKey(leaf, Path.Combine(folder, "server.pfx"));
                 using var pfx = new X509Certificate2(Path.Combine(folder, "server.pfx"), string.Empty);
@@ -205,8 +206,9 @@ namespace CA.Core.Tests
             Assert.False(CertificateFirmwareValidator.SupportsNewApi("1.20", ProductType.DoorController));
             Assert.True(CertificateFirmwareValidator.SupportsNewApi("1.30", ProductType.DoorController));
 
-            // The TLS settings are read only for cameras with the old firmware numbering.
-            var validator = new CertificateFirmwareValidator(null);
+            var validator = TestHost.Resolve<ICertificateFirmwareValidator>();
+            Assert.False(validator.SupportsHttps("5.60", ProductType.Camera));
+            Assert.True(validator.SupportsHttps("5.70", ProductType.Camera));
             Assert.True(validator.SupportsHttps("1.30", ProductType.DoorController));
             Assert.False(validator.SupportsHttps("1.20", ProductType.DoorController));
             Assert.False(validator.SupportsHttps("11.0", ProductType.ThermalSensor));
@@ -280,21 +282,6 @@ namespace CA.Core.Tests
         }
 
         private static X509Certificate2 PublicOnly(X509Certificate2 certificate) => new X509Certificate2(certificate.RawData);
-
-        private sealed class FolderLocations : ICertificateLocations
-        {
-            public FolderLocations(string folder) => CertificateFolder = folder;
-
-            public string CertificateFolder { get; }
-
-            public string CertificateAuthorityFile => Path.Combine(CertificateFolder, "ca.cert.pem");
-
-            public string ServerCertificateFile => Path.Combine(CertificateFolder, "server.crt");
-
-            public string ServerCertificateKey => Path.Combine(CertificateFolder, "server.key.pem");
-
-            public string LicenseSystemPayloadSigningCertificateFile => Path.Combine(CertificateFolder, "apicert");
-        }
 
         private sealed class MachineFacts : ISystemInformationService
         {
