@@ -9,7 +9,6 @@ using System.Xml.Xsl;
 using Telvonex.Core.Contracts;
 using CA.Core.Text;
 using CA.Core.ConfigurationSheets.Private;
-using CA.Core.Environments;
 
 namespace CA.Core.ConfigurationSheets
 {
@@ -165,13 +164,15 @@ namespace CA.Core.ConfigurationSheets
             string result;
             using (var sw = new StringWriter(CultureInfo.InvariantCulture))
             {
-                using (var xmlWriter = XmlWriter.Create(sw))
+                // The stylesheet's own output settings (xsl:output method="html") are used, so the
+                // HTML gets no XML declaration.
+                using (var xmlWriter = XmlWriter.Create(sw, compiledXslt.OutputSettings))
                 {
                     compiledXslt.Transform(XmlReader.Create(new StringReader(xml)), xmlWriter);
-                    // The string is read while the writer is still open, so any unflushed output
-                    // may be missing.
-                    result = sw.GetStringBuilder().ToString();
                 }
+
+                // The string is read after the writer is closed, so all output is flushed.
+                result = sw.GetStringBuilder().ToString();
             }
 
             return result;

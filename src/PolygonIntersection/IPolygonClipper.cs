@@ -1,3 +1,5 @@
+using CA.Core.Metadata;
+
 namespace CA.Core.PolygonIntersection
 {
     /// <summary>

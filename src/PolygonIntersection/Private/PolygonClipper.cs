@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telvonex.Core.Logging;
-using ClipperLib;
+using CA.Core.Metadata;
+using Clipper2Lib;
 
 namespace CA.Core.PolygonIntersection.Private
 {
     /// <summary>
-    /// Responsible for clipping two shapes together using the Clipper library.
+    /// Responsible for clipping two shapes together using the Clipper2 library.
     /// </summary>
     public class PolygonClipper : IPolygonClipper
     {
@@ -28,18 +29,12 @@ namespace CA.Core.PolygonIntersection.Private
             var subject = ConvertToClipperPolygon(polygon1);
             var clip = ConvertToClipperPolygon(polygon2);
 
-            var solutionPolygons = new List<List<IntPoint>>();
-
-            var clipper = new Clipper();
-            clipper.AddPolygon(subject.ToList(), PolyType.ptSubject);
-            clipper.AddPolygon(clip.ToList(), PolyType.ptClip);
-
-            // Polygons that only touch at an edge or point may produce no solution and so count as
+            // Polygons that only touch at an edge or point produce no solution and so count as
             // not intersecting.
-            var wasExecuted = clipper.Execute(ClipType.ctIntersection, solutionPolygons);
+            var solutionPolygons = Clipper.Intersect(new Paths64 { subject }, new Paths64 { clip }, FillRule.EvenOdd);
 
-            // The execute statement seems to return true even if there is no intersection: verify the number of solutions
-            return wasExecuted && solutionPolygons.Count > 0;
+            // An empty solution means there is no intersection.
+            return solutionPolygons.Count > 0;
         }
 
         /// <summary>
@@ -50,19 +45,20 @@ namespace CA.Core.PolygonIntersection.Private
         public double GetArea(Polygon polygon)
         {
             // Clipper's signed area depends on winding order; taking the absolute value makes
-            // clockwise and counter-clockwise polygons agree.
-            return Math.Abs(Clipper.Area(polygon));
+            // clockwise and counter-clockwise polygons agree. The area is taken at the same scale as
+            // the intersection test and scaled back.
+            return Math.Abs(Clipper.Area(ConvertToClipperPolygon(polygon))) / (ScaleFactor * ScaleFactor);
         }
 
-        private static IList<IntPoint> ConvertToClipperPolygon(Polygon polygon)
+        private static Path64 ConvertToClipperPolygon(Polygon polygon)
         {
-            var convertPoint = new Func<Point, IntPoint>(
-                point => new IntPoint(
+            var convertPoint = new Func<Point, Point64>(
+                point => new Point64(
                     (long)(point.X * ScaleFactor),
                     (long)(point.Y * ScaleFactor)));
 
             // Casting to long truncates toward zero rather than rounding.
-            return polygon.Points.Select(convertPoint).ToList();
+            return new Path64(polygon.Points.Select(convertPoint));
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
 using QRCoder;
-using QRCoder.PayloadGenerator;
+using static QRCoder.PayloadGenerator;
 using Color = System.Drawing.Color;
 
 namespace CA.Core.Qr.Private

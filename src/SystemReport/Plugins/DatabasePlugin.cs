@@ -23,8 +23,9 @@ namespace CA.Core.SystemReport.Plugins
 		}
 
 		/// <inheritdoc />
-		public async Task AddToReportAsync(string destinationFolder, CancellationToken ct)
+		public async Task AddToReportAsync(ReportParameters reportParameters, CancellationToken ct)
 		{
+			string destinationFolder = reportParameters.DestinationFolder;
 			await Task.WhenAll(databaseFiles.Select(databaseFile =>
 			{
 				string fileName = Path.GetFileName(databaseFile);

@@ -10,10 +10,7 @@ namespace CA.Core.ConfigurationSheets.XmlCreator.Private
     {
         private readonly ITelemetryRegistryIO telemetryRegistryIO;
 
-        /// <summary>
-        /// The constructor is private, so instances can only be created from inside this class.
-        /// </summary>
-        private TelemetryXmlCreator(ITelemetryRegistryIO telemetryRegistryIO)
+        public TelemetryXmlCreator(ITelemetryRegistryIO telemetryRegistryIO)
         {
             this.telemetryRegistryIO = telemetryRegistryIO;
         }

@@ -32,9 +32,9 @@ namespace CA.Core.SystemReport.Plugins.Private
 		}
 
 		/// <inheritdoc />
-		public async Task AddToReportAsync(string destinationFolder, CancellationToken ct)
+		public async Task AddToReportAsync(ReportParameters reportParameters, CancellationToken ct)
 		{
-			await AddClientSettingsToReportAsync(destinationFolder, ct);
+			await AddClientSettingsToReportAsync(reportParameters.DestinationFolder, ct);
 		}
 
 		private async Task AddClientSettingsToReportAsync(string destinationFolder, CancellationToken ct)

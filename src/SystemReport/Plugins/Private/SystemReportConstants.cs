@@ -22,9 +22,9 @@ namespace CA.Core.SystemReport.Plugins.Private
       /// </summary>
       public static Regex LogFileRegex => new Regex(@".*\.log(\.[0-9]+)?$", DefaultOptions);
       /// <summary>
-      /// The first alternative has no end anchor, so any name containing ".log" matches.
+      /// Matches "x.log", "x.log.3" and "x.json", but not "x.log.old".
       /// </summary>
-      public static Regex LogOrJsonFileRegex => new Regex(@".*\.log(\.[0-9]+)?|.*\.json$", DefaultOptions);
+      public static Regex LogOrJsonFileRegex => new Regex(@".*\.log(\.[0-9]+)?$|.*\.json$", DefaultOptions);
       public static Regex MiniDumpRegex => new Regex(@".*MiniDump.*\.dmp(\.[0-9]+)?$", DefaultOptions);
       public static Regex EventLogRegex => new Regex(@"^.*(Evt)$", DefaultOptions);
       /// <summary>

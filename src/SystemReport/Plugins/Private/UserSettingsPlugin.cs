@@ -1,4 +1,5 @@
 using CA.Core.ApplicationSettings;
+using CA.Core.Environments;
 using CA.Core.SystemReport.Attributes;
 using Telvonex.SystemReport;
 using Telvonex.SystemReport.Utilities;
@@ -15,7 +16,6 @@ namespace CA.Core.SystemReport.Plugins.Private
     internal class UserSettingsPlugin : ISystemReportPlugin
     {
         private const string UserSettingsPath = "Northwind Vision\\{0}\\{1}\\UserSettings";
-        private const string AppDataSettingsPath = "Northwind Vision\\{0} Client\\{1}";
         private const string UserSettingsName = "UserSettings";
         private const string UserSettingsErrorFileName = "user_settings_error.txt";
         private const string FailedToParseVersion = "Could not parse installed program version";
@@ -35,11 +35,11 @@ namespace CA.Core.SystemReport.Plugins.Private
             this.fileSystemOperations = fileSystemOperations;
         }
 
-        public async Task AddToReportAsync(string destinationFolder, CancellationToken ct)
+        public async Task AddToReportAsync(ReportParameters reportParameters, CancellationToken ct)
         {
             var version = productInformation.FileVersion;
 
-            await AddUserSettingsAsync(destinationFolder, version, ct);
+            await AddUserSettingsAsync(reportParameters.DestinationFolder, version, ct);
         }
 
         private async Task AddUserSettingsAsync(string destinationFolder, string version, CancellationToken ct)
@@ -79,13 +79,10 @@ namespace CA.Core.SystemReport.Plugins.Private
 
         private string BuildAppDataSettingsPath(string version)
         {
-            // Example: product "X" and version "1.2.3" give "Northwind Vision\X Client\1.2.3"
-            // under the current user's local application data folder.
-            var appDataSettingsPath = string.Format(CultureInfo.InvariantCulture, AppDataSettingsPath,
-                productInformation.ProductName, version);
-
-            return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
-                appDataSettingsPath);
+            // Example: product "X" and version "1.2.3" give "<CompanyName>\X Client\1.2.3" under the
+            // current user's local application data folder, where UpgradableSettingsProvider writes
+            // user.config.
+            return Path.Combine(TelvonexEnvironment.CurrentWinUserLocalSettingsFolderPath, version);
         }
     }
 }
