@@ -56,11 +56,24 @@ namespace Telvonex.DependencyInjection
             }
         }
 
+        /// <summary>False for a type this runtime cannot load (a WPF part under Mono), which is skipped.</summary>
+        private static bool HasConstructors(Type type)
+        {
+            try
+            {
+                return type.GetConstructors().Length > 0;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
         private static bool IsRegistered(Type type) =>
             type.IsClass
             && !type.IsAbstract
             && !type.ContainsGenericParameters
-            && type.GetConstructors().Length > 0
+            && HasConstructors(type)
             && !type.IsDefined(typeof(CompilerGeneratedAttribute), false)
             && !type.IsDefined(typeof(ExcludeRegistrationAttribute), false)
             && !typeof(Attribute).IsAssignableFrom(type)

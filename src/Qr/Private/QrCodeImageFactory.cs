@@ -5,8 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
-using QRCoder;
-using static QRCoder.PayloadGenerator;
 using Color = System.Drawing.Color;
 
 namespace CA.Core.Qr.Private
@@ -33,15 +31,7 @@ namespace CA.Core.Qr.Private
             throw new ArgumentNullException(nameof(content));
          }
 
-         using var qrCodeGenerator = new QRCodeGenerator();
-         var qrCodeUrl = new Url(content.ToString());
-         // ECC level Q can restore about a quarter of the code if part of it is damaged.
-         using var qrCodeData = qrCodeGenerator.CreateQrCode(qrCodeUrl, QRCodeGenerator.ECCLevel.Q);
-         using var qrCode = new QRCode(qrCodeData);
-         using var bitmap = qrCode.GetGraphic(PixelsPerModule, 
-            GetColor(ForegroundBrush), 
-            GetColor(BackgroundBrush), 
-            DrawQuietZones);
+         using var bitmap = QrCodeBitmap.Create(content, PixelsPerModule, GetColor(ForegroundBrush), GetColor(BackgroundBrush), DrawQuietZones);
 
          return BitmapToImageSource(bitmap);
       }
