@@ -1,6 +1,5 @@
 namespace CA.Core.Tests
 {
-    using Color = System.Drawing.Color;
     using System.Threading;
     using System.Xml;
 
@@ -24,6 +23,8 @@ namespace CA.Core.Tests
 
     using Xunit;
 
+    using Color = System.Drawing.Color;
+
     public sealed class ReportTests : IDisposable
     {
         private readonly string report = Directory.CreateDirectory(
@@ -37,13 +38,12 @@ namespace CA.Core.Tests
             Directory.Delete(report, true);
         }
 
-        private string Seed(string folder, string name)
+        private void Seed(string folder, string name)
         {
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, name);
             File.WriteAllText(path, name);
             seeded.Add(path);
-            return path;
         }
 
         [Fact]
@@ -88,6 +88,7 @@ namespace CA.Core.Tests
             var sheet = new Sheet(s =>
             {
                 HeadXmlCreator.Generate(s, "Configuration", "Client");
+                ModuleXmlCreator.Generate(s);
                 var general = s.AddSection("General");
                 general.AddSetting("Program version", "5.12");
                 general.AddSetting("Nothing", null);
@@ -98,6 +99,7 @@ namespace CA.Core.Tests
             var html = sheet.ConvertToHtml(xml);
 
             Assert.Contains("<Values>", xml);
+            Assert.NotEmpty(SectionValue(xml, "/Document/Modules/Setting/Name"));
             Assert.StartsWith("<!DOCTYPE html>", html);
             Assert.DoesNotContain("<?xml", html);
             Assert.Contains("<br>", html);
