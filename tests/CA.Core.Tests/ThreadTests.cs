@@ -322,7 +322,6 @@ namespace CA.Core.Tests
             }
         }
 
-#if DAILY_JOB_SCHEDULER_BUILT // DailyJobScheduler needs DevelopmentFeatures (issue 5); drop this line once it is built
         [Fact]
         public void THREAD_2_SchedulesTheDailyJobAtTheWallClockTime()
         {
@@ -381,7 +380,6 @@ namespace CA.Core.Tests
 
             public void Enqueue(Job job) => job();
         }
-#endif
     }
 
     /// <summary>Swaps the process-wide default scheduler, so it runs alone.</summary>
