@@ -60,10 +60,9 @@ public class OldClientSwitchClientService : IOldClientSwitchClientService
                 // cleaned up.
                 await client.ConnectAsync(uri.Host, uri.Port, connectCts.Token).ConfigureAwait(false);
             }
-            catch (OperationCanceledException) when (connectCts.IsCancellationRequested)
+            catch (OperationCanceledException) when (!ct.IsCancellationRequested)
             {
-                // The filter also matches caller cancellation, since the linked source is
-                // cancelled then too, so a caller cancel surfaces as a timeout message.
+                // Only the timeout gets here; a caller cancel stays an OperationCanceledException.
                 throw new CommunicationException($"Connection timed out at {uri.Host}:{uri.Port}.");
             }
 
@@ -75,18 +74,18 @@ public class OldClientSwitchClientService : IOldClientSwitchClientService
             {
                 var clientCertificates = new X509CertificateCollection { clientCertificate };
                 Log.Debug($"Starting TLS handshake for old client switch {uri}");
-                var tlsStream = new SslStream(tcpStream);
-                // Uses the caller token, not the timeout token, so the TLS handshake has no 20
-                // second limit.
-                await tlsStream.AuthenticateAsClientAsync(new SslClientAuthenticationOptions
-                {
-                    TargetHost = TargetHost,
-                    RemoteCertificateValidationCallback = (_, certificate, chain, errors) => ValidateCertificate(certificate, chain, errors, uri.CustomCertificateValidator, new DnsEndPoint(uri.Host, uri.Port)),
-                    EnabledSslProtocols = SslProtocols.None, // Let the operating system choose the SSL/TLS version
-                    CertificateRevocationCheckMode = X509RevocationMode.NoCheck, // Additional validation is done on custom validation callback
-                    ClientCertificates = clientCertificates,
-                    LocalCertificateSelectionCallback = (sender, host, certificates, certificate, issuers) => certificates[0]
-                }, ct).ConfigureAwait(false);
+                // The net48 overload takes the same values as the options of newer .NET: the
+                // callbacks go to the SslStream, the rest to AuthenticateAsClientAsync, which takes
+                // no token, so the TLS handshake has no 20 second limit.
+                var tlsStream = new SslStream(tcpStream, false,
+                    (_, certificate, chain, errors) => ValidateCertificate(certificate, chain, errors, uri.CustomCertificateValidator, new DnsEndPoint(uri.Host, uri.Port)),
+                    (sender, host, certificates, certificate, issuers) => certificates[0]);
+                await tlsStream.AuthenticateAsClientAsync(
+                    TargetHost,
+                    clientCertificates,
+                    SslProtocols.None, // Let the operating system choose the SSL/TLS version
+                    false // No revocation check: additional validation is done on custom validation callback
+                ).ConfigureAwait(false);
 
                 // Send the authentication string, which will initiate old remoting on the other side of the SslStream
                 await tlsStream.WriteAsync(AuthHeader, ct).ConfigureAwait(false);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
@@ -17,7 +18,7 @@ public class WebErrorPageService : IWebErrorPageService
         // example "404 Not Found".
         string httpResponseHead =
             $"HTTP/1.1 {statusCode}\r\n" +
-            $"Date: {DateTime.UtcNow}\r\n" +
+            $"Date: {DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture)}\r\n" +
             $"Content-Length: {contentBytes.Length}\r\n" +
             $"Content-Type: text/html; charset=UTF-8\r\n\r\n";
 

@@ -131,8 +131,8 @@ namespace CA.Core.WebProxy
         }
 
         /// <summary>
-        /// Rebuilds first row, headers and a blank line with CRLF endings (AppendLine), then
-        /// appends the body unchanged.
+        /// Rebuilds first row, headers and a blank line with CRLF endings, then appends the body
+        /// unchanged.
         /// </summary>
         public byte[] GetByteArray()
         {
@@ -142,12 +142,12 @@ namespace CA.Core.WebProxy
             }
 
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(firstRow);
+            sb.Append(firstRow).Append(lineBreak[0]);
             foreach (var header in headers)
             {
-                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: {1}", header.Key, header.Value));
+                sb.Append(string.Format(CultureInfo.InvariantCulture, "{0}: {1}", header.Key, header.Value)).Append(lineBreak[0]);
             }
-            sb.AppendLine();
+            sb.Append(lineBreak[0]);
 
             // ASCII encoding turns any non-ASCII character in a header into '?'.
             var headerBytes = Encoding.ASCII.GetBytes(sb.ToString());
@@ -211,8 +211,9 @@ namespace CA.Core.WebProxy
                 {
                     this.Method = null;
                     this.RelativePath = null;
-                    // For a response row the last word is taken, so "RTSP/1.0 200 OK" yields "OK".
-                    this.ResponseStatus = firstRow.Split(' ').LastOrDefault();
+                    // For a response row the reason phrase is taken, so "RTSP/1.0 200 OK" yields "OK"
+                    // and "HTTP/1.1 404 Not Found" yields "Not Found".
+                    this.ResponseStatus = string.Join(" ", firstRow.Split(' ').Skip(2));
                 }
                 // Removes the first equal string, which is the first row itself.
                 splittedHeaders.Remove(firstRow);

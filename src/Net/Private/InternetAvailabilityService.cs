@@ -4,6 +4,7 @@ using Telvonex.Core.Threading;
 using Telvonex.Core.Threading.CrashOnFaulted;
 using CA.Core.FeatureToggling;
 using CA.Core.Lifecycle;
+using CA.Core.Threading;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -192,14 +193,15 @@ namespace CA.Core.Net.Private
 
         /// <summary>
         /// Any HTTP response, including an error status, counts as reachable; only exceptions such
-        /// as a timeout, cancellation or DNS failure count as a failure. The change event is raised
-        /// only on a switch from offline to online.
+        /// as a timeout, cancellation or DNS failure count as a failure. Every success completes the
+        /// start-up wait; the change event is raised only on a switch from offline to online.
         /// </summary>
         private async Task<bool> PingAddressAsync(string url, CancellationToken ct)
         {
             try
             {
                 await client.GetAsync(new Uri(url), HttpCompletionOption.ResponseHeadersRead, ct);
+                tcs?.TrySetResult(true);
                 if (!IsConnectedToInternet)
                 {
                     isConnectedToInternet = true;

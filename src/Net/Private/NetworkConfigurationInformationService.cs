@@ -65,11 +65,10 @@ namespace CA.Core.Net.Private
 
             foreach (var networkInterface in networkInterfaces)
             {
-                if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211
+                if ((networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211
                     || networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+                    && networkInterface.OperationalStatus == OperationalStatus.Up)
                 {
-                    // Interface status is not checked, so addresses of adapters that are down are
-                    // listed too.
                     var addresses = networkInterface.GetIPProperties().UnicastAddresses;
                     foreach (var addressInfo in addresses)
                     {

@@ -21,8 +21,8 @@ namespace CA.Core.ServiceControlCommunication.Messages
 
 		public override string CreateLogMessage()
 		{
-			return Txt.I($"[{nameof(CertificateAuthorityHealthCheckFailedStatusEvent)}: {nameof(ValidationStatus)}={this.ValidationStatus}, " +
-			               $"{nameof(this.Details)}={Details}, " +
+			return Txt.I($"[{nameof(CertificateAuthorityHealthCheckFailedStatusEvent)}: {nameof(ValidationStatus)}={this.ValidationStatus}, ",
+			               $"{nameof(this.Details)}={Details}, ",
 			               $"{nameof(IsThirdPartyCertificateAuthority)}={IsThirdPartyCertificateAuthority}]");
 		}
 

@@ -120,5 +120,15 @@ namespace System.Linq
             foreach (var item in source)
                 action(item);
         }
+
+        /// <summary>
+        /// True when the sequence has no items
+        /// </summary>
+        public static bool IsEmpty<TSource>(this IEnumerable<TSource> source) => !source.Any();
+
+        /// <summary>
+        /// True when any item matches the predicate
+        /// </summary>
+        public static bool Contains<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> predicate) => source.Any(predicate);
     }
 }

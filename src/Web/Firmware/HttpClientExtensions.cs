@@ -30,7 +30,7 @@ namespace CA.Core.Web.Firmware
 
             // Turns the running byte count into a fraction of the content length, e.g. 2,000 of
             // 8,000 bytes reports 0.25.
-            var relativeProgress = new Progress<long>(
+            var relativeProgress = new SynchronousProgress<long>(
                totalBytes => progress.Report((double)totalBytes / length.Value));
 
             await source.CopyToWithProgressReportAsync(destination, relativeProgress, ct);
@@ -41,6 +41,14 @@ namespace CA.Core.Web.Firmware
             // exception.
             progress?.Report(1);
          }
+      }
+
+      /// <summary>
+      /// Reports on the copying thread (Progress&lt;T&gt; posts later), so no fraction comes after the final 1.
+      /// </summary>
+      private sealed class SynchronousProgress<T>(Action<T> handler) : IProgress<T>
+      {
+         public void Report(T value) => handler(value);
       }
    }
 }

@@ -194,7 +194,7 @@ namespace CA.Core.WebProxy.TcpConnection
         public async Task<byte[]> ReadAsync()
         {
             // One read returns whatever arrived, up to 8192 bytes, not a whole message.
-            var streamByteCount = await GetStream().ReadAsync(requestBuffer.AsMemory(0, requestBuffer.Length));
+            var streamByteCount = await GetStream().ReadAsync(requestBuffer, 0, requestBuffer.Length);
             if (streamByteCount == 0)
             {
                 // Zero bytes means the peer closed, so the caller gets an exception, not an empty
