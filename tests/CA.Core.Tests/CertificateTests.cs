@@ -220,7 +220,7 @@ namespace CA.Core.Tests
             // httpapi.dll is Windows-only: the calls are checked by reading; the endpoint and the
             // SSL set struct handed to it are checked here.
             Assert.NotNull(TestHost.Resolve<IHttpsBinder>());
-            Assert.Equal(IntPtr.Size == 8 ? 88 : 56, Marshal.SizeOf<NativeMethods.HttpServiceConfigSslSet>());
+            Assert.Equal(IntPtr.Size == 8 ? 88 : 56, Marshal.SizeOf<CA.Core.Certificates.HttpsBindings.NativeMethods.HttpServiceConfigSslSet>());
 
             using var endpoint = new UnmanagedIpEndpoint(new IPEndPoint(IPAddress.Parse("10.1.2.3"), 443));
             var pointer = endpoint.IpPointer;

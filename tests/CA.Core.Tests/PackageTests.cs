@@ -27,6 +27,12 @@ namespace CA.Core.Tests
 
     using Xunit;
 
+    /// <summary>Tests that set the process's proxy setting (http_proxy) run alone.</summary>
+    [CollectionDefinition("http_proxy", DisableParallelization = true)]
+    public class HttpProxyCollection
+    {
+    }
+
     [Collection("http_proxy")]
     public class PackageTests
     {
