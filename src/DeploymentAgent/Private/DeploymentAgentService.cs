@@ -47,12 +47,21 @@ namespace CA.Core.DeploymentAgent.Private
 
         public async Task SetProxyIfInstalledAsync(string proxyConfiguration)
         {
-            // A state other than InstalledReported, including one reached after the 30 s timeout,
-            // skips the proxy update silently.
+            // A state other than Installed, or no state within the 30 s timeout, skips the proxy
+            // update silently.
             var timeoutNotInstalled = TimeSpan.FromSeconds(30);
+            DeploymentAgentState state;
 
-            if (await installationService.GetInstallationStateAsync(timeoutNotInstalled) ==
-                InstallationState.InstalledReported)
+            try
+            {
+                state = await installationService.GetInstallationStateAsync(timeoutNotInstalled);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+
+            if (state == DeploymentAgentState.Installed)
                 await SetProxyAsync(proxyConfiguration, CancellationToken.None);
         }
 

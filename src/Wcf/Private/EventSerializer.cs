@@ -71,22 +71,31 @@ namespace CA.Core.Wcf.Private
 		public IList<object> DeserializeEvents(IList<SerializedEvent> serializedEvents)
 		{
 			IList<object> deserializedEvents = new List<object>();
+			List<byte> eventData = new List<byte>();
 
 			foreach (SerializedEvent serializedEvent in serializedEvents)
 			{
+				// The chunks of one event are joined up to the one marked last.
+				eventData.AddRange(serializedEvent.GetData());
+				if (!serializedEvent.IsLastChunk)
+					continue;
+
 				try
 				{
-					// Each SerializedEvent in the list is deserialized on its own. A
-					// SerializationException skips that item only when a debugger is attached.
+					// A SerializationException skips that event only when a debugger is attached.
 					object deserializedEvent = Deserialize(serializedEvent.TypeName, 
 																serializedEvent.KnownSubtypeName, 
-																serializedEvent.GetData());
+																eventData.ToArray());
 
 					deserializedEvents.Add(deserializedEvent);
 				}
 				catch (SerializationException ex)
 				{
 					BreakIfDebugging(ex);
+				}
+				finally
+				{
+					eventData.Clear();
 				}
 			}
 			return deserializedEvents;

@@ -68,7 +68,7 @@ namespace CA.Core.DeploymentAgent.Installation.Private
                 var arguments = string.Format(
                     CultureInfo.InvariantCulture,
                     Configuration.UninstallerArguments,
-                    Locations.ServerDebugLogFolderPathCurrentVersion);
+                    Locations.ServerLogsFolderPathCurrentVersion);
 
                 Log.Debug($@"Path and arguments to run uninstall: {uninstallerFilename} {arguments}");
 
@@ -151,7 +151,7 @@ namespace CA.Core.DeploymentAgent.Installation.Private
                 CultureInfo.InvariantCulture,
                 Configuration.InstallerArguments,
                 installDir, 
-                Locations.ServerDebugLogFolderPathCurrentVersion);
+                Locations.ServerLogsFolderPathCurrentVersion);
 
             Log.Debug($@"Path and arguments to run install: {deploymentInstallerFilePath} {installerArguments}");
             return CreateProcessStartInfo(deploymentInstallerFilePath, installerArguments);
@@ -162,7 +162,7 @@ namespace CA.Core.DeploymentAgent.Installation.Private
             return new ProcessStartInfo
             {
                 // Hide any processes that may be started. Inno apparently does some stuff with scheduled tasks that by default will popup a Command window.
-                CreateNoWindow = false,
+                CreateNoWindow = true,
                 UseShellExecute = false,
                 FileName = fileName,
                 WindowStyle = ProcessWindowStyle.Hidden,
