@@ -24,6 +24,7 @@ namespace CA.Core.Tests.Host
                         builder => builder
                             .RegisterAssemblyTypes(typeof(TestHost).Assembly)
                             .Where(t => t.Namespace == typeof(TestHost).Namespace && t != typeof(TestHost) && t.GetInterfaces().Length > 0)
+                            .AsSelf() // WCF service types, which AutofacProviderServiceHost resolves by their own type
                             .AsImplementedInterfaces()
                             .SingleInstance());
                     built = true;
