@@ -9,6 +9,7 @@ namespace CA.Core.ConnectionStatus
     using System.Threading;
     using System.Threading.Tasks;
     using CA.Core.Text;
+    using CA.Core.StatusMonitor;
 
     /// <summary>
     /// Strategy to determine when a connection is ready to use.

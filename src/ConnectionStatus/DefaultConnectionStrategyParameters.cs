@@ -4,6 +4,7 @@ namespace CA.Core.ConnectionStatus
     using System.Collections.Generic;
     using System.Threading;
     using System.Threading.Tasks;
+    using CA.Core.StatusMonitor;
 
     /// <summary>
     /// Groups all parameters of the <see cref="DefaultConnectionStrategy"/>.

@@ -2,6 +2,7 @@ namespace CA.Core.ConnectionStatus
 {
     using System;
     using System.Collections.Generic;
+    using CA.Core.StatusMonitor;
 
     /// <summary>Event arguments to notify that a list of connection monitors has been added.</summary>
     public class MonitorEventArgs : EventArgs

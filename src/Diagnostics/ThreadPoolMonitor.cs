@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
 
-using CA.Core.Environments;
 using CA.Core.Lifecycle;
 
 namespace CA.Core.Diagnostics

@@ -1,5 +1,4 @@
 using Telvonex.Core.Contracts;
-using Telvonex.Core.Diagnostics;
 using Telvonex.Log4NetLogger;
 using CA.Core.ApplicationSettings;
 

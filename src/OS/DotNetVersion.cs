@@ -4,6 +4,7 @@ namespace CA.Core.OS
     using System.Globalization;
     using Telvonex.Core.Logging;
     using CA.Core.RegistryAccess;
+    using CA.Core.SystemReport;
 
     /// <summary>
     /// Reports the installed .NET Framework 4.x version from the registry, falling back to the

@@ -1,5 +1,6 @@
 // Stand-in for the outside Telvonex.Core.Logging.Log facade: writes each line (time, level, text)
-// to System.Diagnostics.Trace. A message with no arguments is written as it is.
+// to System.Diagnostics.Trace (and to log4net once a Log4NetConfiguration is activated), each
+// exception through LogConfig.ExceptionDecoraterFunc. A message with no arguments is written as it is.
 using System.Diagnostics;
 using System.Globalization;
 
@@ -15,38 +16,38 @@ namespace Telvonex.Core.Logging
         public static void Trace(string message) => Write("TRACE", message);
         public static void Trace(string format, params object[] args) => Write("TRACE", format, args);
         public static void Trace(Func<string> message) => Write("TRACE", message());
-        public static void Trace(Exception exception) => Write("TRACE", exception.ToString());
-        public static void Trace(string message, Exception exception) => Write("TRACE", message + " " + exception);
+        public static void Trace(Exception exception) => Write("TRACE", Decorate(exception).ToString());
+        public static void Trace(string message, Exception exception) => Write("TRACE", message + " " + Decorate(exception));
 
         public static void Debug(string message) => Write("DEBUG", message);
         public static void Debug(string format, params object[] args) => Write("DEBUG", format, args);
         public static void Debug(Func<string> message) => Write("DEBUG", message());
-        public static void Debug(Exception exception) => Write("DEBUG", exception.ToString());
-        public static void Debug(string message, Exception exception) => Write("DEBUG", message + " " + exception);
+        public static void Debug(Exception exception) => Write("DEBUG", Decorate(exception).ToString());
+        public static void Debug(string message, Exception exception) => Write("DEBUG", message + " " + Decorate(exception));
 
         public static void Info(string message) => Write("INFO", message);
         public static void Info(string format, params object[] args) => Write("INFO", format, args);
         public static void Info(Func<string> message) => Write("INFO", message());
-        public static void Info(Exception exception) => Write("INFO", exception.ToString());
-        public static void Info(string message, Exception exception) => Write("INFO", message + " " + exception);
+        public static void Info(Exception exception) => Write("INFO", Decorate(exception).ToString());
+        public static void Info(string message, Exception exception) => Write("INFO", message + " " + Decorate(exception));
 
         public static void Warn(string message) => Write("WARN", message);
         public static void Warn(string format, params object[] args) => Write("WARN", format, args);
         public static void Warn(Func<string> message) => Write("WARN", message());
-        public static void Warn(Exception exception) => Write("WARN", exception.ToString());
-        public static void Warn(string message, Exception exception) => Write("WARN", message + " " + exception);
+        public static void Warn(Exception exception) => Write("WARN", Decorate(exception).ToString());
+        public static void Warn(string message, Exception exception) => Write("WARN", message + " " + Decorate(exception));
 
         public static void Error(string message) => Write("ERROR", message);
         public static void Error(string format, params object[] args) => Write("ERROR", format, args);
         public static void Error(Func<string> message) => Write("ERROR", message());
-        public static void Error(Exception exception) => Write("ERROR", exception.ToString());
-        public static void Error(string message, Exception exception) => Write("ERROR", message + " " + exception);
+        public static void Error(Exception exception) => Write("ERROR", Decorate(exception).ToString());
+        public static void Error(string message, Exception exception) => Write("ERROR", message + " " + Decorate(exception));
 
         public static void Fatal(string message) => Write("FATAL", message);
         public static void Fatal(string format, params object[] args) => Write("FATAL", format, args);
         public static void Fatal(Func<string> message) => Write("FATAL", message());
-        public static void Fatal(Exception exception) => Write("FATAL", exception.ToString());
-        public static void Fatal(string message, Exception exception) => Write("FATAL", message + " " + exception);
+        public static void Fatal(Exception exception) => Write("FATAL", Decorate(exception).ToString());
+        public static void Fatal(string message, Exception exception) => Write("FATAL", message + " " + Decorate(exception));
 
         /// <summary>Runs the action with the log context named after the calling thread.</summary>
         public static void Context(Action action) => Context(Thread.CurrentThread.Name, action);
@@ -69,8 +70,14 @@ namespace Telvonex.Core.Logging
             }
         }
 
+        /// <summary>Set by Log4NetConfiguration.Activate: gets each line (level, text) for log4net.</summary>
+        internal static Action<string, string> Appender;
+
+        private static Exception Decorate(Exception exception) => LogConfig.ExceptionDecoraterFunc?.Invoke(exception) ?? exception;
+
         private static void Write(string level, string format, object[] args)
         {
+            args = args?.Select(arg => arg is Exception exception ? Decorate(exception) : arg).ToArray();
             string text;
             try
             {
@@ -87,6 +94,7 @@ namespace Telvonex.Core.Logging
         private static void Write(string level, string message)
         {
             var prefix = context == null ? string.Empty : "[" + context + "] ";
+            Appender?.Invoke(level, prefix + message);
             global::System.Diagnostics.Trace.WriteLine(
                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + " " + level + " " + prefix + message);
         }
