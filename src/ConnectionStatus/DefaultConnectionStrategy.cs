@@ -180,9 +180,7 @@ namespace CA.Core.ConnectionStatus
         private async Task WaitUntilReadyFirstConnectionAsync(TimeSpan timeout, CancellationToken ct)
         {
             log.Debug("Connect strategy = first connection");
-            // The first connection is identical to Retry: only monitors already in error are
-            // refreshed.
-            await RefreshErrorMonitorsAsync(ct);
+            // The first attempt only waits; refreshing starts with the next attempts.
             ExecuteMonitorErrorActionIfNecessary();
             await WaitForAllMonitorsOkAsync(timeout, ct);
         }

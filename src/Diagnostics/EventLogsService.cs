@@ -98,10 +98,14 @@ namespace CA.Core.Diagnostics
             var eventLogHandle = nativeMethodsWrapper.OpenEventLog(null, eventLogKeyName);
             if (eventLogHandle != IntPtr.Zero)
             {
-                // The boolean result of the backup is ignored, so a failed copy is not reported.
-                // If this call throws, the handle is not closed.
-                nativeMethodsWrapper.BackupEventLog(eventLogHandle, Path.Combine(backupPath, outputFileName));
+                // A failed copy becomes an IOException, which ParseResult maps to false. If this
+                // call throws, the handle is not closed.
+                var backedUp = nativeMethodsWrapper.BackupEventLog(eventLogHandle, Path.Combine(backupPath, outputFileName));
                 nativeMethodsWrapper.CloseEventLog(eventLogHandle);
+                if (!backedUp)
+                {
+                    throw new IOException("Unable to back up event log.");
+                }
             }
             else
             {

@@ -183,7 +183,7 @@ public static class ExceptionHandler
             StopResourceMonitorAndPeriodicTelemetry();
             if (exception != null)
             {
-                Telemetry.FatalException(TelemetryCategory.UnhandledException, exception, telemetryProperties,
+                Telemetering.Telemetry.FatalException(TelemetryCategory.UnhandledException, exception, telemetryProperties,
                     false);
             }
 
@@ -220,7 +220,7 @@ public static class ExceptionHandler
         telemetryProperties.Add(TelemetryProperty.InvokerLogContext, e.TaskInvokerInformation.LogContext);
         // Converted to UTC with the round-trip "O" format, unlike the local time used in the log
         // text.
-        telemetryProperties.Add(TelemetryProperty.InvokedAtUTC, e.TaskInvokerInformation.InvokedAt.ToUniversalTime().ToString("O", CultureInfo.InvariantCulture));
+        telemetryProperties.Add(TelemetryProperty.InvokedAt, e.TaskInvokerInformation.InvokedAt.ToUniversalTime().ToString("O", CultureInfo.InvariantCulture));
 
         return telemetryProperties;
     }

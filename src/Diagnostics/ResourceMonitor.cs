@@ -995,7 +995,7 @@ namespace CA.Core.Diagnostics
                 }
                 catch (DiagnosticsException e)
                 {
-                    Log.Error("Could not create logical disk monitor for {0}: {1}", monitor, e);
+                    Log.Error("Could not create logical disk monitor for {0}: {1}", logicalDiskName, e);
                     monitor.Dispose();
                 }
 

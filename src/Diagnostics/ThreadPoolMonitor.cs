@@ -161,9 +161,16 @@ namespace CA.Core.Diagnostics
             finally
             {
                 timerStopWatch.Reset();
-                // Re-arming happens in finally so a failed check does not stop monitoring. This
-                // throws if the timer was disposed concurrently.
-                timer.Change(Interval, -1);
+                // Re-arming happens in finally so a failed check does not stop monitoring. A timer
+                // that Stop disposed meanwhile stays stopped.
+                try
+                {
+                    timer?.Change(Interval, -1);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+
                 timerStopWatch.Start();
             }
         }

@@ -138,12 +138,12 @@ namespace CA.Core.Diagnostics
                     // silent until the next success.
                     if (logWarningCounter < MaxNumberOfLogWarnings)
                     {
-                        Log.Warn("Unable to update values on performance object. This is the " + (logWarningCounter + 1).ToString(CultureInfo.InvariantCulture) + "th time this fails since last success. Try recreate searcher with query: " + queryString, managementException);
+                        Log.Warn("Unable to update values on performance object. This is the " + (logWarningCounter + 1).ToString(CultureInfo.InvariantCulture) + "th time this fails since last success. Try recreate searcher with query: " + queryString + " {0}", managementException);
                         logWarningCounter++;
                     }
                     else if (logWarningCounter == MaxNumberOfLogWarnings)
                     {
-                        Log.Warn("Unable to update values on performance object. This is the " + (logWarningCounter + 1).ToString(CultureInfo.InvariantCulture) + "th time this fails since last success. This problem will not be logged any more. Try recreate searcher with query: " + queryString, managementException);
+                        Log.Warn("Unable to update values on performance object. This is the " + (logWarningCounter + 1).ToString(CultureInfo.InvariantCulture) + "th time this fails since last success. This problem will not be logged any more. Try recreate searcher with query: " + queryString + " {0}", managementException);
                         logWarningCounter++;
                     }
 
@@ -273,9 +273,9 @@ namespace CA.Core.Diagnostics
 
             if (instanceName != null && instanceValue != null)
             {
-                // Single quotes in the value are backslash-escaped so the value stays inside the
-                // quoted WQL string.
-                internalInstanceFilter = string.Format(CultureInfo.InvariantCulture, "{0} = '{1}'", instanceName, instanceValue.Replace("'", "\\'"));
+                // GetSearchString backslash-escapes single quotes in the value, so the value stays
+                // inside the quoted WQL string.
+                internalInstanceFilter = string.Format(CultureInfo.InvariantCulture, "{0} = '{1}'", instanceName, instanceValue);
             }
 
             return SystemInformation.GetSearchString(categoryName, GetPropertiesText(counters, keyName), internalInstanceFilter);

@@ -51,7 +51,7 @@ public static class ServiceHelper
     /// </summary>
     public static ServiceInformation GetServiceStateAndVersion(string serviceName)
     {
-        var serviceController = ServiceController.GetServices().FirstOrDefault(svc => svc.ServiceName == serviceName || svc.DisplayName == serviceName);
+        var serviceController = ServiceController.GetServices().FirstOrDefault(svc => string.Equals(svc.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase) || string.Equals(svc.DisplayName, serviceName, StringComparison.OrdinalIgnoreCase));
         if (serviceController is null)
             return new ServiceInformation(ServiceState.Unknown, null);
 
@@ -219,7 +219,7 @@ public static class ServiceHelper
                 var imagePath = imagePathObject.ToString();
                 if (imagePath.StartsWith("\"", StringComparison.OrdinalIgnoreCase))
                 {
-                    imagePath = imagePath.Substring(1, imagePath.Length - 2);
+                    imagePath = imagePath.Substring(1, imagePath.IndexOf('"', 1) - 1);
                 }
 
                 return imagePath;

@@ -220,6 +220,9 @@ internal class ResourceMonitor : IResourceMonitor, IStoppableService
                         break;
                     }
                 }
+
+                // Wait for the next log after an error too, so a lasting fault is not retried at once.
+                await Task.Delay(logInterval, ct);
             }
         }
     }

@@ -36,9 +36,8 @@ internal static class ResourceUsageHelpers
 
     public static string GetMemorySizeString(long value)
     {
-        // A negative long wraps to a very large ulong, for example -1 becomes
-        // 18446744073709551615.
-        return GetMemorySizeString((ulong)value);
+        // The long overload keeps the sign, for example -1024 gives "-1 KB".
+        return string.Format(CultureInfo.InvariantCulture, "{0,7}", DataSizeToString.GetByteSizeText(value));
     }
 
     public static string GetMemorySizeString(ulong value)

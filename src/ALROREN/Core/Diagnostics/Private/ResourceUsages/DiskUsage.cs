@@ -149,7 +149,7 @@ internal class DiskUsage : IResourceUsage
             }
             catch (DiagnosticsException e)
             {
-                Log.Error("Could not create logical disk monitor for {0}: {1}", logicalDiskMonitor, e);
+                Log.Error("Could not create logical disk monitor for {0}: {1}", diskName, e);
                 logicalDiskMonitor.Dispose();
             }
         }
