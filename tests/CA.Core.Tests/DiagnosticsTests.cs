@@ -224,6 +224,7 @@ namespace CA.Core.Tests
         {
             var paths = TestHost.Resolve<IKnownRegistryPaths>();
             var subKey = paths.ServerBasePath + @"\Diag5-" + Guid.NewGuid().ToString("N");
+            var created = FirstMissingKey(subKey);
             try
             {
                 using (var key = Registry.LocalMachine.CreateSubKey(subKey))
@@ -247,7 +248,7 @@ namespace CA.Core.Tests
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(subKey, false);
+                Registry.LocalMachine.DeleteSubKeyTree(created, false);
             }
         }
 
@@ -291,6 +292,7 @@ namespace CA.Core.Tests
             const string keyName = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full";
             lock (DotNetKeyLock)
             {
+                var created = FirstMissingKey(keyName);
                 try
                 {
                     if (release != null)
@@ -311,8 +313,15 @@ namespace CA.Core.Tests
                 }
                 finally
                 {
-                    using var key = Registry.LocalMachine.OpenSubKey(keyName, true);
-                    key?.DeleteValue("Release", false);
+                    if (created != null)
+                    {
+                        Registry.LocalMachine.DeleteSubKeyTree(created, false);
+                    }
+                    else
+                    {
+                        using var key = Registry.LocalMachine.OpenSubKey(keyName, true);
+                        key.DeleteValue("Release", false);
+                    }
                 }
             }
         }
@@ -426,6 +435,23 @@ namespace CA.Core.Tests
         }
 
         private static readonly object DotNetKeyLock = new object();
+
+        /// <summary>The outermost key of the path that does not exist yet (null if all do), to delete afterwards.</summary>
+        private static string FirstMissingKey(string path)
+        {
+            var parts = path.Split('\\');
+            for (var i = 1; i <= parts.Length; i++)
+            {
+                var prefix = string.Join("\\", parts.Take(i));
+                using var key = Registry.LocalMachine.OpenSubKey(prefix);
+                if (key == null)
+                {
+                    return prefix;
+                }
+            }
+
+            return null;
+        }
 
         private static List<string> CaptureTrace(Action action)
         {
