@@ -17,37 +17,37 @@ namespace Telvonex.Core.Logging
         public static void Trace(string format, params object[] args) => Write("TRACE", format, args);
         public static void Trace(Func<string> message) => Write("TRACE", message());
         public static void Trace(Exception exception) => Write("TRACE", Decorate(exception).ToString());
-        public static void Trace(string message, Exception exception) => Write("TRACE", message + " " + Decorate(exception));
+        public static void Trace(string message, Exception exception) => Write("TRACE", message, exception);
 
         public static void Debug(string message) => Write("DEBUG", message);
         public static void Debug(string format, params object[] args) => Write("DEBUG", format, args);
         public static void Debug(Func<string> message) => Write("DEBUG", message());
         public static void Debug(Exception exception) => Write("DEBUG", Decorate(exception).ToString());
-        public static void Debug(string message, Exception exception) => Write("DEBUG", message + " " + Decorate(exception));
+        public static void Debug(string message, Exception exception) => Write("DEBUG", message, exception);
 
         public static void Info(string message) => Write("INFO", message);
         public static void Info(string format, params object[] args) => Write("INFO", format, args);
         public static void Info(Func<string> message) => Write("INFO", message());
         public static void Info(Exception exception) => Write("INFO", Decorate(exception).ToString());
-        public static void Info(string message, Exception exception) => Write("INFO", message + " " + Decorate(exception));
+        public static void Info(string message, Exception exception) => Write("INFO", message, exception);
 
         public static void Warn(string message) => Write("WARN", message);
         public static void Warn(string format, params object[] args) => Write("WARN", format, args);
         public static void Warn(Func<string> message) => Write("WARN", message());
         public static void Warn(Exception exception) => Write("WARN", Decorate(exception).ToString());
-        public static void Warn(string message, Exception exception) => Write("WARN", message + " " + Decorate(exception));
+        public static void Warn(string message, Exception exception) => Write("WARN", message, exception);
 
         public static void Error(string message) => Write("ERROR", message);
         public static void Error(string format, params object[] args) => Write("ERROR", format, args);
         public static void Error(Func<string> message) => Write("ERROR", message());
         public static void Error(Exception exception) => Write("ERROR", Decorate(exception).ToString());
-        public static void Error(string message, Exception exception) => Write("ERROR", message + " " + Decorate(exception));
+        public static void Error(string message, Exception exception) => Write("ERROR", message, exception);
 
         public static void Fatal(string message) => Write("FATAL", message);
         public static void Fatal(string format, params object[] args) => Write("FATAL", format, args);
         public static void Fatal(Func<string> message) => Write("FATAL", message());
         public static void Fatal(Exception exception) => Write("FATAL", Decorate(exception).ToString());
-        public static void Fatal(string message, Exception exception) => Write("FATAL", message + " " + Decorate(exception));
+        public static void Fatal(string message, Exception exception) => Write("FATAL", message, exception);
 
         /// <summary>Runs the action with the log context named after the calling thread.</summary>
         public static void Context(Action action) => Context(Thread.CurrentThread.Name, action);
@@ -74,6 +74,19 @@ namespace Telvonex.Core.Logging
         internal static Action<string, string> Appender;
 
         private static Exception Decorate(Exception exception) => LogConfig.ExceptionDecoraterFunc?.Invoke(exception) ?? exception;
+
+        /// <summary>A message with a placeholder takes the exception as its argument; else it is appended.</summary>
+        private static void Write(string level, string message, Exception exception)
+        {
+            if (message.Contains("{0"))
+            {
+                Write(level, message, new object[] { exception });
+            }
+            else
+            {
+                Write(level, message + " " + Decorate(exception));
+            }
+        }
 
         private static void Write(string level, string format, object[] args)
         {
