@@ -70,6 +70,7 @@ namespace CA.Core.Tests
             }
 
             Assert.Contains(plugins, p => p.GetType().Name == "CertificateFilesPlugin");
+            Assert.True(File.Exists(Path.Combine(report, "registry.txt")));
             Assert.True(File.Exists(Path.Combine(report, tag + ".log")));
             Assert.False(File.Exists(Path.Combine(report, tag + ".txt")));
             Assert.True(File.Exists(Path.Combine(report, "Installation", tag + ".log.2")));
