@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace CA.Core.Diagnostics;
 
 /// <summary>

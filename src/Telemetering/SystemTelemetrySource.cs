@@ -68,11 +68,14 @@ namespace CA.Core.Telemetering
          GetAndSetSystemProperties(props);
          GetAndSetComputerProperties(props);
 
-         props.Add(TelemetryProperty.SystemIsPartOfDomain, OS.SystemInformation.IsPartOfDomain.ToString(CultureInfo.InvariantCulture));
-         props.Add(TelemetryProperty.SystemIsTelvonexNvr, nvrDetectionService.IsTelvonexNvr.ToString(CultureInfo.InvariantCulture));
+         try { props.Add(TelemetryProperty.SystemIsPartOfDomain, OS.SystemInformation.IsPartOfDomain.ToString(CultureInfo.InvariantCulture)); }
+         catch (Exception ex) { Telemetry.Exception(TelemetryCategory.System, ex); }
+         try { props.Add(TelemetryProperty.SystemIsTelvonexNvr, nvrDetectionService.IsTelvonexNvr.ToString(CultureInfo.InvariantCulture)); }
+         catch (Exception ex) { Telemetry.Exception(TelemetryCategory.System, ex); }
          // The machine identifier is wrapped as a sensitive value. The fixed prefix is part of the
          // wrapped text, so changing it changes every reported value.
-         props.Add(TelemetryProperty.SystemId, SensitiveTelemetryPropertyValue.Create("VendorMachineId " + OS.Identification.MachineIdentifier));
+         try { props.Add(TelemetryProperty.SystemId, SensitiveTelemetryPropertyValue.Create("VendorMachineId " + OS.Identification.MachineIdentifier)); }
+         catch (Exception ex) { Telemetry.Exception(TelemetryCategory.System, ex); }
 
          // The SystemSetup record is always first, even if every property query failed and its
          // property set is empty.
@@ -600,8 +603,8 @@ namespace CA.Core.Telemetering
 
          // Not inside a try block. An exception from the proxy lookup escapes to GetTelemetryAsync
          // and fails the whole snapshot.
-         properties.Add(TelemetryProperty.ProxyAcsHttpSetting, GetProxyAddressForUri(httpAddress, HttpClient.DefaultProxy));
-         properties.Add(TelemetryProperty.ProxyAcsHttpsSetting, GetProxyAddressForUri(httpsAddress, HttpClient.DefaultProxy));
+         properties.Add(TelemetryProperty.ProxyAcsHttpSetting, GetProxyAddressForUri(httpAddress, WebRequest.DefaultWebProxy));
+         properties.Add(TelemetryProperty.ProxyAcsHttpsSetting, GetProxyAddressForUri(httpsAddress, WebRequest.DefaultWebProxy));
 
          setup.Add(new TelemetryRecord { Label = "ProxyConfiguration", Category = TelemetryCategory.System, Properties = properties });
 
@@ -620,9 +623,9 @@ namespace CA.Core.Telemetering
             { TelemetryProperty.UserId, telemetryContext.UserId },
             { TelemetryProperty.UserIdGeneration, telemetryContext.UserIdGeneration?.ToString(CultureInfo.InvariantCulture) },
             { TelemetryProperty.TrialUserId, telemetryContext.TrialUserId },
-            { TelemetryProperty.TrialUserIdChange, telemetryContext.TrialUserIdChanges?.ToString(CultureInfo.InvariantCulture) },
-            { TelemetryProperty.HardwareCount, telemetryContext.HardwareHashCount?.ToString(CultureInfo.InvariantCulture) },
-            { TelemetryProperty.HardwareChanges, telemetryContext.HardwareHashChanges?.ToString(CultureInfo.InvariantCulture) }
+            { TelemetryProperty.TrialUserIdChanges, telemetryContext.TrialUserIdChanges?.ToString(CultureInfo.InvariantCulture) },
+            { TelemetryProperty.HardwareHashCount, telemetryContext.HardwareHashCount?.ToString(CultureInfo.InvariantCulture) },
+            { TelemetryProperty.HardwareHashChanges, telemetryContext.HardwareHashChanges?.ToString(CultureInfo.InvariantCulture) }
          };
          yield return setup;
       }

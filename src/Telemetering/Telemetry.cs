@@ -134,15 +134,23 @@ namespace CA.Core.Telemetering
         {
             properties = properties ?? new TelemetryProperties();
 
+            Exception(category, exception, properties, flush, limitBypass, false);
+        }
+
+        private static void Exception(TelemetryCategory category, Exception exception, TelemetryProperties properties, bool flush, bool limitBypass, bool isFatal)
+        {
             Log.Trace($"Sending telemetry exception");
             try
             {
-                telemetryInstance?.Exception(category.ToString(), exception, flush, properties
+                telemetryInstance?.Exception(category.ToString(), exception, isFatal, properties
                     .AsTuple()
                     .With(TelemetryProperty.LogContext, StackedLogContext.CurrentText ?? string.Empty)
                     .WithUserInfo()
                     .ToStringDictionary(), limitBypass);
                 Log.Trace($"Finished sending telemetry exception");
+
+                if (flush)
+                    Flush();
             }
             catch (Exception e) when (e.IsNotFatal())
             {
@@ -155,7 +163,7 @@ namespace CA.Core.Telemetering
         /// </summary>
         public static void FatalException(TelemetryCategory category, Exception exception, TelemetryProperties properties = null, bool limitBypass = false)
         {
-            Exception(category, exception, properties, true, limitBypass);
+            Exception(category, exception, properties ?? new TelemetryProperties(), true, limitBypass, true);
         }
 
         public static void SendRecords(IEnumerable<TelemetryRecord> records, bool limitBypass = false, string sessionParseId = null)

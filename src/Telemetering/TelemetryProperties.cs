@@ -85,9 +85,8 @@ namespace CA.Core.Telemetering
 
         public override int GetHashCode()
         {
-            // The hash is the reference hash of the inner dictionary, so sets that are equal may
-            // still hash differently.
-            return properties?.GetHashCode() ?? 0;
+            // Order-independent over keys and values, matching Equals.
+            return properties?.Aggregate(0, (hash, p) => hash ^ HashCode.Combine(p.Key, p.Value?.Value)) ?? 0;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace CA.Core.Telemetering
 
         public async Task StopAsync()
         {
-            await (cts?.CancelAsync() ?? Task.CompletedTask);
+            cts?.Cancel();
             cts?.Dispose();
             cts = null;
             // Runs after the loop is cancelled, so sending before closing never overlaps a
@@ -87,7 +87,7 @@ namespace CA.Core.Telemetering
                         // records.
                         await Task.Delay(inbetweenInterval, ct);
                     }
-                    catch (OperationCanceledException)
+                    catch (OperationCanceledException) when (ct.IsCancellationRequested)
                     {
                         Log.Debug("Periodic sending of telemetry stopped");
                         return;
@@ -167,10 +167,10 @@ namespace CA.Core.Telemetering
                     {
                         // Cancelling the hard-timeout token ends the pending delay so it doesn't
                         // linger.
-                        await timeoutCts.CancelAsync();
+                        timeoutCts.Cancel();
                         timeoutCts.Dispose();
 
-                        await telemetrySourcesCts.CancelAsync();
+                        telemetrySourcesCts.Cancel();
                         telemetrySourcesCts.Dispose();
                     }
                 });

@@ -10,6 +10,8 @@ namespace Telvonex.Core.Logging
         [ThreadStatic]
         private static string context;
 
+        internal static string CurrentContext => context;
+
         public static ILog Create() => new Logger();
 
         public static void Trace(string message) => Write("TRACE", message);

@@ -1,5 +1,6 @@
 using Telvonex.Core.DependencyInjection;
 using CA.Core.ApplicationSettings;
+using CA.Core.Telemetering;
 
 namespace CA.Core.Environments.Private;
 
@@ -42,6 +43,6 @@ public class DeploymentEnvironmentProvider : IDeploymentEnvironmentProvider
             }
         }
 
-        return DeploymentEnvironment.Test;
+        return DeploymentEnvironment.Testing;
     }
 }

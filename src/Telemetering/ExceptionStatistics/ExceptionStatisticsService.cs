@@ -97,11 +97,14 @@ namespace CA.Core.Telemetering.ExceptionStatistics
                 return Task.FromResult<IEnumerable<TelemetryRecord>>(records);
             }
 
-            foreach (var statisticsGroup in exceptionGroups.Values)
+            lock (syncObject)
             {
-                records.AddRange(GetTelemetryRecordsForGroup(statisticsGroup));
+                foreach (var statisticsGroup in exceptionGroups.Values)
+                {
+                    records.AddRange(GetTelemetryRecordsForGroup(statisticsGroup));
 
-                statisticsGroup.ClearExceptions();
+                    statisticsGroup.ClearExceptions();
+                }
             }
 
             return Task.FromResult<IEnumerable<TelemetryRecord>>(records);

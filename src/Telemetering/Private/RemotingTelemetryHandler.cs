@@ -100,8 +100,10 @@ namespace CA.Core.Telemetering.Private
 		private static Dictionary<string,int> GetMissingTypes(ConcurrentDictionary<string, int> types)
 		{
 			// Snapshot first, then clear. The two steps are not atomic together.
-			var missing = types.ToDictionary(x => x.Key, x => x.Value);
-			types.Clear();
+			var missing = new Dictionary<string, int>();
+			foreach (var key in types.Keys)
+				if (types.TryRemove(key, out var count))
+					missing[key] = count;
 
 			return missing;
 		}

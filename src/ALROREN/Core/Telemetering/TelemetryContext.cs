@@ -10,7 +10,6 @@ namespace CA.Core.Telemetering
     using Telvonex.Telemetry;
     using CA.Core.ApplicationSettings;
     using CA.Core.Common;
-    using CA.Core.Logging.Faults;
     using CA.Core.OS;
     using CA.Core.Telemetering.Models;
     using CA.Core.Telemetering.Private;
@@ -20,7 +19,7 @@ namespace CA.Core.Telemetering
     /// Class that stores the telemetry context that has been used in CA.Core for release
     /// </summary>
     [SingleInstance]
-    public class TelemetryContext : ITelemetryContext
+    public class TelemetryContext : ITelemetryContext, IExtendedTelemetryContext
     {
         /// <summary>
         /// The ACS Insights development instrumentation key
@@ -56,6 +55,7 @@ namespace CA.Core.Telemetering
         private static readonly string AcsInsightsProdInstrumentationKey = "<prod-instrumentation-key>";
 
         private readonly string trackIdRegName = "TrackId";
+        private readonly ITelemetryRegistryIO telemetryRegistryIO;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TelemetryContext"/> class.
@@ -65,6 +65,7 @@ namespace CA.Core.Telemetering
         /// <param name="guidHelpers">The guid helpers</param>
         public TelemetryContext(IProductInformation productInformation, ITelemetryRegistryIO telemetryRegistryIO, IGuidHelpers guidHelpers)
         {
+            this.telemetryRegistryIO = telemetryRegistryIO;
             this.InstrumentationKey = GetInstrumentationKey(productInformation.ProductVersion);
             // ProductVersion keeps the product type appended after the raw version, so it is no
             // longer a parseable version; the raw productInformation.ProductVersion is used for
@@ -87,11 +88,11 @@ namespace CA.Core.Telemetering
 
             // Read before the new id is computed so the old value can still be compared and
             // reported after the stored value is overwritten.
-            this.PreviousTrackId = telemetryRegistryIO.GetGuidValue(this.trackIdRegName).ToString();
+            this.PreviousTrackId = telemetryRegistryIO.GetUserId() ?? Guid.Empty.ToString();
             // The track id is derived from a hash of the machine identifier, so the same machine
             // yields the same id across runs and installs; it is not random per process.
             this.TrackId = guidHelpers
-                     .CreateType3Guid(Telemetry.ComputeHash(Identification.MachineIdentifier)).ToString();
+                     .CreateType3Guid(SensitiveTelemetryPropertyValue.ComputeHash(Identification.MachineIdentifier)).ToString();
 
             // The stored id is only rewritten when it differs, so a machine whose identifier stays
             // the same does not write on every start and reports no change. The PreviousTrackId
@@ -99,14 +100,14 @@ namespace CA.Core.Telemetering
             if (this.PreviousTrackId != this.TrackId)
             {
                 // Now after we have computed a new TrackId, we store it in the registry
-                telemetryRegistryIO.SetValue(this.trackIdRegName, this.TrackId);
+                telemetryRegistryIO.SetUserId(this.TrackId);
                 // Queued as a pre-initialized message because this constructor runs while the
                 // telemetry pipeline is being set up, before ordinary messages can be sent.
-                Telemetry.AddPreInitializedMessage(new TelemetryEntity
+                Telemetry.AddPreInitializedMessage(new TelemetryRecord
                 {
                     Category = TelemetryCategory.Program,
                     Label = "TelemetryTrackIdChanged",
-                    Properties = new Dictionary<TelemetryProperty, string>
+                    Properties = new TelemetryProperties
                     {
                         { TelemetryProperty.PreviousTrackId, this.PreviousTrackId.ToString(CultureInfo.InvariantCulture) }
                     },
@@ -141,6 +142,18 @@ namespace CA.Core.Telemetering
                 return this.TrackId != this.PreviousTrackId;
             }
         }
+
+        public string UserId => this.telemetryRegistryIO.GetUserId();
+
+        public int? UserIdGeneration => this.telemetryRegistryIO.GetUserIdGeneration();
+
+        public string TrialUserId => this.telemetryRegistryIO.GetTrialUserId();
+
+        public int? TrialUserIdChanges => this.telemetryRegistryIO.GetChangeCountTrialUserId();
+
+        public int? HardwareHashCount => this.telemetryRegistryIO.GetHardwareHashes().Length;
+
+        public int? HardwareHashChanges => this.telemetryRegistryIO.GetChangeCountHardwareHashes();
 
         /// <summary>
         /// Gets the user agent.

@@ -48,4 +48,20 @@ namespace System.Security.Cryptography
             }
         }
     }
+
+    /// <summary>
+    /// SHA256.HashData, apart from the others because its lowered form has MD5.HashData's signature.
+    /// </summary>
+    public static class Sha256Extension
+    {
+        extension(SHA256)
+        {
+            /// <summary>Computes the SHA-256 hash of <paramref name="source"/>.</summary>
+            public static byte[] HashData(byte[] source)
+            {
+                using var sha256 = SHA256.Create();
+                return sha256.ComputeHash(source);
+            }
+        }
+    }
 }

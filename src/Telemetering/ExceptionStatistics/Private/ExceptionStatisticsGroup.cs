@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace CA.Core.Telemetering.ExceptionStatistics.Private
 {
@@ -85,8 +87,9 @@ namespace CA.Core.Telemetering.ExceptionStatistics.Private
         /// <returns>Problem id for a certain exception as integer.</returns>
         public static int GetProblemId(Exception exception)
         {
-            return GetExceptionsAsFlatList(exception)
-                .Aggregate(0, (hashCode, ex) => HashCode.Combine(hashCode, ex.GetType().FullName, ex.StackTrace));
+            // A stable hash (System.HashCode is seeded per process), so one problem keeps its id across runs.
+            var text = string.Concat(GetExceptionsAsFlatList(exception).Select(ex => ex.GetType().FullName + "\n" + ex.StackTrace + "\n"));
+            return BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(text)), 0);
         }
 
         private static IEnumerable<Exception> GetExceptionsAsFlatList(Exception exception)

@@ -35,7 +35,7 @@ namespace CA.Core.Telemetering.Private.TelemetryProcessors
             // asks for the message.
             Log.Trace(() =>
             { 
-                var telemetryBytes = JsonSerializer.Serialize(new[] { item }, developerMode: false);
+                var telemetryBytes = JsonSerializer.Serialize(new[] { item }, compress: false);
                 string data = Encoding.UTF8.GetString(telemetryBytes);
                 // The key is masked in both its hyphenated form and its bare 32-character form,
                 // because either form may appear in the serialised payload.

@@ -1,4 +1,4 @@
-namespace CA.Core.Telemetring
+namespace CA.Core.Telemetering
 {
     /// <summary>
     /// Starts and stops telemetry collection.
