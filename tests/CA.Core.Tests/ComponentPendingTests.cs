@@ -1,6 +1,3 @@
-// COMP-3, COMP-4 and COMP-5 wait for types of other issues (see the COMP lines in src/CA.Core.csproj):
-// define COMP_PENDING_IN (or drop this #if) once those files are in the build.
-#if COMP_PENDING_IN
 namespace CA.Core.Tests
 {
     using System;
@@ -8,7 +5,7 @@ namespace CA.Core.Tests
     using System.IO;
     using System.IO.Compression;
     using System.Linq;
-        using System.Threading;
+    using System.Threading;
 
     using CA.Core.Components;
     using CA.Core.Components.Security;
@@ -34,6 +31,7 @@ namespace CA.Core.Tests
         [Fact]
         public void COMP_3_BuildsTheComponentEnvironment()
         {
+            HostSettings.EnsureRegistered();
             var service = TestHost.Resolve<IComponentEnvironmentVariableService>();
 
             var environment = service.CreateComponentEnvironment(Context);
@@ -57,6 +55,7 @@ namespace CA.Core.Tests
         [Fact]
         public void COMP_4_RunsAComponentCommandThroughCmd()
         {
+            HostSettings.EnsureRegistered();
             PutCmdStandInOnPath();
             var folder = Path.Combine(Path.GetTempPath(), "comp4-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -270,4 +269,3 @@ namespace CA.Core.Tests
         }
     }
 }
-#endif

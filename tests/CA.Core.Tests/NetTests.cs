@@ -168,7 +168,7 @@ namespace CA.Core.Tests
             validator.ValidateRequest(Encoding.ASCII.GetBytes("continued " + request));
         }
 
-        [Fact(Skip = "TcpConnection is not yet brought in: needs IExceptionStatisticsService and TelemetryCategory (issue 7)")]
+        [Fact]
         public async Task NET_7_TlsConnectionBetweenALocalClientAndAHost()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

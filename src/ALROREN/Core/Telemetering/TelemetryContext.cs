@@ -246,7 +246,7 @@ namespace CA.Core.Telemetering
         private static string GetProgramVersion()
         {
             // Use file version here instead of assembly version
-            return FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion;
+            return FileVersionInfo.GetVersionInfo((Assembly.GetEntryAssembly() ?? typeof(TelemetryContext).Assembly).Location).FileVersion;
         }
 
         /// <summary>
