@@ -47,6 +47,29 @@ namespace CA.Core.Tests
         }
 
         [Fact]
+        public void REG_4_UpgradesAValueSavedByAnOlderVersion()
+        {
+            HostSettings.EnsureRegistered();
+            var section = System.Xml.XmlConvert.EncodeLocalName(typeof(UpgradedSettings).FullName);
+            var older = Path.Combine(CA.Core.Environments.TelvonexEnvironment.CurrentWinUserLocalSettingsFolderPath, "5.11.0");
+            Directory.CreateDirectory(older);
+            File.WriteAllText(Path.Combine(older, "user.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><userSettings><" + section + "><setting name=\"Volume\" serializeAs=\"String\"><value>7</value></setting></" + section + "></userSettings></configuration>");
+            try
+            {
+                var settings = new UpgradedSettings();
+                InstallSettingsProvider.SetProvider(settings, new UpgradableSettingsProvider());
+                Assert.Equal(5, settings.Volume);
+
+                settings.Upgrade();
+                Assert.Equal(7, settings.Volume);
+            }
+            finally
+            {
+                Directory.Delete(older, true);
+            }
+        }
+
+        [Fact]
         public void REG_5_LaysOutServerPortsFromTheBasePortOrTheCommandLine()
         {
             HostSettings.EnsureRegistered();
@@ -186,6 +209,13 @@ namespace CA.Core.Tests
                 get => (int)this[nameof(Volume)];
                 set => this[nameof(Volume)] = value;
             }
+        }
+
+        private sealed class UpgradedSettings : ApplicationSettingsBase
+        {
+            [UserScopedSetting]
+            [DefaultSettingValue("5")]
+            public int Volume => (int)this[nameof(Volume)];
         }
 
         /// <summary>Keeps serialized values in memory, as the host's settings file would.</summary>
