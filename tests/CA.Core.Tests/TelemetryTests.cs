@@ -100,6 +100,7 @@ namespace CA.Core.Tests
 
             Assert.NotEmpty(Sent<EventTelemetry>().Single(e => e.Name == "TEL2 closing").Properties["SessionParseId"]);
             Assert.DoesNotContain(Sent<EventTelemetry>(), e => e.Name == "TEL2 daily only");
+            Assert.IsType<TelemetryService>(TestHost.Resolve<ITelemetryService>());
         }
 
         [Fact]
@@ -193,21 +194,6 @@ namespace CA.Core.Tests
             Assert.Contains("Telemetry.HardwareHash.0", registryIO.GetPersistentValueNames(TelvonexProductType.Client));
         }
 
-#if SYSTEM_TELEMETRY_IN // SystemTelemetrySource waits for CA.Core.OS.SystemInformation (DIAG, issue 8): drop this #if then.
-        [Fact]
-        public async Task TEL_4_ReportsTheMachineSnapshotWithItsProxyPart()
-        {
-            var source = TestHost.Resolve<IEnumerable<ITelemetrySource>>().Single(s => s.GetType().Name == "SystemTelemetrySource");
-            var records = (await source.GetTelemetryAsync(CancellationToken.None)).ToList();
-
-            Assert.Equal("SystemSetup", records[0].Label);
-            Assert.Equal(TestHost.Resolve<ITelemetryRegistryIO>().GetUserId(), records.Single(r => r.Label == "SystemIdentification").Properties[TelemetryProperty.UserId].Value);
-            var proxy = records.Single(r => r.Label == "ProxyConfiguration").Properties;
-            Assert.Equal("<DIRECT>", proxy[TelemetryProperty.ProxyAcsHttpSetting].Value);
-            Assert.Equal("<DIRECT>", proxy[TelemetryProperty.ProxyAcsHttpsSetting].Value);
-        }
-
-#endif
         private sealed class Settings
         {
             [TelemetryProperty("Volume")]
@@ -313,6 +299,24 @@ namespace CA.Core.Tests
             Assert.Contains("\"Bare\":\"0\"", line);
             Assert.DoesNotContain(context.InstrumentationKey, line);
             Assert.Same(item, Assert.Single(next.Items));
+        }
+    }
+
+    /// <summary>Reads the process-wide default proxy, so it runs apart from the tests that set http_proxy.</summary>
+    [Collection("http_proxy")]
+    public class SystemTelemetryTests
+    {
+        [Fact(Skip = "SystemTelemetrySource is not yet brought in: needs CA.Core.OS.SystemInformation (DIAG, issue 8)")]
+        public async Task TEL_4_ReportsTheMachineSnapshotWithItsProxyPart()
+        {
+            var source = TestHost.Resolve<IEnumerable<ITelemetrySource>>().Single(s => s.GetType().Name == "SystemTelemetrySource");
+            var records = (await source.GetTelemetryAsync(CancellationToken.None)).ToList();
+
+            Assert.Equal("SystemSetup", records[0].Label);
+            Assert.Equal(TestHost.Resolve<ITelemetryRegistryIO>().GetUserId(), records.Single(r => r.Label == "SystemIdentification").Properties[TelemetryProperty.UserId].Value);
+            var proxy = records.Single(r => r.Label == "ProxyConfiguration").Properties;
+            Assert.Equal("<DIRECT>", proxy[TelemetryProperty.ProxyAcsHttpSetting].Value);
+            Assert.Equal("<DIRECT>", proxy[TelemetryProperty.ProxyAcsHttpsSetting].Value);
         }
     }
 }
