@@ -80,7 +80,7 @@ namespace CA.Core.Telemetering
 						await CallTelemetryMethodsAsync(ct);
 						await Task.Delay(longInterval, ct);
 					}
-					catch (OperationCanceledException)
+					catch (OperationCanceledException) when (ct.IsCancellationRequested)
 					{
 						// Cancellation in either the send or the day-long wait ends the loop
 						// quietly.
@@ -91,10 +91,15 @@ namespace CA.Core.Telemetering
 				cts.Dispose();
 				cts = null;
 			}
+			catch (OperationCanceledException) when (ct.IsCancellationRequested)
+			{
+				// Stop during the first five-minute wait is a normal end, not a failure.
+				cts.Dispose();
+				cts = null;
+			}
 			catch (Exception ex)
 			{
-				// Reached when Stop cancels during the first five-minute wait or when a send
-				// throws, so the loop stops after any failure.
+				// Reached when a send throws, so the loop stops after any failure.
 				Log.Warn($"Anonymous system setup failed: {ex}");
 				Telemetry.Exception(TelemetryCategory.Telemetry, ex);
 			}

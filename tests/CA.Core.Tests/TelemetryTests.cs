@@ -103,6 +103,26 @@ namespace CA.Core.Tests
             Assert.IsType<TelemetryService>(TestHost.Resolve<ITelemetryService>());
         }
 
+        private sealed class DailyService : TelemetryServiceBase
+        {
+            public override Task CallTelemetryMethodsAsync(CancellationToken ct) => Task.CompletedTask;
+        }
+
+        [Fact]
+        public async Task StoppingDuringTheFirstWaitIsNoFailure()
+        {
+            _ = Instance.Value;
+            var service = new DailyService();
+            service.Start();
+            service.Stop();
+            await Task.Delay(300);
+            Telemetry.Flush();
+
+            Assert.DoesNotContain(Sent<ExceptionTelemetry>(), e => e.Exception is OperationCanceledException);
+            service.Start();
+            service.Stop();
+        }
+
         [Fact]
         public async Task TEL_3_CountsExceptionsPerGroupAndClearsThemOnceReported()
         {
