@@ -49,6 +49,7 @@ namespace CA.Core.Tests
         [Fact]
         public async Task REPORT_1_PluginsCopyLogsCertificatesAndSettingsIntoTheReport()
         {
+            HostSettings.EnsureRegistered();
             var locations = TestHost.Resolve<ILocations>();
             var certificates = TestHost.Resolve<ICertificateLocations>();
             var tag = Guid.NewGuid().ToString("N");
