@@ -32,6 +32,7 @@ namespace CA.Core.Tests
     /// <summary>
     /// Store tests use Mono's LocalMachine store under unique subject names and remove what they add.
     /// </summary>
+    [Collection("server certificate folder")] // shares the server certificate folder with REPORT-1
     public class CertificateTests
     {
         private static readonly SecureRandom Random = new SecureRandom();

@@ -25,6 +25,7 @@ namespace CA.Core.Tests
 
     using Color = System.Drawing.Color;
 
+    [Collection("server certificate folder")] // REPORT-1 seeds and removes server.crt in the folder CERT-3 writes and reads
     public sealed class ReportTests : IDisposable
     {
         private readonly string report = Directory.CreateDirectory(
