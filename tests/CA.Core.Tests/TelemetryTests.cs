@@ -151,25 +151,11 @@ namespace CA.Core.Tests
             }
         }
 
-        /// <summary>Works out a problem id in a fresh application domain, where System.HashCode has another seed.</summary>
-        public sealed class ProblemIdInOtherDomain : MarshalByRefObject
-        {
-            public int ProblemIdOfAnUnthrownException() => new ExceptionStatisticsService().GetExceptionProblemId(new ArgumentException("x"));
-        }
-
         [Fact]
         public void AProblemIdStaysTheSameInAnotherRun()
         {
-            var domain = AppDomain.CreateDomain("TEL3", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                var other = (ProblemIdInOtherDomain)domain.CreateInstanceAndUnwrap(typeof(ProblemIdInOtherDomain).Assembly.FullName, typeof(ProblemIdInOtherDomain).FullName);
-                Assert.Equal(new ProblemIdInOtherDomain().ProblemIdOfAnUnthrownException(), other.ProblemIdOfAnUnthrownException());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            // A fixed value: an id seeded per process (System.HashCode) would differ on every run.
+            Assert.Equal(1906678799, new ExceptionStatisticsService().GetExceptionProblemId(new ArgumentException("x")));
         }
 
         [Fact]
