@@ -61,7 +61,6 @@ namespace CA.Core.Tests
             Assert.Equal(exception.ToStringCleaned(), exception.CleanUp().ToString());
         }
 
-#if TELEMETERING_IN
         [Fact]
         public void DIAG_1_UnobservedTaskFaultReachesTheHandlersListener()
         {
@@ -120,7 +119,6 @@ namespace CA.Core.Tests
         {
             Task.Run(() => throw new InvalidOperationException(message)).ContinueWith(_ => { }).Wait();
         }
-#endif
 
         [Fact]
         public void DIAG_2_ResourceMonitorLogsAPass()
