@@ -1,3 +1,7 @@
+// The tests share process-wide state (Mono's registry and key stores, the proxy environment
+// variables, the default task scheduler), so they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CA.Core.Tests.Host
 {
     using Autofac;
