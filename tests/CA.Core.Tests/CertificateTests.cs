@@ -254,7 +254,15 @@ namespace CA.Core.Tests
         {
             var keyPairGenerator = new RsaKeyPairGenerator();
             keyPairGenerator.Init(new KeyGenerationParameters(Random, 1024));
-            var keyPair = keyPairGenerator.GenerateKeyPair();
+            // Mono writes a private key (PFX export, CopyWithPrivateKey) with every number padded to full
+            // length, and its BoringSSL refuses the key where that padding makes a non-minimal DER integer:
+            // the certificate then has no private key. Only keys whose numbers are full length are used.
+            AsymmetricCipherKeyPair keyPair;
+            do
+            {
+                keyPair = keyPairGenerator.GenerateKeyPair();
+            }
+            while (keyPair.Private is RsaPrivateCrtKeyParameters k && (k.Exponent.BitLength <= 1016 || new[] { k.P, k.Q, k.DP, k.DQ, k.QInv }.Any(n => n.BitLength <= 504)));
             var issuerCertificate = issuer == null ? null : DotNetUtilities.FromX509Certificate(issuer);
 
             var generator = new X509V3CertificateGenerator();
