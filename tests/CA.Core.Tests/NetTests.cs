@@ -178,9 +178,11 @@ namespace CA.Core.Tests
                 var server = NewTcpConnection();
                 var client = NewTcpConnection();
                 var accepted = Task.Run(async () => server.OpenAsServer(await listener.AcceptTcpClientAsync(), true, Certificate()));
-                client.OpenAsClient(
+                // The blocking client handshake runs off the test's synchronization context, which
+                // Mono's TLS stream may need for its own continuations.
+                await Task.Run(() => client.OpenAsClient(
                     new HostConnectionInfo { HostName = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, IsHttps = true },
-                    (sender, certificate, chain, errors) => certificate.Subject == "CN=cam.example");
+                    (sender, certificate, chain, errors) => certificate.Subject == "CN=cam.example"));
                 await accepted;
                 Assert.True(client.Connected);
 
