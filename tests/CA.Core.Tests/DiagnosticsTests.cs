@@ -451,7 +451,7 @@ namespace CA.Core.Tests
             return null;
         }
 
-        private static List<string> CaptureTrace(Action action)
+        internal static List<string> CaptureTrace(Action action)
         {
             var writer = new StringWriter();
             var listener = new TextWriterTraceListener(writer);

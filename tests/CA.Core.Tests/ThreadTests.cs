@@ -328,30 +328,13 @@ namespace CA.Core.Tests
             var processor = new RecordingJobProcessor();
             var now = new DateTime(2026, 1, 5, 1, 0, 0, DateTimeKind.Local);
             var scheduler = new DailyJobScheduler(new FixedTimeSource(now), _ => processor, ThreadPriority.Normal, () => { }, new TimeSpan(3, 30, 0), false);
-            var lines = CaptureTrace(scheduler.Activate);
+            var lines = DiagnosticsTests.CaptureTrace(scheduler.Activate);
 
             Assert.Contains(lines, l => l.Contains("Next scheduled job execution: 2026-01-05 03:30"));
             Assert.Throws<InvalidOperationException>(scheduler.Activate);
             scheduler.Deactivate();
             Assert.Equal("Start Stop", processor.Calls);
             Assert.Throws<ObjectDisposedException>(scheduler.Activate);
-        }
-
-        private static List<string> CaptureTrace(Action action)
-        {
-            var writer = new StringWriter();
-            var listener = new TextWriterTraceListener(writer);
-            Trace.Listeners.Add(listener);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Trace.Listeners.Remove(listener);
-            }
-
-            return writer.ToString().Split('\n').ToList();
         }
 
         private sealed class FixedTimeSource : ITimeSource

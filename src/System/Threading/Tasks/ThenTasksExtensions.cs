@@ -244,5 +244,14 @@ namespace System.Threading.Tasks
                 return tcs.Task;
             });
         }
+
+        /// <summary>
+        /// Runs next once the task has succeeded. If the task faulted, next is skipped and the
+        /// returned task faults; if it was cancelled, the returned task is cancelled.
+        /// </summary>
+        public static Task<TResult> Then<TResult>(this Task previousTask, Func<TResult> next, TaskScheduler scheduler = null)
+        {
+            return new[] { previousTask }.ThenAll(next, scheduler);
+        }
     }
 }
