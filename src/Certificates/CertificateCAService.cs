@@ -48,7 +48,8 @@ public static class CertificateCAService
             {
                 if (extension.Oid!.Value == BasicConstraintOid)
                 {
-                    return ((X509BasicConstraintsExtension)extension).PathLengthConstraint;
+                    var basicConstraints = (X509BasicConstraintsExtension)extension;
+                    return basicConstraints.HasPathLengthConstraint ? basicConstraints.PathLengthConstraint : null;
                 }
             }
 

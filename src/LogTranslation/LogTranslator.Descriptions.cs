@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using CA.Core.LogTranslation.Private;
+using CA.Core.Properties;
+using CA.Core.Streaming;
+using WindowsClientApi.Common.LogHandling.Dtos;
 using WindowsClientApi.Common.AlarmHandling;
 using WindowsClientApi.Common.DetailedLogHandling;
 using WindowsClientApi.Services.Common;
@@ -9,14 +13,22 @@ namespace CA.Core.LogTranslation
 {
     /// <summary>
     /// The groups of entries that no log type, key or resource string of this library names. Each
-    /// adds nothing, so a type of these groups is shown with the "unknown" text and is not found by
-    /// a search; the maps are built here so that entries can be added to them.
+    /// adds nothing but the input change alarm, so a type of these groups is shown with the
+    /// "unknown" text and is not found by a search; the maps are built here so that entries can be
+    /// added to them.
     /// </summary>
     public partial class LogTranslator
     {
         private static IReadOnlyDictionary<AlarmType, LogValue> AddAlarmTypeDescriptions(
             IEnumerable<ILogKeyTranslator> logKeyTranslators) {
-            return new Dictionary<AlarmType, LogValue>();
+            return new Dictionary<AlarmType, LogValue> {
+                {
+                    AlarmType.InputChanged,
+                    new LogValue(Resources.InputChanged_Description, LogKey.InputChangedTitle, LogKey.InputChangedState) {
+                        KeyTranslations = StreamingAlarmTranslationsFactory.CreateKeyTranslationsDictionary(logKeyTranslators.ToList())
+                    }
+                }
+            };
         }
 
         private static IReadOnlyDictionary<JobType, LogValue> AddJobTypes() {

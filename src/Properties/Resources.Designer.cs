@@ -237,6 +237,10 @@ internal class Resources
     /// </summary>
     internal static string EventLogModel_LogGroupType => ResourceManager.GetString("EventLogModel_LogGroupType", resourceCulture);
     /// <summary>
+    ///   Looks up a localized string similar to Input changed: {0} ({1}).
+    /// </summary>
+    internal static string InputChanged_Description => ResourceManager.GetString("InputChanged_Description", resourceCulture);
+    /// <summary>
     ///   Looks up a localized string similar to Create restore points canceled for device {0} ({1}).
     /// </summary>
     internal static string LogTranslator_CreateRestorePointsCanceled => ResourceManager.GetString("LogTranslator_CreateRestorePointsCanceled", resourceCulture);

@@ -58,12 +58,12 @@ namespace CA.Core.Text
                 return "()";
             }
 
-            return "(" + string.Join(",", values) + ")";
+            return "(" + string.Join(",", values.Select(value => Txt.I($"{value}"))) + ")";
         }
 
         public static string Values(params object[] args)
         {
-            return "{" + string.Join(",", args) + "}";
+            return "{" + string.Join(",", args.Select(value => Txt.I($"{value}"))) + "}";
         }
 
         /// <summary>
@@ -77,27 +77,27 @@ namespace CA.Core.Text
             string result = "{";
             if (name1 != null)
             {
-                result += name1 + "=" + (value1 != null ? value1.ToString() : null);
+                result += name1 + "=" + Txt.I($"{value1}");
             }
 
             if (name2 != null)
             {
-                result += "," + name2 + "=" + (value2 != null ? value2.ToString() : null);
+                result += "," + name2 + "=" + Txt.I($"{value2}");
             }
 
             if (name3 != null)
             {
-                result += "," + name3 + "=" + (value3 != null ? value3.ToString() : null);
+                result += "," + name3 + "=" + Txt.I($"{value3}");
             }
 
             if (name4 != null)
             {
-                result += "," + name4 + "=" + (value4 != null ? value4.ToString() : null);
+                result += "," + name4 + "=" + Txt.I($"{value4}");
             }
 
             if (name5 != null)
             {
-                result += "," + name5 + "=" + (value5 != null ? value5.ToString() : null);
+                result += "," + name5 + "=" + Txt.I($"{value5}");
             }
 
             return result + "}";

@@ -23,6 +23,7 @@ namespace CA.Core.Udp
 
             // Connect fixes the default remote endpoint, which is why the Send overloads pass no
             // address; Init must run before any Send.
+            udpClient.EnableBroadcast = true;
             udpClient.Connect(endpoint);
 
             Log.Info("Udp client configured to send to '{0}' on port {1}", address, port);

@@ -177,6 +177,7 @@ namespace CA.Core.Tests
             Assert.Equal("Example Intermediate", CertificateStrings.GetSubjectDisplayName(intermediate));
             Assert.Equal("Test Root", CertificateStrings.GetIssuerDisplayName(intermediate));
             Assert.Equal(2, CertificateCAService.GetPathLengthOrNull(root));
+            Assert.Null(CertificateCAService.GetPathLengthOrNull(intermediate));
             Assert.True(CertificateCAService.HasCertificateAuthorityExtension(intermediate));
             Assert.False(CertificateTools.IsIntermediateCA(root));
             Assert.True(CertificateTools.IsIntermediateCA(intermediate));

@@ -67,6 +67,23 @@ namespace CA.Core.Tests
         }
 
         [Fact]
+        public void CORE_4_FormatsListsAndValuesInvariantUnderAnyCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("(1.5,2)", Format.List(new object[] { 1.5, 2 }));
+                Assert.Equal("{1.5}", Format.Values(1.5));
+                Assert.Equal("{a=1.5,b=}", Format.NamedValues("a", 1.5, "b", null));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void CORE_5_WritesSizesAndRates()
         {
             Assert.Equal("1.50 KB", DataSizeToString.GetByteSizeText(1536L));
@@ -300,6 +317,18 @@ namespace CA.Core.Tests
 
             Assert.Equal(new DateTime(2010, 1, 1), Assert.Single(rules).DateStart);
             Assert.Empty(zone.GetOverlappingAdjustmentRules(new DateTime(1999, 6, 1)));
+        }
+
+        [Fact]
+        public void CORE_15_ARuleCoversTheWholeOfItsLastDay()
+        {
+            var start = TimeZoneInfo.TransitionTime.CreateFixedDateRule(new DateTime(1, 1, 1, 2, 0, 0), 3, 1);
+            var end = TimeZoneInfo.TransitionTime.CreateFixedDateRule(new DateTime(1, 1, 1, 3, 0, 0), 10, 1);
+            var rule = TimeZoneInfo.AdjustmentRule.CreateAdjustmentRule(new DateTime(2000, 1, 1), new DateTime(2000, 7, 15), TimeSpan.FromHours(1), start, end);
+            var zone = TimeZoneInfo.CreateCustomTimeZone("Test", TimeSpan.FromHours(1), "Test", "Test", "Test DST", new[] { rule });
+
+            Assert.Single(zone.GetOverlappingAdjustmentRules(new DateTime(2000, 7, 15, 12, 0, 0)));
+            Assert.Empty(zone.GetOverlappingAdjustmentRules(new DateTime(2000, 7, 16)));
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 namespace CA.Core.Tests
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
@@ -52,27 +51,16 @@ namespace CA.Core.Tests
         }
 
         [Fact]
-        public void LOG_3_TranslatesStreamingAlarmKeysThroughTheFirstTranslatorThatKnowsThem()
+        public void LOG_3_ShowsAnInputChangeThroughTheHostsKeyTranslators()
         {
-            // The factory is internal and the InternalsVisibleTo items of src/CA.Core.csproj are not
-            // emitted (GenerateAssemblyInfo is false), so it is reached by reflection.
-            var translations = (IDictionary)typeof(ILogTranslator).Assembly
-                .GetType("CA.Core.Streaming.StreamingAlarmTranslationsFactory")
-                .GetMethod("CreateKeyTranslationsDictionary")
-                .Invoke(null, new object[]
-                {
-                    new ILogKeyTranslator[]
-                    {
-                        new KeyTranslator(LogKey.InputChangedTitle, "1", "Door"),
-                        new KeyTranslator(LogKey.InputChangedState, "1", "Open"),
-                        new KeyTranslator(LogKey.InputChangedState, "1", "Closed"),
-                    },
-                });
-            string Translate(LogKey key, string value) => (string)((Delegate)translations[key]).DynamicInvoke(null, value);
-
-            Assert.Equal("Door", Translate(LogKey.InputChangedTitle, "1"));
-            Assert.Equal("Open", Translate(LogKey.InputChangedState, "1"));
-            Assert.Null(Translate(LogKey.InputChangedState, "2"));
+            var keys = new Dictionary<LogKey, string> { { LogKey.InputChangedTitle, "1" }, { LogKey.InputChangedState, "1" } };
+            using (new LanguageScope(CultureInfo.InvariantCulture))
+            {
+                Assert.Equal("Input changed: Door (Open)", TestHost.Resolve<IAlarmTranslator>().ToDescription(AlarmType.InputChanged, null, keys));
+                keys[LogKey.InputChangedState] = "2";
+                Assert.Equal("Input changed: Door (2)", TestHost.Resolve<IAlarmTranslator>().ToDescription(AlarmType.InputChanged, null, keys));
+                Assert.Contains(AlarmType.InputChanged, TestHost.Resolve<ILogTranslator>().FindAlarmTypes("INPUT CHANGED"));
+            }
         }
 
         [Fact]
@@ -115,26 +103,6 @@ namespace CA.Core.Tests
                 AlarmMessageTranslator.Translate(AlarmType.UnexpectedServerShutdown, null, key => null));
             Assert.Equal("The TELVONEX Camera Station service shut down unexpectedly.",
                 AlarmMessageTranslator.Translate(AlarmType.UnexpectedServiceShutdown, null, key => null));
-        }
-
-        private sealed class KeyTranslator : ILogKeyTranslator
-        {
-            private readonly LogKey key;
-            private readonly string keyValue;
-            private readonly string result;
-
-            public KeyTranslator(LogKey key, string keyValue, string result)
-            {
-                this.key = key;
-                this.keyValue = keyValue;
-                this.result = result;
-            }
-
-            public bool TryGetValue(LogKey key, string keyValue, out string result)
-            {
-                result = key == this.key && keyValue == this.keyValue ? this.result : null;
-                return result != null;
-            }
         }
     }
 }

@@ -177,7 +177,10 @@ namespace CA.Core.Tests
             {
                 var server = NewTcpConnection();
                 var client = NewTcpConnection();
-                var accepted = Task.Run(async () => server.OpenAsServer(await listener.AcceptTcpClientAsync(), true, Certificate()));
+                // Loaded before the two sides start: Mono deadlocks when its certificate and TLS
+                // providers are first set up on two threads at once.
+                var certificate = Certificate();
+                var accepted = Task.Run(async () => server.OpenAsServer(await listener.AcceptTcpClientAsync(), true, certificate));
                 // The blocking client handshake runs off the test's synchronization context, which
                 // Mono's TLS stream may need for its own continuations.
                 await Task.Run(() => client.OpenAsClient(
@@ -217,6 +220,13 @@ namespace CA.Core.Tests
             var received = await receiver.ReceiveAsync<RecorderStatus>();
             Assert.Equal("recorder 1", received.Name);
             Assert.Equal(0.25, received.Free);
+
+            // Linux hands a loopback broadcast only to sockets bound to any address.
+            using var listener = new UdpClient(new IPEndPoint(IPAddress.Any, port));
+            using var broadcaster = TestHost.Resolve<IUdpBroadcaster>();
+            broadcaster.Init(port);
+            broadcaster.Send(new RecorderStatus { Name = "recorder 2" });
+            Assert.Equal("recorder 2", Serializer.To<RecorderStatus>((await listener.ReceiveAsync()).Buffer).Name);
         }
 
         [Fact]

@@ -79,6 +79,10 @@ namespace CA.Core.Tests
 
                 var fromManifest = Parser().GetApplicationFileInfo(Package("manifest.json", Manifest, true));
                 Assert.Equal(("vmd", "aarch64", "143440", new Version(4, 3, 3), "vmd.cgi"), (fromManifest.AppName, fromManifest.AppType, fromManifest.ApplicationId, fromManifest.ApplicationVersion, fromManifest.HttpCgiPaths));
+
+                Assert.True(TestHost.Resolve<IAcapFileParser>().TryGetBundledFileVersion(AcapType.VideoMotionDetection4, AcapArchitecture.ArmV7, out var bundled));
+                Assert.Equal(new Version(4, 2, 5), bundled);
+                Assert.False(TestHost.Resolve<IAcapFileParser>().TryGetBundledFileVersion(AcapType.LocalFile, AcapArchitecture.Any, out _));
             }
             finally
             {

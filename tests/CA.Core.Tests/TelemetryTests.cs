@@ -139,6 +139,19 @@ namespace CA.Core.Tests
             Assert.DoesNotContain(await service.GetTelemetryAsync(CancellationToken.None), r => r.Properties[TelemetryProperty.ExceptionGroupId].Value == "TEL3");
         }
 
+        [Fact]
+        public async Task TEL_3_AnIdAskedBeforeGroupingMatchesTheStatisticsSent()
+        {
+            var service = TestHost.Resolve<IExceptionStatisticsService>();
+            service.AddGroup(TelemetryCategory.Network, "TEL3b");
+            var exception = Thrown();
+            var id = service.GetExceptionProblemId(exception);
+            service.AddException("TEL3b", exception, "Read");
+
+            var record = Assert.Single((await service.GetTelemetryAsync(CancellationToken.None)).Where(r => r.Properties[TelemetryProperty.ExceptionGroupId].Value == "TEL3b"));
+            Assert.Equal(id.ToString(), record.Properties[TelemetryProperty.ExceptionGroupExceptionProblemId].Value);
+        }
+
         private static Exception Thrown()
         {
             try

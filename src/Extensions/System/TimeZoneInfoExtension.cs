@@ -10,7 +10,7 @@ public static class TimeZoneInfoExtension
     public static IReadOnlyList<TimeZoneInfo.AdjustmentRule> GetOverlappingAdjustmentRules(this TimeZoneInfo timeZoneInfo, DateTime time)
     {
         return timeZoneInfo.GetAdjustmentRules()
-                           .Where(rule => new TimeInterval(rule.DateStart, rule.DateEnd).IsOverlapping(time))
+                           .Where(rule => new TimeInterval(rule.DateStart, rule.DateEnd.Date.AddTicks(TimeSpan.TicksPerDay - 1)).IsOverlapping(time))
                            .ToList();
     }
 }

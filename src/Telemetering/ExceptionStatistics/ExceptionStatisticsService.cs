@@ -81,7 +81,7 @@ namespace CA.Core.Telemetering.ExceptionStatistics
         {
             // The same id that grouping uses, so callers can match their reports against the
             // statistics sent.
-            return ExceptionStatisticsGroup.GetProblemId(exception);
+            return ExceptionStatisticsGroup.GetProblemId(exception.CleanUp());
         }
 
         /// <summary>
