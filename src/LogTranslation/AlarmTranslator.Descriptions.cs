@@ -14,7 +14,7 @@ namespace CA.Core.LogTranslation
         /// An input change shows the input's title and state through the injected key translators;
         /// action alarms show their own message and every other type the "unknown" text.
         /// </summary>
-        private static IReadOnlyDictionary<AlarmType, LogValue> InitializeDescriptions(
+        internal static IReadOnlyDictionary<AlarmType, LogValue> InitializeDescriptions(
             IEnumerable<ILogKeyTranslator> logKeyTranslator)
         {
             return new Dictionary<AlarmType, LogValue>

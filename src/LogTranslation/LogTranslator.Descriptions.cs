@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using CA.Core.LogTranslation.Private;
-using CA.Core.Properties;
-using CA.Core.Streaming;
-using WindowsClientApi.Common.LogHandling.Dtos;
 using WindowsClientApi.Common.AlarmHandling;
 using WindowsClientApi.Common.DetailedLogHandling;
 using WindowsClientApi.Services.Common;
@@ -21,14 +17,8 @@ namespace CA.Core.LogTranslation
     {
         private static IReadOnlyDictionary<AlarmType, LogValue> AddAlarmTypeDescriptions(
             IEnumerable<ILogKeyTranslator> logKeyTranslators) {
-            return new Dictionary<AlarmType, LogValue> {
-                {
-                    AlarmType.InputChanged,
-                    new LogValue(Resources.InputChanged_Description, LogKey.InputChangedTitle, LogKey.InputChangedState) {
-                        KeyTranslations = StreamingAlarmTranslationsFactory.CreateKeyTranslationsDictionary(logKeyTranslators.ToList())
-                    }
-                }
-            };
+            // The same alarm texts as the alarm translator's.
+            return AlarmTranslator.InitializeDescriptions(logKeyTranslators);
         }
 
         private static IReadOnlyDictionary<JobType, LogValue> AddJobTypes() {
