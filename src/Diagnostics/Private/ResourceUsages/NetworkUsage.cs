@@ -75,8 +75,8 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
             var allNetIfsLastAdded = new List<string>(networkUsagePerInterfaceCounters.Keys);
             foreach (var netIfName in allNetIfsLastAdded)
             {
-                // Request values and ignore them
-                // For some weird reason, it only gives valid values from the second time you request them.
+                // Rates come from the interval between this sample and the one taken on the
+                // previous call or at creation.
                 networkUsagePerInterfaceCounters[netIfName].Next();
             }
 
@@ -105,16 +105,20 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
             var newNetIfs = new List<string>();
             foreach (var netIfName in allNetIfsNow)
             {
-                if (!allNetIfsLastAdded.Contains(netIfName))
+                if (!allNetIfsLastAdded.Contains(netIfName) && !networkUsagePerInterfaceCounters.ContainsKey(netIfName))
                 {
                     newNetIfs.Add(netIfName);
 
                     // A new interface is primed only once, so it gets logged starting with the
                     // next call.
-                    networkUsagePerInterfaceCounters.Add(netIfName, GetNetworkPerformanceCounter(netIfName));
-                    networkUsagePerInterfaceCounters[netIfName].Next();
+                    var counter = GetNetworkPerformanceCounter(netIfName);
+                    if (counter != null)
+                    {
+                        networkUsagePerInterfaceCounters.Add(netIfName, counter);
+                        counter.Next();
 
-                    Log.Info("NetIf '{0}': Added", netIfName);
+                        Log.Info("NetIf '{0}': Added", netIfName);
+                    }
                 }
             }
 
@@ -126,9 +130,6 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
                 if (!removedNetIfs.Contains(netIfName) && !newNetIfs.Contains(netIfName))
                 {
                     var wmiPerformanceCounter = networkUsagePerInterfaceCounters[netIfName];
-
-                    // Request values
-                    wmiPerformanceCounter.Next();
 
                     // CurrentBandwidth is already in bits per second, so it is not multiplied by
                     // BitsPerByte.
