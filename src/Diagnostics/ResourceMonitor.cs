@@ -382,6 +382,11 @@ namespace CA.Core.Diagnostics
                         Log.Error("LogMemoryUsage - Unable to log physical memory usage since pcTotalProcessesWorkingSet == null");
                         return;
                     }
+                    if (percentCommittedBytesInUseCounter == null)
+                    {
+                        Log.Error("LogMemoryUsage - Unable to log physical memory usage since pcPercentCommittedBytesInUse == null");
+                        return;
+                    }
                     Log.Info("Number of GC collections: [0]: {0}, [1]: {1}, [2]: {2}",
                         GC.CollectionCount(0), GC.CollectionCount(1),
                         GC.CollectionCount(2));
@@ -672,9 +677,8 @@ namespace CA.Core.Diagnostics
                 {
                     var counter = networkUsagePerInterfaceCounters[oldInterface];
 
-                    // This is the second sample of this iteration; rates come from the interval
-                    // between it and the sample taken at the top of the method.
-                    counter.Next();
+                    // Rates come from the interval between the sample taken at the top of the
+                    // method and the one taken on the previous iteration or at creation.
 
                     // CurrentBandwidth holds long.MaxValue when the interface reports no
                     // bandwidth, and that value is shown as "Not available" instead of as a rate.
@@ -1039,7 +1043,11 @@ namespace CA.Core.Diagnostics
             {
                 Log.Error(() => string.Format(CultureInfo.InvariantCulture, "Unable to create WmiPerformanceCounter. categoryName='{0}', counters='{1}', keyName='{2}', isKeyVolatile='{3}', instanceName='{4}', instanceValue='{5}'. Exception={6}.", categoryName, string.Join("; ", counters.Select(counter => counter.Name).ToArray()), keyName, isKeyVolatile, instanceName, instanceValue, e));
             }
-            // Returns null when access is denied; any other exception reaches the caller.
+            catch (Exception e) when (e.IsNotFatal())
+            {
+                Log.Error(() => string.Format(CultureInfo.InvariantCulture, "Unable to create WmiPerformanceCounter. categoryName='{0}', counters='{1}', keyName='{2}', isKeyVolatile='{3}', instanceName='{4}', instanceValue='{5}'. Exception={6}.", categoryName, string.Join("; ", counters.Select(counter => counter.Name).ToArray()), keyName, isKeyVolatile, instanceName, instanceValue, e));
+            }
+            // Returns null when the counter cannot be created; fatal exceptions reach the caller.
             return wmiPerformanceCounter;
         }
 
