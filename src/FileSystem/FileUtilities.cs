@@ -122,7 +122,7 @@ public static class FileUtilities
 
     /// <summary>
     /// Lazy recursive walk; unreadable directories and paths that are files yield nothing instead
-    /// of throwing. The regexes match the combined path, not just the name.
+    /// of throwing. The regexes match the listed path, not just the name.
     /// </summary>
     public static IEnumerable<string> RecursiveFileWalk(
         string rootDirectory,
@@ -132,7 +132,7 @@ public static class FileUtilities
         // Files of a directory are yielded before any of its subdirectories are visited.
         foreach (var file in TryGetFiles(rootDirectory))
         {
-            var path = Path.Combine(rootDirectory, file);
+            var path = file;
             if (fileRegex == null || fileRegex.IsMatch(path))
             {
                 yield return Path.GetFullPath(path);
@@ -141,7 +141,7 @@ public static class FileUtilities
 
         foreach (var directory in TryGetDirectories(rootDirectory))
         {
-            var path = Path.Combine(rootDirectory, directory);
+            var path = directory;
             if (directoryRegex == null || directoryRegex.IsMatch(path))
             {
                 foreach (var file in RecursiveFileWalk(path, fileRegex, directoryRegex))
