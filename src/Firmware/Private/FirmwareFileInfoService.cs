@@ -118,10 +118,9 @@ namespace CA.Core.Firmware.Private
             {
                 var dataBuffer = Encoding.ASCII.GetString(checkChunk, 0, read);
                 // Matching the previous chunk plus the current one finds a value that straddles a
-                // boundary, but the first match in the earlier chunk is found again on the next
-                // pass; the duplicate check below keeps it once.
-                var versionMatch = JffsidRegExp.Match(lastReplyTrailer + dataBuffer);
-                if (versionMatch.Success)
+                // boundary, but the matches in the earlier chunk are found again on the next
+                // pass; the duplicate check below keeps each once.
+                foreach (Match versionMatch in JffsidRegExp.Matches(lastReplyTrailer + dataBuffer))
                 {
                     var versionText = versionMatch.Groups["value"].Value;
                     var officalVersionMatch = PartNumberAndVersionRegExp.Match(versionText);
