@@ -96,7 +96,7 @@ namespace CA.Core.IO
 
             foreach (var file in files)
             {
-                var fullPath = Path.Combine(rootDirectory, file);
+                var fullPath = file;
                 // The regex is matched against the combined path, not the bare file name, so
                 // patterns must allow for the directory part.
                 if (fileRegex == null || fileRegex.Match(fullPath).Success)
@@ -107,7 +107,7 @@ namespace CA.Core.IO
             var dirs = TryGetDirectories(rootDirectory);
             foreach (var dir in dirs)
             {
-                var fullPath = Path.Combine(rootDirectory, dir);
+                var fullPath = dir;
                 // A directory that fails the filter is pruned with its whole subtree, even if
                 // deeper folders would match.
                 if (directoryRegex == null || directoryRegex.Match(fullPath).Success)
