@@ -38,7 +38,7 @@ namespace CA.Core.Metadata.PolygonIntersection
         public double GetArea(Polygon polygon)
         {
             // Absolute value because the signed area is negative for one winding direction.
-            return Math.Abs(Clipper.Area(polygon));
+            return Math.Abs(Clipper.Area(ConvertToClipperPolygon(polygon))) / (ScaleFactor * ScaleFactor);
         }
 
         private static List<IntPoint> ConvertToClipperPolygon(Polygon polygon)
