@@ -18,10 +18,10 @@ public static class NativeMethods
     private static extern int SendARP(int destIp, int srcIp, byte[] macAddress, ref int macLength);
 
     [DllImport("Iphlpapi.dll", EntryPoint = "GetBestInterfaceEx")]
-    private static extern int GetBestInterfaceExNative(SockAddrInIpv4 pDestAddr, out uint pdwBestIfIndex);
+    private static extern int GetBestInterfaceExNative(ref SockAddrInIpv4 pDestAddr, out uint pdwBestIfIndex);
 
     [DllImport("Iphlpapi.dll", EntryPoint = "GetBestInterfaceEx")]
-    private static extern int GetBestInterfaceExNative(SockAddrInIpv6 pDestAddr, out uint pdwBestIfIndex);
+    private static extern int GetBestInterfaceExNative(ref SockAddrInIpv6 pDestAddr, out uint pdwBestIfIndex);
 
     /// <summary>
     /// Returns null when no interface with the routed index supports that address family, or when
@@ -72,7 +72,8 @@ public static class NativeMethods
         int result;
         uint index;
 
-        result = GetBestInterfaceExNative(new SockAddrInIpv4(destinationAddress), out index);
+        var destination = new SockAddrInIpv4(destinationAddress);
+        result = GetBestInterfaceExNative(ref destination, out index);
 
         // A non-zero result is a Win32 error code, surfaced as Win32Exception.
         if (result != 0)
@@ -88,7 +89,8 @@ public static class NativeMethods
         int result;
         uint index;
 
-        result = GetBestInterfaceExNative(new SockAddrInIpv6(destinationAddress), out index);
+        var destination = new SockAddrInIpv6(destinationAddress);
+        result = GetBestInterfaceExNative(ref destination, out index);
 
         if (result != 0)
         {

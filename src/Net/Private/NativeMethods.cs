@@ -17,14 +17,14 @@ namespace CA.Core.Net.Private
     {
         // source: microsoft samples https://code.msdn.microsoft.com/Get-the-network-interface-765f164c
         [DllImport("Iphlpapi.dll", EntryPoint = "GetBestInterfaceEx")]
-        private static extern int GetBestInterfaceExNative(SockAddrInIpv4 pDestAddr, out uint pdwBestIfIndex);
+        private static extern int GetBestInterfaceExNative(ref SockAddrInIpv4 pDestAddr, out uint pdwBestIfIndex);
 
         /// <summary>
         /// Same native entry point overloaded for sockaddr_in6; the marshaller picks the layout
         /// from the argument type.
         /// </summary>
         [DllImport("Iphlpapi.dll", EntryPoint = "GetBestInterfaceEx")]
-        private static extern int GetBestInterfaceExNative(SockAddrInIpv6 pDestAddr, out uint pdwBestIfIndex);
+        private static extern int GetBestInterfaceExNative(ref SockAddrInIpv6 pDestAddr, out uint pdwBestIfIndex);
 
         /// <summary>
         /// Field order and fixed array sizes must match the native layout exactly: 2+2+4+8 = 16
@@ -113,7 +113,8 @@ namespace CA.Core.Net.Private
 
             // A nonzero return is a Win32 error code; zero means index holds the chosen interface
             // index.
-            result = GetBestInterfaceExNative(new SockAddrInIpv4(destinationAddress), out index);
+            var destination = new SockAddrInIpv4(destinationAddress);
+            result = GetBestInterfaceExNative(ref destination, out index);
             if (result != 0)
             {
                 throw new Win32Exception(result);
@@ -129,7 +130,8 @@ namespace CA.Core.Net.Private
             int result;
             uint index;
 
-            result = GetBestInterfaceExNative(new SockAddrInIpv6(destinationAddress), out index);
+            var destination = new SockAddrInIpv6(destinationAddress);
+            result = GetBestInterfaceExNative(ref destination, out index);
             if (result != 0)
             {
                 throw new Win32Exception(result);
