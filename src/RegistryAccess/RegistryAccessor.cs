@@ -664,9 +664,13 @@ namespace CA.Core.RegistryAccess
 
                 foreach (string subKeyName in key.GetSubKeys())
                 {
+                    if (addressesToKeep.Contains(CombineAddress(relativePath, subKeyName), StringComparer.OrdinalIgnoreCase))
+                    {
+                        anyKept = true;
+                    }
                     // A child subtree is deleted whole only when nothing inside it was kept.
                     // Otherwise it stays, and so does this key.
-                    if (DeleteContentsExcept(CombineAddress(keyPath, subKeyName), CombineAddress(relativePath, subKeyName), addressesToKeep))
+                    else if (DeleteContentsExcept(CombineAddress(keyPath, subKeyName), CombineAddress(relativePath, subKeyName), addressesToKeep))
                     {
                         key.DeleteSubKeyTree(subKeyName, false);
                     }
