@@ -133,7 +133,12 @@ namespace CA.Core.Security.Cryptography
 					using (var cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read))
 					{
 						var decryptedBuffer = new byte[buffer.Length];
-						var decryptedByteCount = cryptoStream.Read(decryptedBuffer, 0, decryptedBuffer.Length);
+						var decryptedByteCount = 0;
+						int readCount;
+						while ((readCount = cryptoStream.Read(decryptedBuffer, decryptedByteCount, decryptedBuffer.Length - decryptedByteCount)) > 0)
+						{
+							decryptedByteCount += readCount;
+						}
 						cryptoStream.Clear();
 						decryptedText = Encoding.Unicode.GetString(decryptedBuffer, 0, decryptedByteCount);
 						return true;
