@@ -23,6 +23,8 @@ namespace CA.Core.Security.Cryptography
       /// </summary>
       private static readonly MemoryCache Cache = new MemoryCache(new MemoryCacheOptions());
 
+      private static readonly object KeyLock = new object();
+
       public static string KeyFilePath => Path.Combine(FolderPath,"keyDB" );
 
       /// <summary>
@@ -36,30 +38,33 @@ namespace CA.Core.Security.Cryptography
          }
 
          var aesProvider = Aes.Create();
-         if (!Cache.TryGetValue(KeyFilePath, out string key))
+         lock (KeyLock)
          {
-            // The first Encrypt on a machine without a key file creates a new key and saves it;
-            // Decrypt never creates one.
-            if (File.Exists(KeyFilePath))
+            if (!Cache.TryGetValue(KeyFilePath, out string key))
             {
-               key = ReadKeyFromFile();
+               // The first Encrypt on a machine without a key file creates a new key and saves it;
+               // Decrypt never creates one.
+               if (File.Exists(KeyFilePath))
+               {
+                  key = ReadKeyFromFile();
+               }
+               else
+               {
+                  aesProvider.GenerateKey();
+                  key = Convert.ToBase64String(aesProvider.Key);
+                  // The folder under ProgramData may not exist yet, and WriteAllText does not create
+                  // folders.
+                  EnsureDirectoryExists(FolderPath);
+                  SaveKeyToFile(key);
+               }
+
+               aesProvider.Key = Convert.FromBase64String(key);
+               Cache.Set(KeyFilePath, key);
             }
             else
             {
-               aesProvider.GenerateKey();
-               key = Convert.ToBase64String(aesProvider.Key);
-               // The folder under ProgramData may not exist yet, and WriteAllText does not create
-               // folders.
-               EnsureDirectoryExists(FolderPath);
-               SaveKeyToFile(key);
+               aesProvider.Key = Convert.FromBase64String(key);
             }
-
-            aesProvider.Key = Convert.FromBase64String(key);
-            Cache.Set(KeyFilePath, key);
-         }
-         else
-         {
-            aesProvider.Key = Convert.FromBase64String(key);
          }
 
          aesProvider.Mode = CipherMode.CBC;
