@@ -136,10 +136,10 @@ namespace CA.Core.Telemetring
           properties.Add(TelemetryProperty.SystemOsMaxProcessCount, maxNumberOfProcesses.ToString(CultureInfo.InvariantCulture));
         }
 
-        uint systemOsProcessMax;
-        // The value read here is "SystemOsProcessMax" and it is sent as SystemOsMaxMemory. When
-        // TryGetUInt fails, the key is simply left out.
-        if (operatingSystem.TryGetUInt("SystemOsProcessMax", out systemOsProcessMax))
+        ulong systemOsProcessMax;
+        // The value read here is "MaxProcessMemorySize" and it is sent as SystemOsMaxMemory. When
+        // TryGetULong fails, the key is simply left out.
+        if (operatingSystem.TryGetULong("MaxProcessMemorySize", out systemOsProcessMax))
         {
           properties.Add(TelemetryProperty.SystemOsMaxMemory, systemOsProcessMax.ToString(CultureInfo.InvariantCulture));
         }
