@@ -126,9 +126,10 @@ namespace CA.Core.Text
             for (int i = 0; i < s.Length; i++)
             {
                 char c = s[i];
-                // Each UTF-16 unit above ASCII becomes a decimal entity; for example 'é' becomes
-                // "&#233;". Surrogate pairs are written as two separate entities.
-                if (c > 127)
+                // Each UTF-16 unit above ASCII, and each markup character '<', '>' or '&', becomes a
+                // decimal entity; for example 'é' becomes "&#233;". Surrogate pairs are written as
+                // two separate entities.
+                if (c > 127 || c == '<' || c == '>' || c == '&')
                 {
                     result.Append("&#");
                     result.Append(((int)c).ToString(CultureInfo.InvariantCulture));
