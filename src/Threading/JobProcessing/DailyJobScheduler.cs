@@ -147,7 +147,14 @@ namespace CA.Core.Threading.JobProcessing
             TimeSpan dueTime = GetDueTime(nextExecution);
             Log.Debug("Next scheduled job execution: {0:yyyy-MM-dd HH:mm} (local time)", nextExecution);
 
-            jobTimer.Change(dueTime, InfiniteDelay);
+            try
+            {
+                jobTimer.Change(dueTime, InfiniteDelay);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Deactivated concurrently on another thread; nothing left to re-arm.
+            }
         }
 
         private TimeSpan GetDueTime(DateTime nextExecution)
