@@ -105,7 +105,8 @@ namespace CA.Core.Threading.JobProcessing
 
             // Waits at most 5 seconds; a job that ignores interruption leaves the thread running
             // while only an error is logged.
-            if (!this.workerThread.Join(TimeSpan.FromSeconds(5)))
+            if ((this.workerThread.ThreadState & global::System.Threading.ThreadState.Unstarted) == 0
+                && !this.workerThread.Join(TimeSpan.FromSeconds(5)))
             {
                 this.log.Error(Txt.I($"Worker thread took more than 5 seconds to close. {this.workerThread.Name}"));
             }
