@@ -41,16 +41,21 @@ namespace CA.Core.Threading
 
             // The inner report runs outside the lock so slow consumers neither block StopAsync nor
             // serialize other reporters.
-            partialResult.Report(partialResultData);
-
-            lock (syncRoot)
+            try
             {
-                ongoingReports--;
-                // The last in-flight report after a stop completes the task; TrySetResult
-                // tolerates StopAsync having done it already.
-                if (ongoingReports == 0 && isStop)
+                partialResult.Report(partialResultData);
+            }
+            finally
+            {
+                lock (syncRoot)
                 {
-                    tcs.TrySetResult(null);
+                    ongoingReports--;
+                    // The last in-flight report after a stop completes the task; TrySetResult
+                    // tolerates StopAsync having done it already.
+                    if (ongoingReports == 0 && isStop)
+                    {
+                        tcs.TrySetResult(null);
+                    }
                 }
             }
         }
