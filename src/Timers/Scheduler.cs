@@ -137,17 +137,31 @@ namespace CA.Core.Timers
       public void Clear()
       {
          lock (this.syncRoot)
+         {
             this.sortedList.Clear();
+            // Wakes a waiting caller so it recomputes its wait against the emptied list.
+            this.signal.Set();
+         }
       }
 
       /// <summary>
-      /// Closing the signal makes a blocked or later WaitOne throw ObjectDisposedException, which
-      /// callers receive as SchedulerStoppedException.
+      /// Disposing stops the scheduler and wakes a blocked WaitOne; a later WaitOne throws
+      /// ObjectDisposedException, which callers receive as SchedulerStoppedException.
       /// </summary>
       protected virtual void Dispose(Boolean disposing)
       {
          if (disposing && this.signal != null)
+         {
+            lock (this.syncRoot)
+            {
+               if (this.isActive)
+               {
+                  this.isActive = false;
+                  this.signal.Set();
+               }
+            }
             this.signal.Close();
+         }
       }
 
       private Boolean TryReturnAndRemove(DateTime nextTime, out TValue result)
