@@ -51,7 +51,10 @@ namespace CA.Core.Wcf
                 {
                     // Keyed by contract name, so a contract exposed on several endpoints is kept
                     // once.
-                    contracts[endpoint.Contract.Name] = endpoint.Contract.ContractType;
+                    if (endpoint.Contract.ContractType.IsAssignableFrom(serviceDescription.ServiceType))
+                    {
+                        contracts[endpoint.Contract.Name] = endpoint.Contract.ContractType;
+                    }
                 }
 
                 foreach (ChannelDispatcherBase channelDispatcherBase in serviceHostBase.ChannelDispatchers)
