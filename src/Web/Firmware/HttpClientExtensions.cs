@@ -15,6 +15,7 @@ namespace CA.Core.Web.Firmware
             // ResponseHeadersRead lets the body be streamed instead of buffered whole, so the
             // content length is known before the copy starts.
             using var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, ct);
+            response.EnsureSuccessStatusCode();
 
             var length = response.Content.Headers.ContentLength;
 
