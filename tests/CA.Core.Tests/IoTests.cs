@@ -44,6 +44,16 @@ namespace CA.Core.Tests
 
             var walked = FileUtilities.RecursiveFileWalk(dir, new Regex(@"\.log$"), null).ToList();
             Assert.Equal(new[] { Path.Combine(dir, "sub", "b.log") }, walked);
+            var currentDirectory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(dir);
+            try
+            {
+                Assert.Equal(walked, FileUtilities.RecursiveFileWalk(Path.GetFileName(dir), new Regex(@"\.log$"), null));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = currentDirectory;
+            }
 
             var copy = Path.Combine(dir, "copy.txt");
             FileUtilities.CopyFileInBackground(a, copy);

@@ -121,6 +121,12 @@ namespace CA.Core.Tests
             await Assert.ThrowsAsync<HttpRequestException>(() => TestHost.Resolve<IFirmwareService>().DownloadFirmwareAsync(
                 new Uri($"http://127.0.0.1:{FreeTcpPort()}/camera.bin"), new MemoryStream(), progress, CancellationToken.None));
             Assert.Equal(new[] { 1.0 }, progress.Values);
+
+            using var server = new LoopbackHttpServer(HttpResponse("404 Not Found", Encoding.ASCII.GetBytes("no such file")));
+            var destination = new MemoryStream();
+            await Assert.ThrowsAsync<HttpRequestException>(() => TestHost.Resolve<IFirmwareService>().DownloadFirmwareAsync(
+                new Uri($"http://127.0.0.1:{server.Port}/camera.bin"), destination, null, CancellationToken.None));
+            Assert.Equal(0, destination.Length);
         }
 
         [Fact]

@@ -224,6 +224,10 @@ namespace CA.Core.Tests
             // id from the file tail.
             var scanned = await ReadFirmwareAsync(Firmware(7, 0).Skip(4).ToArray());
             Assert.Equal(("5.70.2", "TAIL1"), (scanned.FirmwareVersion.ToString(), scanned.HardwareIds.Single().ToString()));
+
+            // A numeric version after a non-numeric one in the same chunk wins.
+            var twoValues = new byte[0x300].Concat(Encoding.ASCII.GetBytes("JFFSID=\"beta\"\0JFFSID=\"5.71.0\"\0TAIL1\0\0\0")).Concat(new byte[16]).ToArray();
+            Assert.Equal("5.71.0", (await ReadFirmwareAsync(twoValues)).FirmwareVersion.ToString());
         }
 
         [Fact]

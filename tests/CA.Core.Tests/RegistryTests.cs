@@ -147,14 +147,16 @@ namespace CA.Core.Tests
                 registry.Set(@"Keep\Value", 1);
                 registry.Set(@"Drop\Value", 2);
                 registry.Set("Gone", 3);
+                registry.Set(@"Folder\Inner\Value", 4);
 
                 registry.DeleteValue("Gone");
                 registry.DeleteValue("Gone");
-                registry.DeleteRootKeyExcept(new[] { @"Keep\Value", "Secret" });
+                registry.DeleteRootKeyExcept(new[] { @"Keep\Value", "Secret", "Folder" });
 
                 Assert.Null(registry.GetInteger("Gone"));
                 Assert.Equal("s", registry.GetString("Secret"));
                 Assert.Equal(1, registry.GetInteger(@"Keep\Value"));
+                Assert.Equal(4, registry.GetInteger(@"Folder\Inner\Value"));
                 Assert.False(registry.SubKeyExists("Drop"));
             }
             finally

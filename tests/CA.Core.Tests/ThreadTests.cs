@@ -35,6 +35,7 @@ namespace CA.Core.Tests
             Assert.True(done.Wait(Long));
             processor.Stop();
             Assert.All(threads, name => Assert.EndsWith("_test", name));
+            new JobProcessor().Stop();
         }
 
         [Fact]
@@ -191,6 +192,10 @@ namespace CA.Core.Tests
 
             stoppable.Report(2);
             Assert.Equal(new[] { 1 }, inner.Reported);
+
+            var failing = new StoppablePartialResult<int>(new BlockingPartialResult { Failure = new InvalidOperationException() });
+            Assert.Throws<InvalidOperationException>(() => failing.Report(1));
+            Assert.True(failing.StopAsync().IsCompleted);
         }
 
         [Fact]
@@ -208,6 +213,13 @@ namespace CA.Core.Tests
                 Assert.Throws<SchedulerStoppedException>(() => scheduler.ScheduleElement(TimeSpan.Zero, "x"));
                 Assert.Throws<SchedulerStoppedException>(() => scheduler.WaitForNextScheduledElement());
             }
+
+            var disposed = new Scheduler<string>();
+            var waiter = Task.Run(() => disposed.WaitForNextScheduledElement());
+            Thread.Sleep(50);
+            disposed.Dispose();
+            Assert.True(waiter.ContinueWith(_ => { }).Wait(Long));
+            Assert.IsType<SchedulerStoppedException>(waiter.Exception.InnerException);
         }
 
         [Fact]
@@ -314,8 +326,15 @@ namespace CA.Core.Tests
 
             public ConcurrentQueue<int> Reported { get; } = new ConcurrentQueue<int>();
 
+            public Exception Failure { get; set; }
+
             public void Report(int partialResultData)
             {
+                if (Failure != null)
+                {
+                    throw Failure;
+                }
+
                 Reported.Enqueue(partialResultData);
                 Entered.Set();
                 Release.Wait();
