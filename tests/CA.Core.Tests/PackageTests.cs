@@ -44,8 +44,8 @@ namespace CA.Core.Tests
             "{\"acapPackageConf\":{\"setup\":{\"appName\":\"vmd\",\"architecture\":\"aarch64\",\"friendlyName\":\"VMD\"," +
             "\"appId\":\"143440\",\"version\":\"4.3.3\"},\"configuration\":{\"httpConfig\":[{\"name\":\"vmd.cgi\"}]}}}";
 
-        // The parser with the services the container gives it; the bundled-resource loader (IO issue,
-        // kept out until issue 13 brings in LongRunningTask) is not used by these calls.
+        // The parser with the services the container gives it; the bundled-resource loader is not
+        // used by these calls.
         private static IAcapFileParser Parser() =>
             new AcapFileParser(TestHost.Resolve<IFileReader>(), TestHost.Resolve<IPackageConfFileParser>(), null);
 

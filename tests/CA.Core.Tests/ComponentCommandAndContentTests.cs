@@ -24,7 +24,7 @@ namespace CA.Core.Tests
 
     using Xunit;
 
-    public class ComponentPendingTests
+    public class ComponentCommandAndContentTests
     {
         private static readonly ComponentContext Context = new ComponentContext("abc_engine", "Engine", new Version(1, 2, 3));
 
