@@ -21,10 +21,10 @@ namespace CA.Core
             // Invariant culture and NumberStyles.Integer accept optional sign and surrounding
             // whitespace only; "1,000", "1.5" and values beyond int range all yield null rather
             // than throwing.
-            if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var @int))
+            if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var parsedValue))
                 return null;
 
-            return @int;
+            return parsedValue;
         }
     }
 }

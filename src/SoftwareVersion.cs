@@ -136,11 +136,11 @@ public sealed class SoftwareVersion : IComparable
     /// <summary>
     /// Determines whether the two specified values are not values equal.
     /// </summary>
-    /// <param name="revision1">A Version.</param>
-    /// <param name="revision2">A Version.</param>
-    public static bool operator !=(SoftwareVersion revision1, SoftwareVersion revision2)
+    /// <param name="left">A Version.</param>
+    /// <param name="right">A Version.</param>
+    public static bool operator !=(SoftwareVersion left, SoftwareVersion right)
     {
-        return !(revision1 == revision2);
+        return !(left == right);
     }
 
     /// <summary>

@@ -127,15 +127,15 @@ namespace CA.Core.Collections
 
         public TimeSpan Delay { get; set; } = TimeSpan.FromMilliseconds(300);
         public Func<Task>? BatchFunc { get; set; }
-        private int requests = 0;
+        private int pendingRequestCount = 0;
 
         public void AddRequest()
         {
             lock (batchLock)
             {
-                requests++;
+                pendingRequestCount++;
 
-                if (requests == 1)
+                if (pendingRequestCount == 1)
                 {
                     _ = LongRunningTask.Run(ExecuteBatchAsync)!.CrashOnFaulted();
                 }
@@ -152,7 +152,7 @@ namespace CA.Core.Collections
                 {
                     // Reset before BatchFunc runs, so a request arriving during the call starts a
                     // new delayed run instead of being lost.
-                    requests = 0;
+                    pendingRequestCount = 0;
                 }
 
                 await BatchFunc!();

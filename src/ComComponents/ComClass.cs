@@ -116,8 +116,8 @@ namespace CA.Core.ComComponents
 
                 // Needs a registered class with a readable file path; GetVersionInfo throws if the
                 // file is not found.
-                var regInfo = FileVersionInfo.GetVersionInfo(this.filePath);
-                return string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", regInfo.FileMajorPart, regInfo.FileMinorPart, regInfo.FileBuildPart, regInfo.FilePrivatePart);
+                var fileVersionInfo = FileVersionInfo.GetVersionInfo(this.filePath);
+                return string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}", fileVersionInfo.FileMajorPart, fileVersionInfo.FileMinorPart, fileVersionInfo.FileBuildPart, fileVersionInfo.FilePrivatePart);
             }
         }
 

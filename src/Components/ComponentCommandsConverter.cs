@@ -13,7 +13,7 @@ namespace CA.Core.Components
         /// </summary>
         public static ComponentCommands ToComponentCommands(ComponentMetadataCommands metadataCommands, string defaultWorkingDirectory)
         {
-            var commands = new ComponentCommands(
+            return new ComponentCommands(
                 ToRequiredComponentCommand(CommandType.Install, metadataCommands.Install, defaultWorkingDirectory),
                 ToRequiredComponentCommand(CommandType.Uninstall, metadataCommands.Uninstall, defaultWorkingDirectory),
                 ToRequiredComponentCommand(CommandType.Start, metadataCommands.Start, defaultWorkingDirectory),
@@ -25,8 +25,6 @@ namespace CA.Core.Components
                     metadataCommands.GenerateConfigurationSheetContent,
                     defaultWorkingDirectory),
                 metadataCommands.UseNatsStatus);
-
-            return commands;
         }
 
         /// <summary>

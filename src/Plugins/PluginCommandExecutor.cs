@@ -177,8 +177,7 @@ namespace CA.Core.Plugins
 
 			try
 			{
-				var proc = Process.GetProcessById(pid);
-				proc.Kill();
+				Process.GetProcessById(pid).Kill();
 			}
 			catch (ArgumentException argEx)
 			{

@@ -145,9 +145,7 @@ public static class ReflectionExtensions
             return Enumerable.Empty<T>();
         }
 
-        var attributes = member.GetCustomAttributes<T>(inherit);
-
-        return attributes;
+        return member.GetCustomAttributes<T>(inherit);
     }
 
     /// <summary>

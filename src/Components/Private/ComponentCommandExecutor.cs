@@ -341,12 +341,12 @@ internal class ComponentCommandExecutor : IComponentCommandExecutor
         }
     }
 
-    private void ErrorDataReceivedEventHandler(object obj, DataReceivedEventArgs e)
+    private void ErrorDataReceivedEventHandler(object sender, DataReceivedEventArgs e)
     {
         HandleReceivedData(e.Data, standardErrorWaitHandle, standardErrorBuilder, "error");
     }
 
-    private void OutputDataReceivedEventHandler(object obj, DataReceivedEventArgs e)
+    private void OutputDataReceivedEventHandler(object sender, DataReceivedEventArgs e)
     {
         HandleReceivedData(e.Data, standardOutputWaitHandle, standardOutputBuilder, "output");
     }

@@ -33,8 +33,8 @@ namespace CA.Core.DynamicProxy.Private
         {
             Parameter.RequiresNotNull(callInterceptor);
 
-            var callInterceptorAction = new ActionInterceptor(callInterceptor);
-            return this.Create<TInterface>(callInterceptorAction);
+            var actionInterceptor = new ActionInterceptor(callInterceptor);
+            return this.Create<TInterface>(actionInterceptor);
         }
 
         /// <summary>Creates (without a target instance) a new dynamic Castle proxy instance whose interface method invocations are delegated to an interceptor.</summary>
@@ -67,8 +67,8 @@ namespace CA.Core.DynamicProxy.Private
         {
             // The action is not null-checked here; a null action only fails when a proxied method
             // is first called.
-            var callInterceptorAction = new ActionInterceptor(callInterceptor);
-            return this.Create(interfaceType, callInterceptorAction);
+            var actionInterceptor = new ActionInterceptor(callInterceptor);
+            return this.Create(interfaceType, actionInterceptor);
         }
 
         /// <summary>Creates (with a target instance) a new dynamic Castle proxy instance whose interface method invocations are delegated to an interceptor.</summary>
@@ -91,8 +91,8 @@ namespace CA.Core.DynamicProxy.Private
         {
             Parameter.RequiresNotNull(callInterceptor);
 
-            var callInterceptorAction = new ActionInterceptor(callInterceptor);
-            return this.Create(interfaceType, targetInstance, callInterceptorAction);
+            var actionInterceptor = new ActionInterceptor(callInterceptor);
+            return this.Create(interfaceType, targetInstance, actionInterceptor);
         }
 
         /// <summary>Creates (with a target instance) a new dynamic Castle proxy instance whose interface method invocations are delegated to an interceptor action.</summary>
@@ -105,8 +105,8 @@ namespace CA.Core.DynamicProxy.Private
         {
             // As above, a null action is accepted here and fails only when a proxied method is
             // called.
-            var callInterceptorAction = new ActionInterceptor(callInterceptor);
-            return this.Create(interfaceType, additionalInterfaceTypes, targetInstance, callInterceptorAction);
+            var actionInterceptor = new ActionInterceptor(callInterceptor);
+            return this.Create(interfaceType, additionalInterfaceTypes, targetInstance, actionInterceptor);
         }
 
         /// <summary>Creates (with a target instance) a new dynamic Castle proxy instance whose interface method invocations are delegated to an interceptor action.</summary>

@@ -35,7 +35,7 @@ namespace CA.Core.Components.Security.Private
             {
                 // A null result from the helper, meaning an invalid layout, passes through as
                 // null, so callers must treat null as "no usable component".
-                return CreateComponentRootFolderContent(componentRootFolderPath) as IComponentContent;
+                return CreateComponentRootFolderContent(componentRootFolderPath);
             }
             catch (Exception exception) when (exception.IsNotFatal())
             {
@@ -59,20 +59,20 @@ namespace CA.Core.Components.Security.Private
             // toggle.
             if (!this.fileUtilities.Exists(componentZipFilePath))
             {
-                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing component file: {"plugin.zip"}");
+                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing component file: {ComponentConstants.ComponentFileName}");
                 return null;
             }
 
             // A file that exists but cannot be read is treated the same as a missing one.
             if (!this.TryReadFileBytes(leafCertificateFilePath, out var leafCertificate))
             {
-                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing certificate file: {"certificate.crt"}");
+                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing certificate file: {ComponentConstants.LeafCertificateFileName}");
                 return null;
             }
 
             if (!this.TryReadFileBytes(signatureFilePath, out var signature))
             {
-                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing signature file: {"signature.sig"}");
+                Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing signature file: {ComponentConstants.SignatureFileName}");
                 return null;
             }
 
@@ -82,11 +82,11 @@ namespace CA.Core.Components.Security.Private
                 // rejects the component; with it, the array stays null.
                 if (!this.developmentFeatures.AllowComponentInstallationWithPartialValidation)
                 {
-                    Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing intermediate certificate file: {"intermediate.crt"}");
+                    Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing intermediate certificate file: {ComponentConstants.IntermediateCertificateFileName}");
                     return null;
                 }
 
-                Log.Debug($"Component format without intermediate certificate file in '{componentRootFolderPath}': {"intermediate.crt"}");
+                Log.Debug($"Component format without intermediate certificate file in '{componentRootFolderPath}': {ComponentConstants.IntermediateCertificateFileName}");
             }
 
             if (!this.TryReadFileBytes(rootCertificateFilePath, out var rootCertificate))
@@ -94,11 +94,11 @@ namespace CA.Core.Components.Security.Private
                 // The root certificate follows the same rule as the intermediate one.
                 if (!this.developmentFeatures.AllowComponentInstallationWithPartialValidation)
                 {
-                    Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing root certificate file: {"root.crt"}");
+                    Log.Warn($"Invalid component format for '{componentRootFolderPath}'; missing root certificate file: {ComponentConstants.RootCertificateFileName}");
                     return null;
                 }
 
-                Log.Debug($"Component format without root certificate file in '{componentRootFolderPath}': {"root.crt"}");
+                Log.Debug($"Component format without root certificate file in '{componentRootFolderPath}': {ComponentConstants.RootCertificateFileName}");
             }
 
             // The zip is not opened here, only when the content's stream is requested.

@@ -143,14 +143,14 @@ namespace CA.Core.Components.Security.Private
                     return new FailedContentValidation(ContentValidationFailureReason.MissingPublicKey, error);
                 }
 
-                using (var zipFileStreams = componentContent.CreateComponentZipFileStream())
+                using (var zipFileStream = componentContent.CreateComponentZipFileStream())
                 {
                     var signatureValidationResult =
-                        HasExpectedSignature(componentContent.Signature, zipFileStreams, publicKey);
+                        HasExpectedSignature(componentContent.Signature, zipFileStream, publicKey);
 
                     return signatureValidationResult
                         ? new SuccessfulContentValidation(certValidationResult.Warnings)
-                        : (IContentValidation)new FailedContentValidation(
+                        : new FailedContentValidation(
                             ContentValidationFailureReason.SignatureVerificationFailed,
                             "The data signature hash could not be verified.");
                 }

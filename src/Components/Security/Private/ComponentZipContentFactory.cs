@@ -63,7 +63,7 @@ namespace CA.Core.Components.Security.Private
                 }
 
                 var signature = ReadZipEntryBytes(signatureEntry);
-                var leaveCert = ReadZipEntryBytes(certificateEntry);
+                var leafCertificate = ReadZipEntryBytes(certificateEntry);
                 if (!TryReadZipEntryBytes(archive, "intermediate.crt",
                     out var intermedCert))
                 {
@@ -83,7 +83,7 @@ namespace CA.Core.Components.Security.Private
                     componentZipFileStreamFunc: () =>
                         ZipFileStream.OpenFileInArchive(componentRootPath, "plugin.zip"),
                     signature,
-                    leaveCert,
+                    leafCertificate,
                     intermedCert,
                     rootCert);
             }
@@ -139,11 +139,10 @@ namespace CA.Core.Components.Security.Private
         private static byte[] ReadZipEntryBytes(ZipArchiveEntry fileEntry)
         {
             using (var entryStream = fileEntry.Open())
-            using (var streamReader = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                entryStream.CopyTo(streamReader);
-                var bytes = streamReader.ToArray();
-                return bytes;
+                entryStream.CopyTo(memoryStream);
+                return memoryStream.ToArray();
             }
         }
     }
