@@ -198,13 +198,13 @@ public static class ExceptionHandler
 
     private static string CreateAdditionalInfo(TaskFaultedEventArgs e)
     {
-        TaskInvokerInformation tii = e.TaskInvokerInformation;
-        return $"Failed on faulted task started from thread id {tii.InvokingThreadId} " +
-               $"at {tii.InvokedAt.ToString("O", CultureInfo.InvariantCulture)} " +
-               $"from invoker context '{tii.ContextDescription}' " +
-               $"from log context '{tii.LogContext}' " +
-               $"by caller member {tii.CallerMemberName} " +
-               $"from source file {tii.SourceFilePath}:{tii.SourceLineNumber}";
+        TaskInvokerInformation invokerInformation = e.TaskInvokerInformation;
+        return $"Failed on faulted task started from thread id {invokerInformation.InvokingThreadId} " +
+               $"at {invokerInformation.InvokedAt.ToString("O", CultureInfo.InvariantCulture)} " +
+               $"from invoker context '{invokerInformation.ContextDescription}' " +
+               $"from log context '{invokerInformation.LogContext}' " +
+               $"by caller member {invokerInformation.CallerMemberName} " +
+               $"from source file {invokerInformation.SourceFilePath}:{invokerInformation.SourceLineNumber}";
     }
 
     private static TelemetryProperties CreateCrashOnFaultedTelemetryData(TaskFaultedEventArgs e)

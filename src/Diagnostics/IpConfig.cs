@@ -10,9 +10,7 @@ namespace CA.Core.Diagnostics
             Log.Info("Creating IpConfig report");
 
             // Exceptions from starting ipconfig propagate to the caller.
-            var result = Shell.GetExecutableOutput("ipconfig.exe", "/all");
-            
-            return result;
+            return Shell.GetExecutableOutput("ipconfig.exe", "/all");
         }
     }
 }

@@ -11,9 +11,7 @@ namespace CA.Core.Diagnostics
 
             // The -an switches show all connections with numeric addresses; exceptions from
             // starting netstat propagate.
-            var result = Shell.GetExecutableOutput("netstat.exe", "-an");
-            
-            return result;
+            return Shell.GetExecutableOutput("netstat.exe", "-an");
         }
     }
 }

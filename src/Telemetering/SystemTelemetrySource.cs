@@ -157,11 +157,11 @@ namespace CA.Core.Telemetering
                properties.Add(TelemetryProperty.SystemOsMaxProcessCount, maxNumberOfProcesses.ToString(CultureInfo.InvariantCulture));
             }
 
-            if (mo.TryGetULong("MaxProcessMemorySize", out ulong maxNumberOfMemory))
+            if (mo.TryGetULong("MaxProcessMemorySize", out ulong maxProcessMemorySize))
             {
                // Unlike the other sizes this value is sent as the raw WMI number without
                // conversion.
-               properties.Add(TelemetryProperty.SystemOsMaxMemory, maxNumberOfMemory.ToString(CultureInfo.InvariantCulture));
+               properties.Add(TelemetryProperty.SystemOsMaxMemory, maxProcessMemorySize.ToString(CultureInfo.InvariantCulture));
             }
 
             if (mo.TryGetString("OSArchitecture", out string systemOsArchitecture))
@@ -482,8 +482,8 @@ namespace CA.Core.Telemetering
             var telvonexDrive = Path.GetPathRoot(locations.ApplicationAssemblyDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
             const string query = "select * from Win32_DiskDrive";
-            var mos2 = new ManagementObjectSearcher(query);
-            var mocol = mos2.Get().Cast<ManagementObject>();
+            var diskDriveSearcher = new ManagementObjectSearcher(query);
+            var mocol = diskDriveSearcher.Get().Cast<ManagementObject>();
             foreach (var mo in mocol)
             {
                // One record per logical disk, not per physical disk. A physical disk with several

@@ -467,56 +467,54 @@ namespace CA.Core.Telemetering
             var result = new List<TelemetryRecord>();
             try
             {
-                var partitionSearcher = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-                // The variable names do not match the classes: partitionObj is a Win32_DiskDrive
-                // and diskObj is a Win32_DiskPartition.
-                foreach (var partitionObj in partitionSearcher.Get().Cast<ManagementObject>())
+                var diskDriveSearcher = new ManagementObjectSearcher("select * from Win32_DiskDrive");
+                foreach (var diskDriveObj in diskDriveSearcher.Get().Cast<ManagementObject>())
                 {
                     // One record is emitted per drive, partition and logical disk triple, so the
                     // drive and partition fields repeat across records. A drive or partition with
                     // no related logical disk produces no record at all.
-                    foreach (var diskObj in partitionObj.GetRelated("Win32_DiskPartition").Cast<ManagementObject>())
+                    foreach (var partitionObj in diskDriveObj.GetRelated("Win32_DiskPartition").Cast<ManagementObject>())
                     {
-                        foreach (var logicalObj in diskObj.GetRelated("Win32_LogicalDisk").Cast<ManagementObject>())
+                        foreach (var logicalObj in partitionObj.GetRelated("Win32_LogicalDisk").Cast<ManagementObject>())
                         {
                             var properties = new Dictionary<TelemetryProperty, string>();
 
                             #region Disk
                             // The same WMI property name is queried on two different objects below
                             // ("Name" and "Size"), so the results go into separate locals.
-                            if (partitionObj.TryGetString("DeviceId", out string deviceId))
+                            if (diskDriveObj.TryGetString("DeviceId", out string deviceId))
                             {
                                 properties.Add(TelemetryProperty.DiskDeviceId, deviceId);
                             }
 
-                            if (partitionObj.TryGetString("Model", out string model))
+                            if (diskDriveObj.TryGetString("Model", out string model))
                             {
                                 properties.Add(TelemetryProperty.DiskModel, model);
                             }
 
-                            if (partitionObj.TryGetULong("Size", out ulong size))
+                            if (diskDriveObj.TryGetULong("Size", out ulong size))
                             {
                                 properties.Add(TelemetryProperty.DiskSize, size.ConvertToMegabytes().ToString(CultureInfo.InvariantCulture));
                             }
 
-                            if (partitionObj.TryGetString("Status", out string status))
+                            if (diskDriveObj.TryGetString("Status", out string status))
                             {
                                 properties.Add(TelemetryProperty.DiskStatus, status);
                             }
                             #endregion
 
                             #region Partition
-                            if (diskObj.TryGetString("Name", out string name))
+                            if (partitionObj.TryGetString("Name", out string name))
                             {
                                 properties.Add(TelemetryProperty.PartitionName, name);
                             }
 
-                            if (diskObj.TryGetString("Type", out string type))
+                            if (partitionObj.TryGetString("Type", out string type))
                             {
                                 properties.Add(TelemetryProperty.PartitionType, type);
                             }
 
-                            if (diskObj.TryGetBoolean("BootPartition", out bool bootPartition))
+                            if (partitionObj.TryGetBoolean("BootPartition", out bool bootPartition))
                             {
                                 properties.Add(TelemetryProperty.PartitionBoot, bootPartition.ToString(CultureInfo.InvariantCulture));
                             }

@@ -234,22 +234,22 @@ namespace CA.Core.Telemetring
         private static bool ReadTelemetryKeyFromRegistry(TelvonexProductType telvonexProductType)
         {
             // Server takes control as default when reading from registry
-            var TellematronicDataIsEnable = telemetryRegistryIO.GetBooleanValue(TelvonexProductType.Server, TelemetryKeyName, true);
+            var isTelemetryEnabled = telemetryRegistryIO.GetBooleanValue(TelvonexProductType.Server, TelemetryKeyName, true);
             // A client inherits the server setting as its default, and its own key overrides it
             // when present.
             if (telvonexProductType == TelvonexProductType.Client)
             {
-                TellematronicDataIsEnable = telemetryRegistryIO.GetBooleanValue(TelemetryKeyName, TellematronicDataIsEnable);
+                isTelemetryEnabled = telemetryRegistryIO.GetBooleanValue(TelemetryKeyName, isTelemetryEnabled);
             }
             // Create subkey so that people can easily find and disable the key
             if (!telemetryRegistryIO.IsKeySet(TelemetryKeyName))
             {
                 // Writes the value only when absent, so an existing user choice is never
                 // overwritten.
-                telemetryRegistryIO.SetValue(TelemetryKeyName, TellematronicDataIsEnable);
+                telemetryRegistryIO.SetValue(TelemetryKeyName, isTelemetryEnabled);
             }
 
-            return TellematronicDataIsEnable;
+            return isTelemetryEnabled;
         }
         /// <summary>
         /// The sent-message flags make the enable or disable call pass false only once per state
@@ -257,24 +257,24 @@ namespace CA.Core.Telemetring
         /// </summary>
         private static void HandlingInitilizeSettings(TelvonexProductType productType)
         {
-            bool telemetryIsEnableMessageSent = ReadTelemetryKeyFromRegistry(productType);
+            bool isTelemetryEnabled = ReadTelemetryKeyFromRegistry(productType);
 
             bool disabledMessageSent = telemetryRegistryIO.GetBooleanValue(TelemetrySentDisableMessage, false);
 
             bool enabledMessageSent = telemetryRegistryIO.GetBooleanValue(TelemetrySentEnabledMessage, false);
 
-            if ((!telemetryIsEnableMessageSent) && !disabledMessageSent)
+            if ((!isTelemetryEnabled) && !disabledMessageSent)
             {
                 telemetryInstance?.Disable(false);
 
                 telemetryRegistryIO.SetValue(TelemetrySentDisableMessage, true);
                 Log.Debug("TelemetrySentDisabledMessage sent");
             }
-            else if (!telemetryIsEnableMessageSent & disabledMessageSent)
+            else if (!isTelemetryEnabled & disabledMessageSent)
             {
                 telemetryInstance?.Disable(true);
             }
-            else if ((telemetryIsEnableMessageSent) && !enabledMessageSent)
+            else if ((isTelemetryEnabled) && !enabledMessageSent)
             {
                 telemetryInstance?.Enable(false);
 
@@ -282,20 +282,20 @@ namespace CA.Core.Telemetring
 
                 Log.Debug("TelemetrySentEnableMessage sent");
             }
-            else if (telemetryIsEnableMessageSent & enabledMessageSent)
+            else if (isTelemetryEnabled & enabledMessageSent)
             {
                 telemetryInstance?.Enable(true);
             }
 
             // Clears the stale opposite flag so a later switch is reported again.
-            if ((telemetryIsEnableMessageSent & disabledMessageSent))
+            if ((isTelemetryEnabled & disabledMessageSent))
             {
                 Log.Debug("Disable TelemetrySentDisabledMessage flag, because telemetry enabled.");
 
                 telemetryRegistryIO.SetValue(TelemetrySentDisableMessage, false);
             }
 
-            if ((!telemetryIsEnableMessageSent & enabledMessageSent))
+            if ((!isTelemetryEnabled & enabledMessageSent))
             {
                 Log.Debug("Disable TelemetrySentEnableMessage flag, because telemetry disabled.");
 

@@ -44,14 +44,13 @@ namespace CA.Core.Telemetring
       properties.Add(TelemetryProperty.SystemIsTelvonexNvr, nvrDetectionService.IsTelvonexNvr.ToString(CultureInfo.InvariantCulture));
       properties.Add(TelemetryProperty.SessionParseId, sessionParseId);
 
-      // The value comes from Identification.GetVolumeSerial, whatever the variable name says. It
-      // is combined with the machine identifier and hashed, so the raw identifiers are never sent
-      // as the system id.
-      string baseboardSerialNumber = Identification.GetVolumeSerial().ToString(CultureInfo.InvariantCulture);
+      // The volume serial is combined with the machine identifier and hashed, so the raw
+      // identifiers are never sent as the system id.
+      string volumeSerial = Identification.GetVolumeSerial().ToString(CultureInfo.InvariantCulture);
       // The hash input is a fixed prefix followed by the two identifiers separated by spaces.
       // Changing any part of this format changes SystemId for every machine and breaks correlation
       // with earlier records.
-      properties.Add(TelemetryProperty.SystemId, Telemetry.ComputeHash($"TelvonexMachineId {Identification.MachineIdentifier} {baseboardSerialNumber}"));
+      properties.Add(TelemetryProperty.SystemId, Telemetry.ComputeHash($"TelvonexMachineId {Identification.MachineIdentifier} {volumeSerial}"));
 
       var telemetry = new TelemetryEntity
       {
@@ -136,12 +135,12 @@ namespace CA.Core.Telemetring
           properties.Add(TelemetryProperty.SystemOsMaxProcessCount, maxNumberOfProcesses.ToString(CultureInfo.InvariantCulture));
         }
 
-        ulong systemOsProcessMax;
+        ulong maxProcessMemorySize;
         // The value read here is "MaxProcessMemorySize" and it is sent as SystemOsMaxMemory. When
         // TryGetULong fails, the key is simply left out.
-        if (operatingSystem.TryGetULong("MaxProcessMemorySize", out systemOsProcessMax))
+        if (operatingSystem.TryGetULong("MaxProcessMemorySize", out maxProcessMemorySize))
         {
-          properties.Add(TelemetryProperty.SystemOsMaxMemory, systemOsProcessMax.ToString(CultureInfo.InvariantCulture));
+          properties.Add(TelemetryProperty.SystemOsMaxMemory, maxProcessMemorySize.ToString(CultureInfo.InvariantCulture));
         }
 
         string oSArchitecture;

@@ -105,13 +105,13 @@ namespace CA.Core.Telemetering.Extensions
 
                 // The cast throws for any type other than a ushort array, and that also ends in
                 // the catch. Each element is taken as one UTF-16 code unit.
-                foreach (var bios in (ushort[])managementObject[name])
+                foreach (var characterCode in (ushort[])managementObject[name])
                 {
                     // Zero entries are skipped, so padding anywhere in the array is dropped and
                     // not kept as NUL characters.
-                    if (bios != 0)
+                    if (characterCode != 0)
                     {
-                        value += (char)bios;
+                        value += (char)characterCode;
                     }
                 }
             }

@@ -28,7 +28,7 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
             }
 
             // Only the first entry of this array is used, as the counter name within the category.
-            var categoryName = new[] { "# of Exceps Thrown" };
+            var counterNames = new[] { "# of Exceps Thrown" };
 
             var category = new PerformanceCounterCategory(ExceptionsCategoryName);
 
@@ -47,7 +47,7 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
 
             if (instanceName != null)
             {
-                this.thrownExceptionsCounter = ResourceUsageHelpers.TryCreatePerformanceCounter(ExceptionsCategoryName, categoryName[0], instanceName);
+                this.thrownExceptionsCounter = ResourceUsageHelpers.TryCreatePerformanceCounter(ExceptionsCategoryName, counterNames[0], instanceName);
             }
 
             if (this.thrownExceptionsCounter == null)

@@ -57,10 +57,10 @@ namespace CA.Core.Diagnostics.Private.ResourceUsages
             // it is important to have enough worker and async IO threads.
             // If this limit is reached, async IO threads will not be available for I/O completion ports.
             // The limit will likely impact the system alot!
-            var minimumNumberIOThreads = Environment.Is64BitProcess ? 32500 : 800;
+            var minimumAvailableWorkerThreads = Environment.Is64BitProcess ? 32500 : 800;
             // Warns when available worker threads are at or below 32500 (64-bit) or 800 (32-bit),
             // or when async IO threads are at or below 950.
-            if (availableWorkerThreads > minimumNumberIOThreads && availableAsyncIOThreadCount > 950)
+            if (availableWorkerThreads > minimumAvailableWorkerThreads && availableAsyncIOThreadCount > 950)
             {
                 Log.Info("Available Worker Threads: {0} and Async IO Threads: {1}", availableWorkerThreads, availableAsyncIOThreadCount);
             }

@@ -18,7 +18,7 @@ namespace CA.Core.Telemetering.Private.TelemetryProcessors
         /// The key being masked comes from this context.
         /// </summary>
         private readonly ITelemetryContext context;
-        private ITelemetryProcessor nextProcess;
+        private ITelemetryProcessor nextProcessor;
 
         public TelemetryFileLogger(ITelemetryContext context)
         {
@@ -47,7 +47,7 @@ namespace CA.Core.Telemetering.Private.TelemetryProcessors
 
             // The item is always forwarded after logging. SetNext must have been called first, or
             // this line throws.
-            nextProcess.Process(item);
+            nextProcessor.Process(item);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace CA.Core.Telemetering.Private.TelemetryProcessors
         /// <returns>Self for chaining.</returns>
         public ITelemetryProcessor SetNext(ITelemetryProcessor next)
         {
-            nextProcess = next;
+            nextProcessor = next;
             return this;
         }
     } // End of class TelemetryFileLogger

@@ -15,7 +15,7 @@ namespace CA.Core.Telemetring.Private.TelemetryProcessors
   internal class TelemetryFileLogger : IExtendedTelemetryProcessor
   {
     private readonly ITelemetryContext context;
-    private ITelemetryProcessor nextProcess;
+    private ITelemetryProcessor nextProcessor;
 
     public TelemetryFileLogger(ITelemetryContext context)
     {
@@ -28,24 +28,24 @@ namespace CA.Core.Telemetring.Private.TelemetryProcessors
       // otherwise.
       Log.Trace(() =>
       {
-        var bs = JsonSerializer.Serialize(new[] { item }, false);
-        var ss = Encoding.UTF8.GetString(bs);
+        var telemetryBytes = JsonSerializer.Serialize(new[] { item }, false);
+        var telemetryJson = Encoding.UTF8.GetString(telemetryBytes);
 
         // The instrumentation key is masked both with and without dashes, because either form may
         // appear in the serialized payload.
-        ss = ss.Replace(context.InstrumentationKey, "0");
-        ss = ss.Replace(context.InstrumentationKey.Replace("-", ""), "0");
+        telemetryJson = telemetryJson.Replace(context.InstrumentationKey, "0");
+        telemetryJson = telemetryJson.Replace(context.InstrumentationKey.Replace("-", ""), "0");
 
-        return Txt.I($"{item.GetType().Name} {ss}");
+        return Txt.I($"{item.GetType().Name} {telemetryJson}");
       });
 
-      // SetNext must be called before Process; otherwise nextProcess is null and this line throws.
-      this.nextProcess.Process(item);
+      // SetNext must be called before Process; otherwise nextProcessor is null and this line throws.
+      this.nextProcessor.Process(item);
     }
 
     public ITelemetryProcessor SetNext(ITelemetryProcessor next)
     {
-      this.nextProcess = next;
+      this.nextProcessor = next;
       return this;
     }
   }
