@@ -25,7 +25,7 @@ namespace CA.Core.Acap
                 case ApplicationType.VideoMotionDetection2:
                     return new ApplicationInfo(
                         AcapConstants.Vmd2ApplicationName,
-                        "8546",
+                        Private.AcapConstants.Vmd2AppId,
                         GetApplicationFileInfo(appType),
                         AcapConstants.MinEmbeddedVersionForAcap);
                 // VMD4 takes its minimum from the Private constants, the same value
@@ -34,13 +34,13 @@ namespace CA.Core.Acap
                 case ApplicationType.VideoMotionDetection4:
                     return new ApplicationInfo(
                         AcapConstants.Vmd4ApplicationName,
-                        "143440",
+                        Private.AcapConstants.Vmd4AppId,
                         GetApplicationFileInfo(appType),
                         Private.AcapConstants.MinEmbeddedVersionForApplicationSdkVersion212);
                 case ApplicationType.Metadata:
                     return new ApplicationInfo(
                         AcapConstants.MetadataApplicationName,
-                        "22929",
+                        Private.AcapConstants.MetadataAppId,
                         GetApplicationFileInfo(appType),
                         AcapConstants.MinEmbeddedVersionForV2Acap);
                 // Name and id are null for a local file, so callers must not rely on either being

@@ -57,9 +57,9 @@ public static class PublishedAcapVersionService
                 // The HTTP status is not checked. An error body that does not parse as a version
                 // gives 0.0.
                 var response = await client.GetAsync(ftpUrl, ct);
-                var version = await response.Content.ReadAsStringAsync();
-                Log.Debug("Latest published {0} ACAP Version is {1}", acapAcapTyp, version);
-                return Version.TryParse(version, out var verno) ? verno : VersionZero;
+                var versionText = await response.Content.ReadAsStringAsync();
+                Log.Debug("Latest published {0} ACAP Version is {1}", acapAcapTyp, versionText);
+                return Version.TryParse(versionText, out var parsedVersion) ? parsedVersion : VersionZero;
             }
         }
         catch (TaskCanceledException tce)

@@ -52,9 +52,7 @@ public static class CertificateStrings
 
 	private static string DecodeIssuerOrSubject(X500DistinguishedName rawName)
 	{
-		string x509Name = rawName
-			.Decode(X500DistinguishedNameFlags.Reversed | X500DistinguishedNameFlags.UseNewLines);
-		return x509Name;
+		return rawName.Decode(X500DistinguishedNameFlags.Reversed | X500DistinguishedNameFlags.UseNewLines);
 	}
 
 	/// <summary>

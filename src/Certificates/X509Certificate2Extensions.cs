@@ -22,8 +22,8 @@ public static class X509Certificate2Extensions
 		// Source: https://github.com/dotnet/runtime/issues/23635#issuecomment-459047028
 		using (var cert = new X509Certificate2(certificate.RawData))
 		{
-			char[] certBytes = System.Convert.ToBase64String(cert.RawData).ToCharArray();
-			for (int i = 0; i < certBytes.Length; i++)
+			char[] base64Characters = System.Convert.ToBase64String(cert.RawData).ToCharArray();
+			for (int i = 0; i < base64Characters.Length; i++)
 			{
 				// A break is inserted before every 64th character, never at the start, so no line
 				// is empty.
@@ -32,7 +32,7 @@ public static class X509Certificate2Extensions
 					pem.Append(lineSeparator);
 				}
 
-				pem.Append(certBytes[i]);
+				pem.Append(base64Characters[i]);
 			}
 		}
 

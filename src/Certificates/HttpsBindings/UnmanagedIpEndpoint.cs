@@ -17,15 +17,15 @@ namespace CA.Core.Certificates.HttpsBindings
         {
             SocketAddress socketAddress = ipEndPoint.Serialize();
 
-            var ipAddres = new byte[socketAddress.Size];
+            var socketAddressBytes = new byte[socketAddress.Size];
 
             // Copied byte by byte because SocketAddress exposes only an indexer.
             for (int i = 0; i < socketAddress.Size; i++)
             {
-                ipAddres[i] = socketAddress[i];
+                socketAddressBytes[i] = socketAddress[i];
             }
 
-            socketAddressHandle = GCHandle.Alloc(ipAddres, GCHandleType.Pinned);
+            socketAddressHandle = GCHandle.Alloc(socketAddressBytes, GCHandleType.Pinned);
             IpPointer = socketAddressHandle.AddrOfPinnedObject();
         }
 

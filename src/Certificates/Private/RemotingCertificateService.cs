@@ -21,7 +21,7 @@ namespace CA.Core.Certificates.Private
         /// <summary>
         /// 3650 days is roughly ten years; leap days make it a little short of ten calendar years.
         /// </summary>
-        private const int EndTime = 3650; //Days / 10 years
+        private const int ValidityDays = 3650; //Days / 10 years
 
         private readonly string remotingCertificateName;
         private readonly ICertificateStore certificateStore;
@@ -84,7 +84,7 @@ namespace CA.Core.Certificates.Private
         public X509Certificate2 CreateRemotingCertificateForClientValidation()
         {
             var storageFlags = X509KeyStorageFlags.UserKeySet | X509KeyStorageFlags.PersistKeySet;
-            return CreateSelfSignCertificate(remotingCertificateName, DateTime.UtcNow, DateTime.UtcNow.AddDays(EndTime), storageFlags);
+            return CreateSelfSignCertificate(remotingCertificateName, DateTime.UtcNow, DateTime.UtcNow.AddDays(ValidityDays), storageFlags);
         }
 
         /// <summary>
@@ -104,32 +104,32 @@ namespace CA.Core.Certificates.Private
 
             var storageFlags = X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet;
             var newRemotingCertificate = CreateSelfSignCertificate(
-                remotingCertificateName, DateTime.UtcNow, DateTime.UtcNow.AddDays(EndTime), storageFlags);
+                remotingCertificateName, DateTime.UtcNow, DateTime.UtcNow.AddDays(ValidityDays), storageFlags);
 
             Log.Info($"Created new remoting certificate with thumbprint '{newRemotingCertificate.Thumbprint}'");
             return newRemotingCertificate;
         }
 
-        private X509Certificate2 CreateSelfSignCertificate(string x500Name, DateTime startDateUtf, DateTime endTimeUtf, X509KeyStorageFlags storageFlags)
+        private X509Certificate2 CreateSelfSignCertificate(string x500Name, DateTime startDateUtc, DateTime endDateUtc, X509KeyStorageFlags storageFlags)
         {
             IList<EndPoint> serverAddresses = GetServerAddresses();
-            var rawData = WinCryptCertificate.CreateSelfSignCertificatePfx(x500Name, startDateUtf, endTimeUtf, null, serverAddresses);
+            var rawData = WinCryptCertificate.CreateSelfSignCertificatePfx(x500Name, startDateUtc, endDateUtc, null, serverAddresses);
             // The PFX bytes are loaded through a temporary file. The finally block deletes it even
             // when loading fails, and a failed delete is only logged.
-            var cert = Path.GetTempFileName();
+            var tempFilePath = Path.GetTempFileName();
             try
             {
-                File.WriteAllBytes(cert, rawData);
+                File.WriteAllBytes(tempFilePath, rawData);
 
                 // An empty string is passed as the PFX password because
                 // CreateSelfSignCertificatePfx receives null for it.
-                return new X509Certificate2(cert, "", storageFlags);
+                return new X509Certificate2(tempFilePath, "", storageFlags);
             }
             finally
             {
                 try
                 {
-                    File.Delete(cert);
+                    File.Delete(tempFilePath);
                 }
                 catch (Exception e) when (e.IsNotFatal())
                 {

@@ -114,11 +114,11 @@ namespace CA.Core.Certificates.Private
         {
             using (var privateKeyReader = File.OpenText(privateKeyPath))
             {
-                var o = new PemReader(privateKeyReader).ReadObject();
-                var pair = o as AsymmetricCipherKeyPair;
+                var pemObject = new PemReader(privateKeyReader).ReadObject();
+                var pair = pemObject as AsymmetricCipherKeyPair;
                 if (pair != null)
                     return pair.Private;
-                var parameter = o as AsymmetricKeyParameter;
+                var parameter = pemObject as AsymmetricKeyParameter;
                 if (parameter != null)
                 {
                     return parameter;
@@ -135,9 +135,9 @@ namespace CA.Core.Certificates.Private
         /// </summary>
         private static X509Certificate2 CombineCertificateWithPrivateKey(X509Certificate2 certificate, AsymmetricKeyParameter privateKey)
         {
-            if (privateKey is RsaPrivateCrtKeyParameters k)
+            if (privateKey is RsaPrivateCrtKeyParameters rsaPrivateKey)
             {
-                var rsa = DotNetUtilities.ToRSA(k);
+                var rsa = DotNetUtilities.ToRSA(rsaPrivateKey);
                 // CopyWithPrivateKey throws if the key does not match the certificate's public
                 // key.
                 return certificate.CopyWithPrivateKey(rsa);

@@ -14,7 +14,7 @@ namespace CA.Core.Firmware.Private
     /// </summary>
     internal class FirmwareFileInfoReader : IFirmwareFileInfoReader
     {
-        private const uint FirmwareInfoMagic = 0x200u;
+        private const uint FirmwareInfoOffset = 0x200u;
         private const int FirmwareInfoReleaseLength = 32;
         private const int FirmwareInfo1HwidLength = 8;
         private const int FirmwareInfo1HwidExtendedLength = 32;
@@ -40,9 +40,8 @@ namespace CA.Core.Firmware.Private
         public async Task<FirmwareFileInfo> GetFirmwareFileInfoAsync(Stream stream, CancellationToken ct)
         {
             // The info block starts at a fixed offset of 0x200, which is 512 bytes into the file.
-            stream.Seek(FirmwareInfoMagic, SeekOrigin.Begin);
-            var firmwareFileInfo = await this.ReadFirmwareFileInfoAsync(stream, ct);
-            return firmwareFileInfo;
+            stream.Seek(FirmwareInfoOffset, SeekOrigin.Begin);
+            return await this.ReadFirmwareFileInfoAsync(stream, ct);
         }
 
         private async Task<FirmwareFileInfo> ReadFirmwareFileInfoAsync(Stream stream, CancellationToken ct)
@@ -151,8 +150,7 @@ namespace CA.Core.Firmware.Private
                     Log.Info("Uknown version of firmware info, fallback to old parsing technique");
                     // The scan runs from the stream's current position, just past the format
                     // version fields.
-                    var version = await this.firmwareFileInfoService.ExtractVersionAsync(stream);
-                    releaseVersion = version;
+                    releaseVersion = await this.firmwareFileInfoService.ExtractVersionAsync(stream);
                     identifiers = await this.firmwareFileInfoService.ExractHardwareIdsAsync(stream);
                 }
 

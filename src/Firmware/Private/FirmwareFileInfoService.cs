@@ -55,7 +55,7 @@ namespace CA.Core.Firmware.Private
         /// <returns>A <see cref="Task"/> tracking the operation.</returns>
         public Task<IList<HardwareId>> ExractHardwareIdsAsync(Stream sourceStream)
         {
-            return Task.Run(() => ExractHardwareIdsInternal(sourceStream));
+            return Task.Run(() => ExtractHardwareIdsInternal(sourceStream));
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace CA.Core.Firmware.Private
         /// <summary>
         /// The stream must be seekable and is left positioned just past the hardware id field.
         /// </summary>
-        private static IList<HardwareId> ExractHardwareIdsInternal(Stream sourceStream)
+        private static IList<HardwareId> ExtractHardwareIdsInternal(Stream sourceStream)
         {
             Parameter.Requires(sourceStream.CanSeek);
 
@@ -107,7 +107,7 @@ namespace CA.Core.Firmware.Private
             Parameter.Requires(sourceStream.CanSeek);
 
             var checkChunk = new byte[DataCheckSize];
-            var lastReplyTrailer = string.Empty;
+            var previousChunkText = string.Empty;
 
             sourceStream.Position = 0;
             IList<SoftwareVersion> extractedVersions = new List<SoftwareVersion>();
@@ -120,7 +120,7 @@ namespace CA.Core.Firmware.Private
                 // Matching the previous chunk plus the current one finds a value that straddles a
                 // boundary, but the matches in the earlier chunk are found again on the next
                 // pass; the duplicate check below keeps each once.
-                foreach (Match versionMatch in JffsidRegExp.Matches(lastReplyTrailer + dataBuffer))
+                foreach (Match versionMatch in JffsidRegExp.Matches(previousChunkText + dataBuffer))
                 {
                     var versionText = versionMatch.Groups["value"].Value;
                     var officalVersionMatch = PartNumberAndVersionRegExp.Match(versionText);
@@ -155,7 +155,7 @@ namespace CA.Core.Firmware.Private
                     }
                 }
 
-                lastReplyTrailer = dataBuffer;
+                previousChunkText = dataBuffer;
             }
 
             if (extractedVersions.Any())

@@ -19,8 +19,7 @@ namespace CA.Core.Nvr.Private
         {
             var bytes = Encoding.UTF8.GetBytes(productName);
 
-            var encodedProductName = Convert.ToBase64String(bytes);
-            return encodedProductName;
+            return Convert.ToBase64String(bytes);
         }
 
         /// <summary>
@@ -36,8 +35,7 @@ namespace CA.Core.Nvr.Private
             {
                 var bytes = Convert.FromBase64String(encodedProductName);
 
-                var decodedProductName = Encoding.UTF8.GetString(bytes);
-                return decodedProductName;
+                return Encoding.UTF8.GetString(bytes);
             }
             catch (FormatException)
             {

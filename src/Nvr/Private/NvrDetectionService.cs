@@ -140,15 +140,12 @@ internal class NvrDetectionService : INvrDetectionService
         var isTelvonexNvr = vendor != null && vendor.Equals(TelvonexCommunicationsVendor, StringComparison.OrdinalIgnoreCase);
 
         // Create result
-        var telvonexName = new NvrInformation(
+        return new NvrInformation(
             isTelvonexNvr ? model : string.Empty,
             computerSystemProductInfo.IdentifyingNumber,
             isTelvonexNvr ? name : computerSystemProductInfo.Name,
             isTelvonexNvr ? vendor : computerSystemProductInfo.Vendor,
             isTelvonexNvr);
-
-
-        return telvonexName;
     }
 
     private static string GetVendorFromOemString(OemStringsContainer oemStringsContainer)

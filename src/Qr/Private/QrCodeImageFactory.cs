@@ -49,7 +49,7 @@ namespace CA.Core.Qr.Private
       {
          try
          {
-            var hBitmap = bitmap.LockBits(
+            var bitmapData = bitmap.LockBits(
                new Rectangle(0, 0, bitmap.Width, bitmap.Height), 
                ImageLockMode.ReadOnly, 
                bitmap.PixelFormat);
@@ -61,15 +61,15 @@ namespace CA.Core.Qr.Private
                bitmap.VerticalResolution,
                PixelFormats.Bgra32, 
                null,
-               hBitmap.Scan0, 
-               hBitmap.Width * hBitmap.Height * 4,
-               hBitmap.Stride);
+               bitmapData.Scan0, 
+               bitmapData.Width * bitmapData.Height * 4,
+               bitmapData.Stride);
 
             // Freezing makes the image read-only, so it can be used from other threads.
             result.Freeze();
             // BitmapSource.Create has already copied the pixels, so the lock can be released after
             // it.
-            bitmap.UnlockBits(hBitmap);
+            bitmap.UnlockBits(bitmapData);
 
             return result;
          }

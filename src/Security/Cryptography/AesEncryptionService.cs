@@ -83,14 +83,14 @@ public class AesEncryptionService : IAesEncryptionService
         algorithm.Key = encryptionKey.Key;
         algorithm.IV = encryptionKey.Nonce;
 
-        using var ciphertextStream = new MemoryStream();
-        var cryptoStream = new CryptoStream(ciphertextStream, algorithm.CreateDecryptor(), CryptoStreamMode.Write);
+        using var plaintextStream = new MemoryStream();
+        var cryptoStream = new CryptoStream(plaintextStream, algorithm.CreateDecryptor(), CryptoStreamMode.Write);
 
         cryptoStream.Write(dataToDecrypt, offset, count);
 
         cryptoStream.FlushFinalBlock();
 
-        return ciphertextStream.ToArray();
+        return plaintextStream.ToArray();
     }
 
     private static byte[] EncryptWithSymmetricAlgorithm(byte[] buffer, int offset, int count, SymmetricAlgorithm algorithm, EncryptionKey encryptionKey)

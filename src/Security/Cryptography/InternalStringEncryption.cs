@@ -26,11 +26,7 @@ namespace CA.Core.Security.Cryptography
 				{
 					if (defaultKey == null)
 					{
-						(byte[], byte[]) tuple = BuildEncryptionKey();
-						var item = tuple.Item1;
-						var item2 = tuple.Item2;
-						defaultKey = item;
-						initializationVector = item2;
+						(defaultKey, initializationVector) = BuildEncryptionKey();
 					}
 					return defaultKey;
 				}
@@ -45,11 +41,7 @@ namespace CA.Core.Security.Cryptography
 				{
 					if (initializationVector == null)
 					{
-						(byte[], byte[]) tuple = BuildEncryptionKey();
-						var item = tuple.Item1;
-						var item2 = tuple.Item2;
-						defaultKey = item;
-						initializationVector = item2;
+						(defaultKey, initializationVector) = BuildEncryptionKey();
 					}
 					return initializationVector;
 				}
@@ -72,18 +64,12 @@ namespace CA.Core.Security.Cryptography
 				byte[] initializationVector;
 				if (!string.IsNullOrEmpty(privateKey))
 				{
-					(byte[], byte[]) tuple = BuildEncryptionKey(privateKey);
-					var item = tuple.Item1;
-					var item2 = tuple.Item2;
-					key = item;
-					initializationVector = item2;
+					(key, initializationVector) = BuildEncryptionKey(privateKey);
 				}
 				else
 				{
-					byte[] item = DefaultKey;
-					var item2 = DefaultInitializationVector;
-					key = item;
-					initializationVector = item2;
+					key = DefaultKey;
+					initializationVector = DefaultInitializationVector;
 				}
 
 				ICryptoTransform transform = aes.CreateEncryptor(key, initializationVector);
@@ -94,8 +80,7 @@ namespace CA.Core.Security.Cryptography
 					cryptoStream.Write(bytes, 0, bytes.Length);
 					cryptoStream.FlushFinalBlock();
 					cryptoStream.Clear();
-					var encryptedText = Convert.ToBase64String(memoryStream.ToArray());
-					return encryptedText;
+					return Convert.ToBase64String(memoryStream.ToArray());
 				}
 			}
 		}

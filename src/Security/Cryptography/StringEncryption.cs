@@ -106,8 +106,8 @@ namespace CA.Core.Security.Cryptography
                     {
                         using (CryptoStream cryptoStream = new CryptoStream(inputMemoryStream, decryptor, CryptoStreamMode.Read))
                         {
-                            using var outputMemoryStream = new StreamReader(cryptoStream, Encoding.Unicode);
-                            decryptedText = outputMemoryStream.ReadToEnd();
+                            using var reader = new StreamReader(cryptoStream, Encoding.Unicode);
+                            decryptedText = reader.ReadToEnd();
                             return true;
                         }
                     }
@@ -135,11 +135,11 @@ namespace CA.Core.Security.Cryptography
 
             password += EncryptionSalt;
 #pragma warning disable CA5351 // Do Not Use Broken Cryptographic Algorithms
-            var salti = MD5.HashData(Encoding.ASCII.GetBytes(password.Length.ToString(CultureInfo.InvariantCulture)));
+            var salt = MD5.HashData(Encoding.ASCII.GetBytes(password.Length.ToString(CultureInfo.InvariantCulture)));
 #pragma warning restore CA5351 // Do Not Use Broken Cryptographic Algorithms
 
 #pragma warning disable CA5379 // Do Not Weaken Cryptographic Algorithms
-            var keyMaterial = Rfc2898DeriveBytes.Pbkdf2(password, salti, 1000, HashAlgorithmName.SHA1, 48);
+            var keyMaterial = Rfc2898DeriveBytes.Pbkdf2(password, salt, 1000, HashAlgorithmName.SHA1, 48);
 #pragma warning restore CA5379 // Do Not Weaken Cryptographic Algorithms
 
             defaultKey = keyMaterial.Take(32).ToArray();
