@@ -160,12 +160,12 @@ namespace CA.Core.LogTranslation
 
             // The cast accepts any integer, including values that are not defined in JobType; such
             // values fail the lookup below and return "unknown" rather than throwing.
-            JobType sysEvent = (JobType)parsed;
-            if (jobTypes.TryGetValue(sysEvent, out LogValue translated)) {
+            JobType jobType = (JobType)parsed;
+            if (jobTypes.TryGetValue(jobType, out LogValue translated)) {
                 return translated.ToDescription(keys);
             }
 
-            Log.Warn($"Translation not available for {nameof(JobType)}: {sysEvent}");
+            Log.Warn($"Translation not available for {nameof(JobType)}: {jobType}");
             return Core.Properties.Resources.Unknown;
         }
 
@@ -220,7 +220,7 @@ namespace CA.Core.LogTranslation
         /// makes the cast throw InvalidCastException.
         /// </summary>
         private static string GetDiskAccessDeniedTranslation(IDictionary<LogKey, string> keys, object param) {
-            bool useDatabaseDirectoryPath = (bool)param;
+            bool isTriggerOn = (bool)param;
 
             string value = GetKeyValue(keys, LogKey.DatabaseDirectoryPath);
             // Without a usable directory path the generic disk access denied text is returned, so
@@ -230,7 +230,7 @@ namespace CA.Core.LogTranslation
             }
 
             // FormatUI inserts the directory path into the on or off wording.
-            return useDatabaseDirectoryPath
+            return isTriggerOn
                 ? Core.Properties.Resources.Log_SystemEvent_DiskAccessDenied_With_Directory_On.FormatUI(value)
                 : Core.Properties.Resources.Log_SystemEvent_DiskAccessDenied_With_Directory_Off.FormatUI(value);
         }
@@ -240,8 +240,8 @@ namespace CA.Core.LogTranslation
         /// Convert.ToBoolean accepts only "True" or "False", in any letter case, and throws
         /// FormatException for other text; a null value converts to false.
         /// </summary>
-        private static string GetRecordingIsRedactedTranslation(IDictionary<LogKey, string> keys, string v) {
-            if (!Convert.ToBoolean(v, CultureInfo.CurrentCulture)) {
+        private static string GetRecordingIsRedactedTranslation(IDictionary<LogKey, string> keys, string keyValue) {
+            if (!Convert.ToBoolean(keyValue, CultureInfo.CurrentCulture)) {
                 return string.Empty;
             }
             return Core.Properties.Resources.LogTranslator_Recording_is_redacted;
@@ -1538,7 +1538,7 @@ namespace CA.Core.LogTranslation
         /// state.
         /// </summary>
         private static IReadOnlyDictionary<SystemEventTrigger, LogValue> AddSystemEventDescriptions() {
-            var systemEvents = new Dictionary<SystemEventTrigger, LogValue> {
+            return new Dictionary<SystemEventTrigger, LogValue> {
                 {
                     SystemEventTrigger.RecordingServerLostConnection, new LogValue(
                         Resources.Log_SystemEvent_LostConnection,
@@ -1569,8 +1569,6 @@ namespace CA.Core.LogTranslation
                     new LogValue(GetDiskAccessDeniedTranslation)
                 }
             };
-
-            return systemEvents;
         }
 
         /// <summary>
@@ -1578,12 +1576,11 @@ namespace CA.Core.LogTranslation
         /// makes ToCategory throw.
         /// </summary>
         private static IReadOnlyDictionary<LogCategoryType, string> AddCategories() {
-            var categories = new Dictionary<LogCategoryType, string> {
+            return new Dictionary<LogCategoryType, string> {
                 { LogCategoryType.Undefined, DefaultValue },
                 { LogCategoryType.Info, Resources.Log_Info },
                 { LogCategoryType.Error, Resources.Log_Error }
             };
-            return categories;
         }
     }
 }

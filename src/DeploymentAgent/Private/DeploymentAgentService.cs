@@ -73,9 +73,9 @@ namespace CA.Core.DeploymentAgent.Private
                 var message = proxyMessageCreator.CreateProxyMessage(proxyConfiguration);
                 await webClient.SendToDeploymentAgentAsync(deploymentAgent, message, PrivateDeploymentAgentConstants.ProxyApiPath, CancellationToken.None);
             }
-            catch (UriFormatException parentException)
+            catch (UriFormatException uriFormatException)
             {
-                throw new DeploymentAgentException("Invalid proxy URI", parentException);
+                throw new DeploymentAgentException("Invalid proxy URI", uriFormatException);
             }
         }
 

@@ -111,11 +111,11 @@ namespace CA.Core.DeploymentAgent.Private
         /// A new WebClient with the registry credentials is created for every request and disposed
         /// by the caller's using.
         /// </summary>
-        private static WebClient CreateWebClientAndSetCredentials(DeploymentAgent deploymentManager)
+        private static WebClient CreateWebClientAndSetCredentials(DeploymentAgent deploymentAgent)
         {
             return new WebClient
             {
-                Credentials = new NetworkCredential(deploymentManager.DeploymentAgentUser, deploymentManager.DeploymentAgentPassword),
+                Credentials = new NetworkCredential(deploymentAgent.DeploymentAgentUser, deploymentAgent.DeploymentAgentPassword),
             };
         }
     }

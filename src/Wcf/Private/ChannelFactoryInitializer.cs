@@ -102,7 +102,7 @@ namespace CA.Core.Wcf.Private
 			foreach (OperationDescription operation in operations)
 			{
 				DataContractSerializerOperationBehavior dcsOperationBehavior = 
-					operation.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+					operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
 				// Operations without a DataContractSerializerOperationBehavior keep their
 				// serializer untouched.

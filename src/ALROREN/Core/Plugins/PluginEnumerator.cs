@@ -26,8 +26,7 @@ namespace CA.Core.Plugins
             if (!Directory.Exists(locations.PluginInstalledFolderPath))
                 return new List<DirectoryInfo>();
 
-            var result = Directory.GetDirectories(locations.PluginInstalledFolderPath).Convert(path => new DirectoryInfo(path));
-            return result;
+            return Directory.GetDirectories(locations.PluginInstalledFolderPath).Convert(path => new DirectoryInfo(path));
         }
     }
 }

@@ -109,7 +109,7 @@ namespace CA.Core.Telemetering
                     Label = "TelemetryTrackIdChanged",
                     Properties = new TelemetryProperties
                     {
-                        { TelemetryProperty.PreviousTrackId, this.PreviousTrackId.ToString(CultureInfo.InvariantCulture) }
+                        { TelemetryProperty.PreviousTrackId, this.PreviousTrackId }
                     },
                 });
             }

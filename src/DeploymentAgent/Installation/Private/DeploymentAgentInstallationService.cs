@@ -72,13 +72,13 @@ namespace CA.Core.DeploymentAgent.Installation.Private
 
                 Log.Debug($@"Path and arguments to run uninstall: {uninstallerFilename} {arguments}");
 
-                var uninstallProcess = CreateProcessStartInfo(uninstallerFilename, arguments);
+                var uninstallerStartInfo = CreateProcessStartInfo(uninstallerFilename, arguments);
                 ct.ThrowIfCancellationRequested();
 
-                await RunExeAsync(uninstallProcess);
+                await RunExeAsync(uninstallerStartInfo);
                 // Without a cancellable token this loop polls every 50 ms indefinitely if the
                 // uninstaller file is never removed.
-                await WaitForFolderToBeRemovedAsync(ct);
+                await WaitForUninstallerToBeRemovedAsync(ct);
             }
         }
 
@@ -132,7 +132,7 @@ namespace CA.Core.DeploymentAgent.Installation.Private
         /// <summary>
         /// Waits until the uninstaller is no longer present in the installation directory.
         /// </summary>
-        private async static Task WaitForFolderToBeRemovedAsync(CancellationToken ct)
+        private async static Task WaitForUninstallerToBeRemovedAsync(CancellationToken ct)
         {
             while (IsInstalled())
             {

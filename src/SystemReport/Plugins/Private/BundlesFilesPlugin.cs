@@ -69,11 +69,11 @@ namespace CA.Core.SystemReport.Plugins.Private
         /// Only files matching LogOrJsonFileRegex are copied. The destination folder is created
         /// first so the copy has somewhere to write.
         /// </summary>
-        private Task AddFilesInFolderAsync(string sourceFile, string systemReportPath, string pathWithinSystemReport, CancellationToken ct)
+        private Task AddFilesInFolderAsync(string sourceDirectory, string systemReportPath, string pathWithinSystemReport, CancellationToken ct)
         {
             var destinationFolder = Path.Combine(systemReportPath, pathWithinSystemReport);
             fileSystemOperations.CreateDirectoryIfNotExists(destinationFolder);
-            return fileSystemOperations.CopyFilesAsync(sourceFile, destinationFolder, SystemReportConstants.LogOrJsonFileRegex, ct);
+            return fileSystemOperations.CopyFilesAsync(sourceDirectory, destinationFolder, SystemReportConstants.LogOrJsonFileRegex, ct);
         }
 
         /// <summary>

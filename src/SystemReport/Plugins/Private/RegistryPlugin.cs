@@ -55,7 +55,7 @@ namespace CA.Core.SystemReport.Plugins.Private
                                 return;
                              }
 
-                             var fileContent = ParseFileToString(temporaryFilePath);
+                             var fileContent = ReadFileToString(temporaryFilePath);
 
                              if (!this.fileSystemOperations.DeleteFile(temporaryFilePath))
                              {
@@ -74,7 +74,7 @@ namespace CA.Core.SystemReport.Plugins.Private
                           ct);
       }
 
-      private string ParseFileToString(string filePath)
+      private string ReadFileToString(string filePath)
       {
          // Blocks on the asynchronous read, with no size limit.
          return this.fileSystemOperations.ReadFileAsync(filePath, long.MaxValue).Result;

@@ -38,11 +38,11 @@ namespace CA.Core.SystemReport.Plugins.Private
          var commonApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
          var logDirectory = Path.Combine(commonApplicationData, UpdateServiceAgentLogsPath);
 
-         var destinationUsda = Path.Combine(destinationFolder, "Update Service Agent");
-         this.fileSystemOperations.CreateDirectoryIfNotExists(destinationUsda);
+         var updateServiceAgentDestination = Path.Combine(destinationFolder, "Update Service Agent");
+         this.fileSystemOperations.CreateDirectoryIfNotExists(updateServiceAgentDestination);
 
          // Only names matching UpdateServiceAgentLogRegex are copied, at any depth.
-         await this.fileSystemOperations.CopyFilesIncludingSubfoldersAsync(logDirectory, destinationUsda, SystemReportConstants.UpdateServiceAgentLogRegex, ct);
+         await this.fileSystemOperations.CopyFilesIncludingSubfoldersAsync(logDirectory, updateServiceAgentDestination, SystemReportConstants.UpdateServiceAgentLogRegex, ct);
       }
    }
 }

@@ -37,9 +37,7 @@ namespace CA.Core.SystemReport.Plugins.Private
 
         public async Task AddToReportAsync(ReportParameters reportParameters, CancellationToken ct)
         {
-            var version = productInformation.FileVersion;
-
-            await AddUserSettingsAsync(reportParameters.DestinationFolder, version, ct);
+            await AddUserSettingsAsync(reportParameters.DestinationFolder, productInformation.FileVersion, ct);
         }
 
         private async Task AddUserSettingsAsync(string destinationFolder, string version, CancellationToken ct)

@@ -55,11 +55,11 @@ namespace CA.Core.SystemReport.Private.Plugins
             }
             catch (Exception ex) when (ex.IsNotFatal())
             {
-                var createFile = Path.Combine(destinationFolder, ClientSettingsErrorFileName);
-                Log.Debug($"Error writing client settings to system report, creating file {createFile}");
+                var clientSettingsErrorFile = Path.Combine(destinationFolder, ClientSettingsErrorFileName);
+                Log.Debug($"Error writing client settings to system report, creating file {clientSettingsErrorFile}");
                 // The error file goes in the report root, not in "ClientSettings", so it stays
                 // visible even if the subfolder is partly filled.
-                fileSystemOperations.TryCreateTextFile(createFile, FailureMessage);
+                fileSystemOperations.TryCreateTextFile(clientSettingsErrorFile, FailureMessage);
                 throw;
             }
         }

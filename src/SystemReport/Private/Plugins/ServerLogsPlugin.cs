@@ -79,10 +79,10 @@ namespace CA.Core.SystemReport.Private.Plugins
             // Database maintainer logs live under the machine-wide application data folder, not
             // the per-version locations.
             var allUsersTelvonexDbMaintainerLogsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DbMaintainerLogsPath);
-            string dbMaintainerSubFolderName = Path.Combine(destinationFolder, DbMaintainerDirectory);
+            string dbMaintainerSubFolderPath = Path.Combine(destinationFolder, DbMaintainerDirectory);
 
-            fileSystemOperations.CreateDirectoryIfNotExists(dbMaintainerSubFolderName);
-            await fileSystemOperations.CopyFilesAsync(allUsersTelvonexDbMaintainerLogsPath, dbMaintainerSubFolderName, SystemReportConstants.LogFileRegex, ct);
+            fileSystemOperations.CreateDirectoryIfNotExists(dbMaintainerSubFolderPath);
+            await fileSystemOperations.CopyFilesAsync(allUsersTelvonexDbMaintainerLogsPath, dbMaintainerSubFolderPath, SystemReportConstants.LogFileRegex, ct);
         }
     }
     

@@ -32,9 +32,9 @@ internal class UpdateServiceAgentLogsPlugin : ISystemReportPlugin
 		// Read from machine-wide application data; subfolders are included, unlike the other log
 		// plugins.
 		var allUsersTelvonexUpLogsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), UpdateServiceAgentLogsPath);
-		string updateServiceAgentSubFolderName = Path.Combine(destinationFolder, "Update Service Agent");
+		string updateServiceAgentSubFolderPath = Path.Combine(destinationFolder, "Update Service Agent");
 
-		fileSystemOperations.CreateDirectoryIfNotExists(updateServiceAgentSubFolderName);
-		await fileSystemOperations.CopyFilesIncludingSubfoldersAsync(allUsersTelvonexUpLogsPath, updateServiceAgentSubFolderName, SystemReportConstants.UpdateServiceAgentLogRegex, ct);
+		fileSystemOperations.CreateDirectoryIfNotExists(updateServiceAgentSubFolderPath);
+		await fileSystemOperations.CopyFilesIncludingSubfoldersAsync(allUsersTelvonexUpLogsPath, updateServiceAgentSubFolderPath, SystemReportConstants.UpdateServiceAgentLogRegex, ct);
 	}
 }

@@ -127,7 +127,7 @@ namespace CA.Core.Wcf.Private
         {
             foreach (var currentOp in operations)
             {
-                var dataContractBehavior = currentOp.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                var dataContractBehavior = currentOp.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
                 if (dataContractBehavior != null)
                 {
@@ -145,9 +145,9 @@ namespace CA.Core.Wcf.Private
             }
         }
 
-        private static void OnFaulted(Type facadeType)
+        private static void OnFaulted(Type serviceInterface)
         {
-            Log.Error("Service host for {0} faulted.", facadeType);
+            Log.Error("Service host for {0} faulted.", serviceInterface);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace CA.Core.Wcf.Private
         {
             foreach (var currentOp in operations)
             {
-                var dataContractBehavior = currentOp.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                var dataContractBehavior = currentOp.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
                 if (dataContractBehavior != null)
                 {
