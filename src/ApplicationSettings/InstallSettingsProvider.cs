@@ -48,8 +48,8 @@ namespace CA.Core.ApplicationSettings
             {
                 try
                 {
-                    var typeInfo = Assembly.GetAssembly(typeof(ApplicationSettingsBase));
-                    var applicationSettingsBase = typeInfo?.GetType("System.Configuration.ApplicationSettingsBase");
+                    var settingsAssembly = Assembly.GetAssembly(typeof(ApplicationSettingsBase));
+                    var applicationSettingsBase = settingsAssembly?.GetType("System.Configuration.ApplicationSettingsBase");
                     // The .NET Framework names the field _providers, Mono names it providers.
                     var fieldInfo = applicationSettingsBase?.GetField("_providers",
                         BindingFlags.Instance | BindingFlags.NonPublic)

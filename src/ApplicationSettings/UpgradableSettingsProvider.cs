@@ -516,8 +516,7 @@ namespace CA.Core.ApplicationSettings
             if (parentOldStyleDirectoryInfo != null && parentOldStyleDirectoryInfo.Exists) {
                 // The old-style root holds one more folder level, so version folders are looked
                 // for one level deeper there.
-                DirectoryInfo[] array = parentOldStyleDirectoryInfo.GetDirectories();
-                foreach (DirectoryInfo subPath in array) {
+                foreach (DirectoryInfo subPath in parentOldStyleDirectoryInfo.GetDirectories()) {
                     AddPreviousSettingsPathsFromDirectory(subPath, settingsPaths);
                 }
             }
@@ -555,14 +554,12 @@ namespace CA.Core.ApplicationSettings
         private static void AddPreviousSettingsPathsFromDirectory(DirectoryInfo dirInfo,
                                                                  Dictionary<Version, string> settingsPaths)
         {
-            DirectoryInfo[] array = dirInfo.GetDirectories();
-            foreach (DirectoryInfo path in array) {
+            foreach (DirectoryInfo subDirectory in dirInfo.GetDirectories()) {
                 Version key;
-                string directory = path.Name;
                 // Only subfolders whose name parses as a Version, such as "2.5.3", are considered;
                 // other folder names are ignored.
-                if (Version.TryParse(directory, out key) && !settingsPaths.ContainsKey(key)) {
-                    settingsPaths.Add(key, path.FullName);
+                if (Version.TryParse(subDirectory.Name, out key) && !settingsPaths.ContainsKey(key)) {
+                    settingsPaths.Add(key, subDirectory.FullName);
                 }
             }
         }
@@ -623,15 +620,15 @@ namespace CA.Core.ApplicationSettings
             // "Group.Key", or just "Group" when the key is empty, and is encoded so it is a valid
             // XML element name.
             string groupName = (string)context["GroupName"];
-            string applicationTypeName = (string)context["SettingsKey"];
+            string settingsKey = (string)context["SettingsKey"];
             if (groupName != null) {
                 sectionName = groupName;
-                if (!string.IsNullOrEmpty(applicationTypeName)) {
+                if (!string.IsNullOrEmpty(settingsKey)) {
                     sectionName = string.Format(
                         CultureInfo.InvariantCulture,
                         @"{0}.{1}",
                         sectionName,
-                        applicationTypeName);
+                        settingsKey);
                 }
             }
 
@@ -845,7 +842,7 @@ namespace CA.Core.ApplicationSettings
                 }
 
                 // at this point you have the xml without the declaration
-                return doc.InnerXml.ToString(CultureInfo.InvariantCulture);
+                return doc.InnerXml;
             }
             catch (XmlException) {
                 // Error, maybe the string just is not XML.

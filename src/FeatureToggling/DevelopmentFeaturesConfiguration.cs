@@ -30,7 +30,7 @@ public static class DevelopmentFeaturesConfiguration
 
         foreach (var registryValue in registryAccessor.GetAllSubValues())
         {
-            if (registryValue.Key.StartsWith(DevelopmentFeaturesHelper.BaseSwitchUrl, StringComparison.OrdinalIgnoreCase))
+            if (registryValue.Key.StartsWith(DevelopmentFeaturesHelper.SwitchNamePrefix, StringComparison.OrdinalIgnoreCase))
             {
                 var isOn = String.Equals(registryAccessor.GetString(registryValue.Key), "true", StringComparison.OrdinalIgnoreCase);
                 AppContext.SetSwitch(registryValue.Key, isOn);

@@ -9,7 +9,7 @@ namespace CA.Core.FeatureToggling
 
     public static class DevelopmentFeaturesHelper
     {
-        private const string BaseSwitchUrl = @"Switch.Telvonex.DevelopmentFeatures.";
+        private const string SwitchNamePrefix = @"Switch.Telvonex.DevelopmentFeatures.";
 
         /// <summary>
         /// The caller's member name is used as the toggle name when none is passed, so it must
@@ -52,7 +52,7 @@ namespace CA.Core.FeatureToggling
         /// </summary>
         public static string GetSwitchName(string name)
         {
-            return BaseSwitchUrl + name;
+            return SwitchNamePrefix + name;
         }
 
         /// <summary>

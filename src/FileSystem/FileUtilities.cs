@@ -92,15 +92,15 @@ public static class FileUtilities
 
     public static string GetUniqueFileName(string filePathWithExtension)
     {
-        var filePath = Path.GetDirectoryName(filePathWithExtension);
+        var directoryPath = Path.GetDirectoryName(filePathWithExtension);
         // Extensions are dropped, so a name is treated as taken even if only a file with a
         // different extension exists.
-        var existingFileNames = Directory.GetFiles(filePath).Select(name => Path.GetFileNameWithoutExtension(name));
+        var existingFileNames = Directory.GetFiles(directoryPath).Select(name => Path.GetFileNameWithoutExtension(name));
         var extension = Path.GetExtension(filePathWithExtension);
         var fileName = Path.GetFileNameWithoutExtension(filePathWithExtension);
         // Race: another process may create the chosen name before the caller uses it.
         fileName = existingFileNames.GetUniqueName(fileName);
-        return Path.Combine(filePath, fileName + extension);
+        return Path.Combine(directoryPath, fileName + extension);
     }
 
     public static string? TryGetUniqueFileName(string filePath)
@@ -132,19 +132,17 @@ public static class FileUtilities
         // Files of a directory are yielded before any of its subdirectories are visited.
         foreach (var file in TryGetFiles(rootDirectory))
         {
-            var path = file;
-            if (fileRegex == null || fileRegex.IsMatch(path))
+            if (fileRegex == null || fileRegex.IsMatch(file))
             {
-                yield return Path.GetFullPath(path);
+                yield return Path.GetFullPath(file);
             }
         }
 
         foreach (var directory in TryGetDirectories(rootDirectory))
         {
-            var path = directory;
-            if (directoryRegex == null || directoryRegex.IsMatch(path))
+            if (directoryRegex == null || directoryRegex.IsMatch(directory))
             {
-                foreach (var file in RecursiveFileWalk(path, fileRegex, directoryRegex))
+                foreach (var file in RecursiveFileWalk(directory, fileRegex, directoryRegex))
                 {
                     yield return Path.GetFullPath(file);
                 }

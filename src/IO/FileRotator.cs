@@ -20,8 +20,7 @@ namespace CA.Core.IO
 
 			foreach (FileInfo file in files)
 			{
-				Match res = Regex.Match(file.Name, regexp, RegexOptions.Compiled);
-				if (!res.Success)
+				if (!Regex.Match(file.Name, regexp, RegexOptions.Compiled).Success)
 					continue;
 
 				logFiles.Add(file);

@@ -96,23 +96,21 @@ namespace CA.Core.IO
 
             foreach (var file in files)
             {
-                var fullPath = file;
-                // The regex is matched against the combined path, not the bare file name, so
+                // The regex is matched against the listed path, not the bare file name, so
                 // patterns must allow for the directory part.
-                if (fileRegex == null || fileRegex.Match(fullPath).Success)
-                    yield return Path.GetFullPath(fullPath);
+                if (fileRegex == null || fileRegex.Match(file).Success)
+                    yield return Path.GetFullPath(file);
             }
 
             // An unreadable directory yields nothing instead of aborting the whole walk.
             var dirs = TryGetDirectories(rootDirectory);
             foreach (var dir in dirs)
             {
-                var fullPath = dir;
                 // A directory that fails the filter is pruned with its whole subtree, even if
                 // deeper folders would match.
-                if (directoryRegex == null || directoryRegex.Match(fullPath).Success)
+                if (directoryRegex == null || directoryRegex.Match(dir).Success)
                 {
-                    foreach (var nextDir in RecursiveFileWalk(fullPath, fileRegex, directoryRegex))
+                    foreach (var nextDir in RecursiveFileWalk(dir, fileRegex, directoryRegex))
                         yield return Path.GetFullPath(nextDir);
                 }
             }

@@ -135,7 +135,7 @@ namespace CA.Core.IO
         if (newLineIndicator && b[0] == 10)
           break;
 
-        if (b[0] == (byte)13)
+        if (b[0] == 13)
           newLineIndicator = true;
         else
           newLineIndicator = false;

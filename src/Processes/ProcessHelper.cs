@@ -23,14 +23,14 @@ public static class ProcessHelper
         try
         {
             var processName = Path.GetFileNameWithoutExtension(path);
-            var processToBeKilled = new FileInfo(path);
+            var executableFile = new FileInfo(path);
             var processList = Process.GetProcessesByName(processName);
             foreach (var process in processList)
             {
                 // Processes are matched by full path, ignoring case, so another executable with
                 // the same name is left alone. MainModule can throw for processes the caller
                 // cannot access, and the outer catch then returns false.
-                if (process.MainModule.FileName.Equals(processToBeKilled.FullName, StringComparison.OrdinalIgnoreCase))
+                if (process.MainModule.FileName.Equals(executableFile.FullName, StringComparison.OrdinalIgnoreCase))
                 {
                     Log.Info("Kill process: {0} with Id: {1}", processName, process.Id);
 

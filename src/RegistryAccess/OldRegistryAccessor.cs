@@ -94,15 +94,15 @@ namespace CA.Core.RegistryAccess
         /// </summary>
         public bool? GetBoolean(string keyName)
         {
-            int? strIntValue = GetInteger(keyName);
+            int? intValue = GetInteger(keyName);
             bool? result = null;
-            if (strIntValue.HasValue)
+            if (intValue.HasValue)
             {
-                if (strIntValue.Value == 0)
+                if (intValue.Value == 0)
                 {
                     result = false;
                 }
-                else if (strIntValue.Value == 1)
+                else if (intValue.Value == 1)
                 {
                     result = true;
                 }
@@ -111,7 +111,7 @@ namespace CA.Core.RegistryAccess
                     throw new InvalidRegistryValueException(
                         StringFormat.InvariantCulture(
                             "The value of {0} is {1}. A boolean value only supports 0 or 1",
-                            keyName, strIntValue.Value));
+                            keyName, intValue.Value));
                 }
             }
             return result;

@@ -152,15 +152,15 @@ namespace CA.Core.RegistryAccess
         /// <exception cref="InvalidRegistryValueException">Thrown if the registry key value exists but is not of the expected type.</exception>
         public bool? GetBoolean(string valueAddress)
         {
-            int? strIntValue = GetInteger(valueAddress);
+            int? intValue = GetInteger(valueAddress);
             bool? result = null;
-            if (strIntValue.HasValue)
+            if (intValue.HasValue)
             {
-                if (strIntValue.Value == 0)
+                if (intValue.Value == 0)
                 {
                     result = false;
                 }
-                else if (strIntValue.Value == 1)
+                else if (intValue.Value == 1)
                 {
                     result = true;
                 }
@@ -169,7 +169,7 @@ namespace CA.Core.RegistryAccess
                     throw new InvalidRegistryValueException(
                         StringFormat.InvariantCulture(
                             "The value of {0} is {1}. A boolean value only supports 0 or 1",
-                            valueAddress, strIntValue.Value));
+                            valueAddress, intValue.Value));
                 }
             }
             return result;

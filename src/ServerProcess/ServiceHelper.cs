@@ -162,9 +162,7 @@ public static class ServiceHelper
         try
         {
             var nativeProcess = NativeMethods.GetProcessForService(service);
-            var killSuccessful = ProcessHelper.KillProcess(nativeProcess?.MainModule?.FileName);
-
-            return killSuccessful;
+            return ProcessHelper.KillProcess(nativeProcess?.MainModule?.FileName);
         }
         catch (ServiceNativeException e)
         {

@@ -9,7 +9,7 @@ namespace CA.Core.FeatureToggling.Private;
 
 internal static class DevelopmentFeaturesHelper
 {
-    internal static readonly string BaseSwitchUrl = "Switch.Telvonex.DevelopmentFeatures.";
+    internal static readonly string SwitchNamePrefix = "Switch.Telvonex.DevelopmentFeatures.";
 
     /// <summary>
     /// Parameter is automatically set to the member name of the caller due to the [CallerMemberName] attribute.
@@ -26,7 +26,7 @@ internal static class DevelopmentFeaturesHelper
         return IsFeatureToggleOn(memberName, attributeDefaultValue);
     }
 
-    public static string GetSwitchName(string name) => BaseSwitchUrl + name;
+    public static string GetSwitchName(string name) => SwitchNamePrefix + name;
 
     public static IEnumerable<PropertyInfo> GetChanged(TelvonexProductType telvonexProductType) => GetAvailableProperties(telvonexProductType)
                                                                                             .Where(propertyInfo => TryGetDefaultValueFromAttribute(propertyInfo.Name, out var attributeDefaultValue)

@@ -86,17 +86,17 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
     {
         IdentityReference allowedSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
         // Create new security settings for the directory
-        DirectorySecurity fileSecuritySettings = new();
+        DirectorySecurity directorySecurity = new();
         // Tell the file NOT to allow rights to be inherited from it's parent tree/directory
         // This way we can make sure we are stopping any lower-level permissions from sneaking in
-        fileSecuritySettings.SetAccessRuleProtection(true, false);
+        directorySecurity.SetAccessRuleProtection(true, false);
         // Build up an access rule that allows "Administrators" "FullControl" rights to the file
         FileSystemAccessRule accessRule = new(allowedSid,
                                               FileSystemRights.FullControl,
                                               InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                                               PropagationFlags.None,
                                               AccessControlType.Allow);
-        fileSecuritySettings.AddAccessRule(accessRule);
+        directorySecurity.AddAccessRule(accessRule);
 
         if (includeSystemUser)
         {
@@ -106,10 +106,10 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
                 PropagationFlags.None, AccessControlType.Allow);
 
             // Add a rule to the directorySecurity object so the local system account has full control.
-            fileSecuritySettings.AddAccessRule(systemAccessRule);
+            directorySecurity.AddAccessRule(systemAccessRule);
         }
 
-        DirectoryInfo fileInfo =
+        DirectoryInfo directoryInfo =
             new(path); // Object with handy methods to get file properties and set file properties.
         // For an existing folder, the ACL is applied once without an owner and then again with the
         // owner set. If the order changes or either call is skipped, the owner change may be
@@ -117,20 +117,20 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
         if (DirectoryExists(path))
         {
             // Must first set AccessRuleProtection in case of inherited permissions
-            fileInfo.SetAccessControl(fileSecuritySettings);
+            directoryInfo.SetAccessControl(directorySecurity);
 
-            // We're done setting up fileSecuritySettings so we now assign it back to the fileInfo object that we'll
+            // We're done setting up directorySecurity so we now assign it back to the directoryInfo object that we'll
             // use to assign the settings to the actual file.
-            fileSecuritySettings.SetOwner(allowedSid);
-            fileInfo.SetAccessControl(fileSecuritySettings);
+            directorySecurity.SetOwner(allowedSid);
+            directoryInfo.SetAccessControl(directorySecurity);
         }
         else
         {
-            // We're done setting up fileSecuritySettings so we now assign it back to the fileInfo object that we'll
+            // We're done setting up directorySecurity so we now assign it back to the directoryInfo object that we'll
             // use to assign the settings to the actual file.
-            fileSecuritySettings.SetOwner(allowedSid);
-            // Create a new directory with the fileSecuritySettings
-            fileInfo.Create(fileSecuritySettings);
+            directorySecurity.SetOwner(allowedSid);
+            // Create a new directory with the directorySecurity
+            directoryInfo.Create(directorySecurity);
         }
     }
 
@@ -141,11 +141,11 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
     {
         if (DirectoryExists(path))
         {
-            DirectoryInfo fileInfo = new(path);
-            DirectorySecurity fileSecurity = fileInfo.GetAccessControl();
+            DirectoryInfo directoryInfo = new(path);
+            DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
 
-            if (IsAdminDirectoryOwner(fileSecurity) && IsAdminDirectoryFullControl(fileSecurity) &&
-                !HasInheritedPermissions(fileSecurity))
+            if (IsAdminDirectoryOwner(directorySecurity) && IsAdminDirectoryFullControl(directorySecurity) &&
+                !HasInheritedPermissions(directorySecurity))
             {
                 return true;
             }
@@ -325,14 +325,14 @@ public class FileSystemService : IFileSystemService, IStartableService, IStoppab
         var index = 0;
         while (index < length)
         {
-            var num = stream.Read(bytes, index, (int)(length - index));
+            var bytesRead = stream.Read(bytes, index, (int)(length - index));
             // A zero-length read before the buffer is full means the file shrank while being read.
-            if (num == 0)
+            if (bytesRead == 0)
             {
                 throw new EndOfStreamException("Unexpected end of file reached.");
             }
 
-            index += num;
+            index += bytesRead;
         }
 
         return bytes;

@@ -16,9 +16,9 @@ namespace CA.Core.IO.Private
         {
             // Matches by suffix; First throws if no resource ends with the name, and the first hit
             // wins if several do.
-            string assemblyName = Assembly.GetExecutingAssembly().GetManifestResourceNames()
+            string manifestResourceName = Assembly.GetExecutingAssembly().GetManifestResourceNames()
                 .First(resource => resource.EndsWith(resourceName, StringComparison.OrdinalIgnoreCase));
-            return Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName);
+            return Assembly.GetExecutingAssembly().GetManifestResourceStream(manifestResourceName);
         }
 
         public Task ExtractResourceToFileFromNameAsync(string resourceName, string outputFilePath, CancellationToken ct)

@@ -37,10 +37,8 @@ namespace CA.Core.IO.Private
             try
             {
                 // Deletes the folder path itself, recursively.
-                string directory = path;
-
-                if (!string.IsNullOrEmpty(directory))
-                    Directory.Delete(directory, true);
+                if (!string.IsNullOrEmpty(path))
+                    Directory.Delete(path, true);
             }
             catch (Exception exp) when (exp.IsNotFatal())
             {

@@ -13,11 +13,9 @@ namespace CA.Core.IO.Private
     public IDriveInfo[] GetDrives()
     {
       // The drive list is captured once into an array; later drive changes are not reflected.
-      var drives =
-        DriveInfo.GetDrives()
+      return DriveInfo.GetDrives()
           .Select(driveInfo => new DriveInfoWrapper(driveInfo))
           .ToArray();
-      return drives;
     }
   }
 }

@@ -11,15 +11,15 @@ internal class PreferredLanguageService : IPreferredLanguageService
     public static string DefaultLanguageCode = "en";
 
     private readonly ILanguageRegistryAccessor languageRegistryAccessor;
-    private readonly Func<Type, IResourceManagerWrapper> resourceManagerWrapper;
+    private readonly Func<Type, IResourceManagerWrapper> resourceManagerWrapperFactory;
     private readonly Lazy<IReadOnlyList<CultureInfo>> availableResourceCultures;
 
     public PreferredLanguageService(
         ILanguageRegistryAccessor languageRegistryAccessor,
-        Func<Type, IResourceManagerWrapper> resourceManagerWrapper)
+        Func<Type, IResourceManagerWrapper> resourceManagerWrapperFactory)
     {
         this.languageRegistryAccessor = languageRegistryAccessor;
-        this.resourceManagerWrapper = resourceManagerWrapper;
+        this.resourceManagerWrapperFactory = resourceManagerWrapperFactory;
 
         // lazy get: .NET 6 uses its cache and might not load all available resources at once; the fallback mechanism tries according to preferred language + fallback code -> no point to do this eagerly
         availableResourceCultures = new Lazy<IReadOnlyList<CultureInfo>>(() => GetAvailableResourceCultures());
@@ -87,7 +87,7 @@ internal class PreferredLanguageService : IPreferredLanguageService
     private IReadOnlyList<CultureInfo> GetAvailableResourceCultures()
     {
         var availableLanguages = new List<CultureInfo>();
-        var resourceManager = this.resourceManagerWrapper(typeof(Properties.Resources));
+        var resourceManager = this.resourceManagerWrapperFactory(typeof(Properties.Resources));
         foreach (var cultureInfo in CultureInfo.GetCultures(CultureTypes.AllCultures))
         {
             var hasResourceFile = false;

@@ -9,7 +9,6 @@ namespace CA.Core.RegistryAccess.Private
     using Microsoft.Win32;
 
     /// <summary>Provides methods to add, delete, change and get registry values.</summary>
-    /// <requirements>Requirement TN_95.</requirements>
     public class RegistryAccessor : IRegistryAccessor
     {
         #region Fields
@@ -47,7 +46,6 @@ namespace CA.Core.RegistryAccess.Private
         /// <param name="registryHive">The registry hive.</param>
         /// <param name="registryView">The registry view.</param>
         /// <param name="registryRootPath">The registry root path.</param>
-        /// <requirements>Requirement TN_116.</requirements>
         public RegistryAccessor(
             IRegistryWrapper registryWrapper,
             IRegistryValueAddressParser addressParser,
@@ -70,7 +68,6 @@ namespace CA.Core.RegistryAccess.Private
         /// <param name="valueAddress">The value address.</param>
         /// <returns>The string value or <code>null</code> if the value does not exist.</returns>
         /// <exception cref="InvalidRegistryValueException">The value is not a string.</exception>
-        /// <requirements>Requirement TN_118.</requirements>
         public string GetString(string valueAddress)
         {
             // A missing key and a missing value both come back as null here, so this method
@@ -119,7 +116,6 @@ namespace CA.Core.RegistryAccess.Private
         /// <param name="valueAddress">The value address.</param>
         /// <returns>The integer value or <code>null</code> if the value does not exist.</returns>
         /// <exception cref="InvalidRegistryValueException">The value is not an integer.</exception>
-        /// <requirements>Requirement TN_118.</requirements>
         public int? GetInteger(string valueAddress)
         {
             var registryValue = GetValue(valueAddress);
@@ -169,7 +165,6 @@ namespace CA.Core.RegistryAccess.Private
         /// <param name="valueAddress">The value address.</param>
         /// <returns>The boolean value or <code>null</code> if the value does not exist.</returns>
         /// <exception cref="InvalidRegistryValueException">The value is neither 0 nor 1.</exception>
-        /// <requirements>Requirement TN_118.</requirements>
         public bool? GetBoolean(string valueAddress)
         {
             // A boolean is stored as a DWORD, so a value of the wrong type throws from GetInteger
@@ -300,7 +295,6 @@ namespace CA.Core.RegistryAccess.Private
         /// <summary>Determines whether a registry sub-path exists.</summary>
         /// <param name="subKeyPath">The sub key path.</param>
         /// <returns>True if sub-path exists, otherwise false.</returns>
-        /// <requirements>Requirement TN_118, TN_116.</requirements>
         public bool SubKeyExists(string subKeyPath)
         {
             // The sub path is joined with a backslash directly rather than through the address
@@ -321,7 +315,6 @@ namespace CA.Core.RegistryAccess.Private
 
         /// <summary>Deletes the root key and all sub keys and values.</summary>
         /// <exception cref="ArgumentException">The root path has no parent key.</exception>
-        /// <requirements>Requirement TN_118, TN_116.</requirements>
         public void DeleteRootKey()
         {
             // A path with no backslash has no parent key to delete it from, so the hive top level
@@ -352,15 +345,14 @@ namespace CA.Core.RegistryAccess.Private
         /// <summary>Deletes the specified value address.</summary>
         /// <param name="valueAddress">The value address.</param>
         /// <exception cref="RegistryAccessException">Thrown when deleting the value has caused UnauthorizedAccessException or SecurityException.</exception>
-        /// <requirements>Requirement TN_118, TN_116.</requirements>
         public void DeleteValue(string valueAddress)
         {
-            var value = this.ParseValueAddress(valueAddress);
+            var address = this.ParseValueAddress(valueAddress);
 
             try
             {
                 // A missing key is treated as an already deleted value and returns without error.
-                using (var subKey = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, value.ValuePath, true))
+                using (var subKey = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, address.ValuePath, true))
                 {
                     if (subKey == null)
                     {
@@ -368,7 +360,7 @@ namespace CA.Core.RegistryAccess.Private
                     }
 
                     // A missing value is ignored as well, so deleting twice causes no error.
-                    subKey.DeleteValue(value.ValueName, false);
+                    subKey.DeleteValue(address.ValueName, false);
                 }
             }
             catch (UnauthorizedAccessException exception)
@@ -387,20 +379,19 @@ namespace CA.Core.RegistryAccess.Private
 
         /// <summary>Determines whether [is empty].</summary>
         /// <returns>True if the key exists and has neither sub keys nor values, otherwise false.</returns>
-        /// <requirements>Requirement TN_118.</requirements>
         public bool IsEmpty()
         {
             // A key that does not exist counts as not empty, which is why callers cannot use this
             // to test for existence.
-            using (var keyPath = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, this.registryRootPath, false))
+            using (var key = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, this.registryRootPath, false))
             {
-                if (keyPath == null)
+                if (key == null)
                 {
                     return false;
                 }
 
-                var anySubKeys = keyPath.GetSubKeys().Any();
-                var anyValues = keyPath.GetValueNames().Any();
+                var anySubKeys = key.GetSubKeys().Any();
+                var anyValues = key.GetValueNames().Any();
                 return !anySubKeys && !anyValues;
             }
         }
@@ -415,11 +406,11 @@ namespace CA.Core.RegistryAccess.Private
         /// </summary>
         private object GetValue(string valueAddress)
         {
-            var value = this.ParseValueAddress(valueAddress);
+            var address = this.ParseValueAddress(valueAddress);
 
             try
             {
-                using (var subKey = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, value.ValuePath, false))
+                using (var subKey = this.registryWrapper.OpenRegistryKey(this.registryHive, this.registryView, address.ValuePath, false))
                 {
                     if (subKey == null)
                     {
@@ -428,8 +419,7 @@ namespace CA.Core.RegistryAccess.Private
 
                     // GetValue returns null for a missing value name, and the typed getters treat
                     // that null as absent.
-                    var subkeyValue = subKey.GetValue(value.ValueName);
-                    return subkeyValue;
+                    return subKey.GetValue(address.ValueName);
                 }
             }
             catch (System.Security.SecurityException exception)

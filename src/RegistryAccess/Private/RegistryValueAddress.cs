@@ -1,6 +1,5 @@
 namespace CA.Core.RegistryAccess
 {
-    /// <requirements>Requirement TN_96.</requirements>
     public class RegistryValueAddress
     {
         /// <summary>
@@ -13,10 +12,8 @@ namespace CA.Core.RegistryAccess
             this.ValueName = valueName;
         }
 
-        /// <requirements>Requirement TN_96.</requirements>
         public string ValuePath { get; private set; }
 
-        /// <requirements>Requirement TN_96.</requirements>
         public string ValueName { get; private set; }
     }
 }
