@@ -31,14 +31,14 @@ namespace CA.Core.Common
             byte[] bytesFromString = Encoding.UTF8.GetBytes(identifyingString);
 
             // Preserve a sane value when byte order is reversed when generating and translating Guids to their byte[] counterpart
-            byte[] UrlNamespaceBytes = new Guid("6ba7b812-9dad-11d1-80b4-00c04fd430c8").ToByteArray();
+            byte[] OidNamespaceBytes = new Guid("6ba7b812-9dad-11d1-80b4-00c04fd430c8").ToByteArray();
             // Guid.ToByteArray stores the first three fields little-endian; reversing them gives
             // network byte order for hashing.
-            ReverseGuidBytes(UrlNamespaceBytes);
+            ReverseGuidBytes(OidNamespaceBytes);
 
             using (HashAlgorithm algorithm = MD5.Create())
             {
-                algorithm.TransformBlock(UrlNamespaceBytes, 0, UrlNamespaceBytes.Length, null, 0);
+                algorithm.TransformBlock(OidNamespaceBytes, 0, OidNamespaceBytes.Length, null, 0);
                 algorithm.TransformFinalBlock(bytesFromString, 0, bytesFromString.Length);
 
                 guidHash = algorithm.Hash;

@@ -40,25 +40,25 @@ namespace CA.Core.Text
             if (size >= terabyte)
             {
                 // Divisor equals 1024^4 so the result matches the threshold.
-                double tSize = size / 1.099511627776e12;
+                double tSize = size / (double)terabyte;
                 return string.Format(CultureInfo.InvariantCulture, "{0} TB", GetFractionString(tSize));
             }
 
             if (size >= gigabyte)
             {
-                double gbSize = (size / 1.073741824e9);
+                double gbSize = (size / (double)gigabyte);
                 return string.Format(CultureInfo.InvariantCulture, "{0} GB", GetFractionString(gbSize));
             }
 
             if (size >= megabyte)
             {
-                double mbSize = (size / 1.048576e6);
+                double mbSize = (size / (double)megabyte);
                 return string.Format(CultureInfo.InvariantCulture, "{0} MB", GetFractionString(mbSize));
             }
 
             if (size >= kilobyte)
             {
-                double kbSize = (size / 1024.0);
+                double kbSize = (size / (double)kilobyte);
                 return string.Format(CultureInfo.InvariantCulture, "{0} KB", GetFractionString(kbSize));
             }
 
@@ -77,25 +77,25 @@ namespace CA.Core.Text
 
             if (size >= terabit)
             {
-                double tSize = size / 1000000000000.0;
+                double tSize = size / (double)terabit;
                 return string.Format(CultureInfo.InvariantCulture, "{0} Tbit", GetFractionString(tSize));
             }
 
             if (size >= gigabit)
             {
-                double gbSize = (size / 1000000000.0);
+                double gbSize = (size / (double)gigabit);
                 return string.Format(CultureInfo.InvariantCulture, "{0} Gbit", GetFractionString(gbSize));
             }
 
             if (size >= megabit)
             {
-                double mbSize = (size / 1000000.0);
+                double mbSize = (size / (double)megabit);
                 return string.Format(CultureInfo.InvariantCulture, "{0} Mbit", GetFractionString(mbSize));
             }
 
             if (size >= kilobit)
             {
-                double kbSize = (size / 1000.0);
+                double kbSize = (size / (double)kilobit);
                 return string.Format(CultureInfo.InvariantCulture, "{0} Kbit", GetFractionString(kbSize));
             }
 

@@ -72,8 +72,7 @@ namespace CA.Core.Threading
             }
 
             // A null collection is not checked here; it fails when Iterate calls GetEnumerator.
-            var enumerable = (IEnumerable<T>)collection;
-            return Iterate(enumerable, maxConcurrencyLevel, loopActionTask);
+            return Iterate(collection, maxConcurrencyLevel, loopActionTask);
         }
 
         /// <summary>
@@ -195,7 +194,7 @@ namespace CA.Core.Threading
         private static Task Iterate<T>(IEnumerable<T> enumerable, int concurrencyLevel, Func<T, Task> loopActionTask)
         {
             var resultTask = new TaskCompletionSource<object>();
-            var enumerator = new ThreadSafeEumerator<T>(enumerable);
+            var enumerator = new ThreadSafeEnumerator<T>(enumerable);
             // Each worker decrements this once, when it finds nothing left; the last one to do so
             // completes the result.
             int startedCount = concurrencyLevel;
@@ -280,7 +279,7 @@ namespace CA.Core.Threading
         /// Thread safe enumerator and enumeration mecanism.
         /// </summary>
         /// <typeparam name="T">The element type enumerated.</typeparam>
-        private class ThreadSafeEumerator<T>
+        private class ThreadSafeEnumerator<T>
         {
             /// <summary>
             /// The underlying enumerator.
@@ -293,10 +292,10 @@ namespace CA.Core.Threading
             private bool isBreak;
 
             /// <summary>
-            /// Initializes a new instance of the ThreadSafeEumerator class.
+            /// Initializes a new instance of the ThreadSafeEnumerator class.
             /// </summary>
             /// <param name="enumerable">The undrelying enumerator.</param>
-            internal ThreadSafeEumerator(IEnumerable<T> enumerable)
+            internal ThreadSafeEnumerator(IEnumerable<T> enumerable)
             {
                 this.enumerator = enumerable.GetEnumerator();
             }

@@ -13,7 +13,7 @@ namespace CA.Core.WebProxy
     [SingleInstance]
     public class WebProxyRequestValidationService : IWebProxyRequestValidationService
     {
-        private readonly List<string> knownDirectives = ["GET", "HEAD", "POST", "PUT", "DELETE", "CONNECT", "OPTIONS", "TRACE", "PATCH", "DESCRIBE", "SETUP", "PLAY", "PAUSE", "RECORD", "ANNOUNCE", "TEARDOWN", "GET_PARAMETER", "SET_PARAMETER", "REDIRECT"];
+        private readonly List<string> knownMethods = ["GET", "HEAD", "POST", "PUT", "DELETE", "CONNECT", "OPTIONS", "TRACE", "PATCH", "DESCRIBE", "SETUP", "PLAY", "PAUSE", "RECORD", "ANNOUNCE", "TEARDOWN", "GET_PARAMETER", "SET_PARAMETER", "REDIRECT"];
         private const string RowBreak = "\r\n";
         private const string DoubleRowBreak = "\r\n\r\n";
 
@@ -33,7 +33,7 @@ namespace CA.Core.WebProxy
             
             // Bytes not starting with a known method and a space pass through unchecked, e.g.
             // continuation chunks of an earlier request.
-            if (!knownDirectives.Any(directive => decodedRequest.StartsWith($"{directive} ", true, System.Globalization.CultureInfo.InvariantCulture)))
+            if (!knownMethods.Any(method => decodedRequest.StartsWith($"{method} ", true, System.Globalization.CultureInfo.InvariantCulture)))
             {
                 return;
             }

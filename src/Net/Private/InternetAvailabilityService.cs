@@ -36,10 +36,10 @@ namespace CA.Core.Net.Private
         /// </summary>
         public async Task<bool> GetIsConnectedToInternetAsync(CancellationToken ct)
         {
-            var task = tcs;
-            if (task != null)
+            var completionSource = tcs;
+            if (completionSource != null)
             {
-                await task.Task.WithCancellation(ct);
+                await completionSource.Task.WithCancellation(ct);
                 // The wait above can end because the token was cancelled, so this throws instead
                 // of returning a value that was never measured.
                 ct.ThrowIfCancellationRequested();

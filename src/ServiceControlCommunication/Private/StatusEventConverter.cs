@@ -62,9 +62,9 @@ namespace CA.Core.ServiceControlCommunication.Private
             }
 
             var jObject = JObject.FromObject(value, statusEventSerializer);
-            var typeInfoMessage = new JProperty("type", GetDiscriminatorForType(value));
+            var discriminatorProperty = new JProperty("type", GetDiscriminatorForType(value));
             // Put first so readers see the discriminator before the payload.
-            jObject.AddFirst(typeInfoMessage);
+            jObject.AddFirst(discriminatorProperty);
             jObject.WriteTo(writer);
         }
 

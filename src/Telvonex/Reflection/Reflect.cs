@@ -16,14 +16,14 @@ namespace Telvonex.Reflection
         public static bool HasAttribute(Type type, Type attributeType)
         {
             return type.GetCustomAttributes(false)
-                       .FirstOrDefault(t2 => t2.GetType() == attributeType)
+                       .FirstOrDefault(attribute => attribute.GetType() == attributeType)
                    != null
                    ||
                    null != type.GetInterfaces()
                                .FirstOrDefault(
-                                   t1 =>
-                                   !(null == t1.GetCustomAttributes(false)
-                                                .FirstOrDefault(t2 => t2.GetType() == attributeType)));
+                                   interfaceType =>
+                                   !(null == interfaceType.GetCustomAttributes(false)
+                                                .FirstOrDefault(attribute => attribute.GetType() == attributeType)));
         }
     }
 }

@@ -46,8 +46,8 @@ namespace CA.Core.Text.FormattingTools
                 // UriBuilder adds the http scheme when the address has none.
                 var builder = new UriBuilder(address);
                 // A port of -1 means use the default port: 554 for rtsp, otherwise 80.
-                int defaultPort = builder.Scheme == "rtsp" ? 554 : 80;
-                builder.Port = (port == -1 ? defaultPort : port);
+                int defaultPort = builder.Scheme == UriHelper.RtspScheme ? UriHelper.DefaultRtspPort : 80;
+                builder.Port = (port == UriHelper.NoPort ? defaultPort : port);
                 return builder.Uri.AbsoluteUri;
             }
             catch (UriFormatException e)
@@ -84,7 +84,7 @@ namespace CA.Core.Text.FormattingTools
             }
 
             // Default ports and -1 are omitted, giving a bare address.
-            if ((!isHttpsEnabled && port == 80) || (isHttpsEnabled && port == 443) || port == -1)
+            if ((!isHttpsEnabled && port == 80) || (isHttpsEnabled && port == 443) || port == UriHelper.NoPort)
             {
                 return address;
             }

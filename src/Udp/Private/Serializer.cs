@@ -24,8 +24,7 @@ namespace CA.Core.Udp.Private
             var obj = JsonConvert.DeserializeObject<T>(text, Settings);
             if (obj is T)
             {
-                var tObj = (T)obj;
-                return tObj;
+                return obj;
             }
 
             return default(T);
@@ -34,8 +33,7 @@ namespace CA.Core.Udp.Private
         internal static byte[] ToBytes<T>(T obj)
         {
             var text = JsonConvert.SerializeObject(obj, Settings);
-            var data = Encoding.UTF8.GetBytes(text);
-            return data;
+            return Encoding.UTF8.GetBytes(text);
         }
     }
 }

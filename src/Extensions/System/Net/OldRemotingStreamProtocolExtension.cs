@@ -59,9 +59,8 @@ namespace CA.Core.Extensions.System.Net
 
                 do
                 {
-                    var tempOffset = offset;
                     var copied = await WriteFragmentAsync(packetSize, fragmentOffset: offset, packetId, bytes, stream, ct);
-                    offset = tempOffset + copied;
+                    offset += copied;
                 } while (offset < packetSize);
 
                 return;
@@ -139,17 +138,17 @@ namespace CA.Core.Extensions.System.Net
 
         private static async Task<int> WriteFragmentAsync(int packetSize, int fragmentOffset, int packetId, byte[] bytes, Stream stream, CancellationToken ct)
         {
-            var current = packetSize - fragmentOffset;
-            var currentFragmentSize = Math.Min(current, FragmentMaxSize);
+            var remainingBytes = packetSize - fragmentOffset;
+            var currentFragmentSize = Math.Min(remainingBytes, FragmentMaxSize);
             var packetSizeBytes = BitConverter.GetBytes(packetSize);
             var packetIdBytes = BitConverter.GetBytes(packetId);
-            var currentVarSizeBytes = BitConverter.GetBytes(currentFragmentSize);
-            var headerLength = packetSizeBytes.Length + packetIdBytes.Length + currentVarSizeBytes.Length;
+            var fragmentSizeBytes = BitConverter.GetBytes(currentFragmentSize);
+            var headerLength = packetSizeBytes.Length + packetIdBytes.Length + fragmentSizeBytes.Length;
 
             var data = new byte[headerLength + currentFragmentSize];
             packetSizeBytes.CopyTo(data, 0);
             packetIdBytes.CopyTo(data, packetSizeBytes.Length);
-            currentVarSizeBytes.CopyTo(data, packetSizeBytes.Length + packetIdBytes.Length);
+            fragmentSizeBytes.CopyTo(data, packetSizeBytes.Length + packetIdBytes.Length);
             Array.Copy(bytes, fragmentOffset, data, headerLength, currentFragmentSize);
 
             await stream.WriteAsync(data, ct);

@@ -11,9 +11,9 @@ public static class TaskEx2
     /// Returns the same shared, already completed task on every call, so callers can await it
     /// without allocating a new one.
     /// </summary>
-    public static Task FromIsCompleted() => CompetedTask;
+    public static Task FromIsCompleted() => CompletedTask;
 
-    private static readonly Task CompetedTask = Task.FromResult(true);
+    private static readonly Task CompletedTask = Task.FromResult(true);
 
     /// <summary>
     /// Makes a task cancellable by another mechanism: does not actually cancel the task itself
@@ -31,10 +31,9 @@ public static class TaskEx2
         // block unregisters the callback, so a later cancel does nothing here.
         using (cancellationToken.Register(s => ((TaskCompletionSource<bool>)s!).TrySetResult(true), tcs))
         {
-            var ret = task;
             // If the cancellation side finishes first, the wrapped task's eventual outcome is not
             // observed by this method.
-            if (ret != await Task.WhenAny(task, tcs.Task))
+            if (task != await Task.WhenAny(task, tcs.Task))
                 throw new OperationCanceledException(cancellationToken);
             
         }
@@ -55,8 +54,7 @@ public static class TaskEx2
         var tcs = new TaskCompletionSource<bool>();
         using (cancellationToken.Register(s => ((TaskCompletionSource<bool>)s!).TrySetResult(true), tcs))
         {
-            var ret = task;
-            if (ret != await Task.WhenAny(task, tcs.Task))
+            if (task != await Task.WhenAny(task, tcs.Task))
                 throw new OperationCanceledException(cancellationToken);         
         }
         await task;
