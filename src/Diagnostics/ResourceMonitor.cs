@@ -1039,10 +1039,6 @@ namespace CA.Core.Diagnostics
                 // already yields a rate.
                 wmiPerformanceCounter.Next();
             }
-            catch (UnauthorizedAccessException e)
-            {
-                Log.Error(() => string.Format(CultureInfo.InvariantCulture, "Unable to create WmiPerformanceCounter. categoryName='{0}', counters='{1}', keyName='{2}', isKeyVolatile='{3}', instanceName='{4}', instanceValue='{5}'. Exception={6}.", categoryName, string.Join("; ", counters.Select(counter => counter.Name).ToArray()), keyName, isKeyVolatile, instanceName, instanceValue, e));
-            }
             catch (Exception e) when (e.IsNotFatal())
             {
                 Log.Error(() => string.Format(CultureInfo.InvariantCulture, "Unable to create WmiPerformanceCounter. categoryName='{0}', counters='{1}', keyName='{2}', isKeyVolatile='{3}', instanceName='{4}', instanceValue='{5}'. Exception={6}.", categoryName, string.Join("; ", counters.Select(counter => counter.Name).ToArray()), keyName, isKeyVolatile, instanceName, instanceValue, e));

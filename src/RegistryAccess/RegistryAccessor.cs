@@ -664,12 +664,12 @@ namespace CA.Core.RegistryAccess
 
                 foreach (string subKeyName in key.GetSubKeys())
                 {
+                    // A listed subfolder is kept whole. Any other child subtree is deleted whole
+                    // only when nothing inside it was kept; otherwise it stays, and so does this key.
                     if (addressesToKeep.Contains(CombineAddress(relativePath, subKeyName), StringComparer.OrdinalIgnoreCase))
                     {
                         anyKept = true;
                     }
-                    // A child subtree is deleted whole only when nothing inside it was kept.
-                    // Otherwise it stays, and so does this key.
                     else if (DeleteContentsExcept(CombineAddress(keyPath, subKeyName), CombineAddress(relativePath, subKeyName), addressesToKeep))
                     {
                         key.DeleteSubKeyTree(subKeyName, false);
