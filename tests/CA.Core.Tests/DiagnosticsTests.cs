@@ -69,11 +69,17 @@ namespace CA.Core.Tests
 
             var lines = CaptureTrace(() =>
             {
-                FaultAndForget("diag-1-unobserved");
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
+                // Mono scans stacks conservatively, so the task is dropped on a thread that ends,
+                // and collected until its finalizer has reported it.
+                var faulting = new Thread(() => FaultAndForget("diag-1-unobserved"));
+                faulting.Start();
+                faulting.Join();
+                for (var round = 0; round < 50 && !handled.Any(); round++)
+                {
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    Thread.Sleep(10);
+                }
             });
 
             Assert.Contains(lines, l => l.Contains("TaskScheduler.UnobservedTaskException") && l.Contains("ERROR"));
