@@ -788,10 +788,10 @@ namespace CA.Core.ApplicationSettings
                 // If the setting to be serialized is of type XML...
                 if (propVal.Property.SerializeAs == SettingsSerializeAs.Xml) {
                     // Update its value.
-                    valueNode.InnerXml = RemoveXmlHeader(propVal.SerializedValue.ToString());
+                    valueNode.InnerXml = RemoveXmlHeader(Convert.ToString(propVal.SerializedValue));
                 }
                 else {
-                    valueNode.InnerText = propVal.SerializedValue.ToString();
+                    valueNode.InnerText = Convert.ToString(propVal.SerializedValue);
                 }
             }
             else {
@@ -817,10 +817,10 @@ namespace CA.Core.ApplicationSettings
 
                 valueNode = config.CreateElement(@"value");
                 if (propVal.Property.SerializeAs == SettingsSerializeAs.Xml) {
-                    valueNode.InnerXml = RemoveXmlHeader(propVal.SerializedValue.ToString());
+                    valueNode.InnerXml = RemoveXmlHeader(Convert.ToString(propVal.SerializedValue));
                 }
                 else {
-                    valueNode.InnerText = propVal.SerializedValue.ToString();
+                    valueNode.InnerText = Convert.ToString(propVal.SerializedValue);
                 }
 
                 settingNode.AppendChild(valueNode);

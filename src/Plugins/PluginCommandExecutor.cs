@@ -39,6 +39,10 @@ namespace CA.Core.Plugins
 			IPluginCommandExecutorSettings settings)
 		{
 			var startInfo = CreateProcessStartInfo(command);
+			foreach (var environmentVariable in settings.EnvironmentVariables)
+			{
+				startInfo.Environment[environmentVariable.Key] = environmentVariable.Value;
+			}
 			var standardErrorBuilder = new StringBuilder();
 			var terminated = false;
 

@@ -14,7 +14,8 @@ namespace CA.Core.Telemetering
 		#region Fields
 
 		/// <summary>
-		/// Created on each Start and disposed and cleared by the loop once it is cancelled.
+		/// Created on each Start and cleared by Stop; the loop it belongs to disposes it once it is
+		/// cancelled.
 		/// </summary>
 		private CancellationTokenSource cts;
 		private readonly TimeSpan beforeStartInterval = TimeSpan.FromMinutes(5);
@@ -41,9 +42,9 @@ namespace CA.Core.Telemetering
 			}
 
 			cts = new CancellationTokenSource();
-			// Runs without being awaited, so Start returns at once; the loop resets isStarted when
-			// it ends.
-			this.SendTelemetrySystemSetupPeriodicallyAsync(cts.Token).FailOnFaulted();
+			// Runs without being awaited, so Start returns at once; Stop, or the loop when a send
+			// fails, resets isStarted.
+			this.SendTelemetrySystemSetupPeriodicallyAsync(cts).FailOnFaulted();
 
 			this.isStarted = true;
 		}
@@ -51,6 +52,9 @@ namespace CA.Core.Telemetering
 		public void Stop()
 		{
 			cts?.Cancel();
+			// The cancelled loop ends later, so a Start right after this one begins a new loop.
+			cts = null;
+			this.isStarted = false;
 		}
 
 		#endregion Service lifetime
@@ -65,8 +69,9 @@ namespace CA.Core.Telemetering
 		/// <summary>
 		/// Sends the telemetry system setup periodically.
 		/// </summary>
-		private async Task SendTelemetrySystemSetupPeriodicallyAsync(CancellationToken ct)
+		private async Task SendTelemetrySystemSetupPeriodicallyAsync(CancellationTokenSource source)
 		{
+			var ct = source.Token;
 			try
 			{
 				await Task.Delay(beforeStartInterval, ct);
@@ -88,14 +93,12 @@ namespace CA.Core.Telemetering
 					}
 				}
 
-				cts.Dispose();
-				cts = null;
+				source.Dispose();
 			}
 			catch (OperationCanceledException) when (ct.IsCancellationRequested)
 			{
 				// Stop during the first five-minute wait is a normal end, not a failure.
-				cts.Dispose();
-				cts = null;
+				source.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -105,7 +108,11 @@ namespace CA.Core.Telemetering
 			}
 			finally
 			{
-				this.isStarted = false;
+				// After a Stop the flag may already belong to the next Start.
+				if (cts == source)
+				{
+					this.isStarted = false;
+				}
 			}
 		}
 

@@ -34,8 +34,8 @@ namespace CA.Core.Telemetring
             }
 
             cts = new CancellationTokenSource();
-            // Fire and forget; the task itself resets isStarted when it ends.
-            SendTelemetrySystemSetupPeriodicallyAsync(cts.Token).FailOnFaulted();
+            // Fire and forget; Stop, or the task when a send fails, resets isStarted.
+            SendTelemetrySystemSetupPeriodicallyAsync(cts).FailOnFaulted();
             isStarted = true;
         }
 
@@ -47,6 +47,8 @@ namespace CA.Core.Telemetring
             // Throws if Start was never called, and may hit a disposed source once the loop has
             // finished.
             cts.Cancel();
+            // The cancelled task ends later, so a Start right after this one begins a new task.
+            isStarted = false;
         }
 
         protected async Task ShortDelayAsync(CancellationToken ct)
@@ -54,8 +56,9 @@ namespace CA.Core.Telemetring
             await Task.Delay(inbetweenInterval, ct);
         }
 
-        private async Task SendTelemetrySystemSetupPeriodicallyAsync(CancellationToken ct)
+        private async Task SendTelemetrySystemSetupPeriodicallyAsync(CancellationTokenSource source)
         {
+            var ct = source.Token;
             try
             {
                 // Initial wait keeps sending out of application startup; cancellation here skips
@@ -75,8 +78,9 @@ namespace CA.Core.Telemetring
                     }
                 }
 
-                cts.Dispose();
-                cts = null;
+                source.Dispose();
+                // A Start after the Stop has put its own source there already.
+                Interlocked.CompareExchange(ref cts, null, source);
             }
             catch (Exception e)
             {
@@ -87,8 +91,12 @@ namespace CA.Core.Telemetring
             }
             finally
             {
-                // Resets on every exit path so Start can be called again.
-                isStarted = false;
+                // Resets on every exit path so Start can be called again, unless a Start after the
+                // Stop owns the flag by now.
+                if (cts == null || cts == source)
+                {
+                    isStarted = false;
+                }
             }
         }
     }

@@ -176,8 +176,8 @@ namespace CA.Core.Threading
 
             if (disposing)
             {
-                // Closing the event while a thread waits in Get, or before the worker sets it,
-                // makes those calls throw ObjectDisposedException.
+                // Closing the event while a thread waits in Get makes that call throw
+                // ObjectDisposedException; a worker that finishes later skips setting it.
                 readyEvent.Close();
             }
 
@@ -217,7 +217,14 @@ namespace CA.Core.Threading
             {
                 // Signal to all the other threads that we are done.
                 IsDone = true;
-                readyEvent.Set();
+                try
+                {
+                    readyEvent.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // Disposed before the work finished: nobody can wait on the event any more.
+                }
             }
         }
     }

@@ -242,6 +242,7 @@ namespace CA.Core.Threading
                     catch (BreakException)
                     {
                         resultTask.TrySetResult(null);
+                        enumerator.SetBreak();
                     }
                     catch (OperationCanceledException)
                     {

@@ -180,6 +180,7 @@ namespace CA.Core.Tests
 
             Assert.Contains("<Name>Telemetry.MayShareAnonymousData</Name>", xml);
             Assert.Contains("<Value>True</Value>", xml);
+            Assert.DoesNotContain("Telemetry.UserId", xml);
         }
 
         [Fact]

@@ -121,6 +121,26 @@ namespace CA.Core.Tests
             Assert.DoesNotContain(Sent<ExceptionTelemetry>(), e => e.Exception is OperationCanceledException);
             service.Start();
             service.Stop();
+
+            // Started on a thread whose context has not yet run the cancelled loop's ending, as a
+            // busy UI thread would, so only Stop can make room for the next Start.
+            var starter = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BusyContext());
+                service.Start();
+            });
+            starter.Start();
+            starter.Join();
+            service.Stop();
+            service.Start();
+            service.Stop();
+        }
+
+        private sealed class BusyContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
         }
 
         [Fact]

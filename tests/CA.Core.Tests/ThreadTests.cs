@@ -67,6 +67,12 @@ namespace CA.Core.Tests
             await Sequence.ForeachAsync(new[] { 1, 2, 3, 4 }, i => { if (i == 3) { return Sequence.Break(); } items.Add(i); return Sequence.Continue; });
             Assert.Equal(new[] { 1, 2 }, items);
 
+            // A break thrown at once stops the other worker from taking more items.
+            var run = new ConcurrentBag<int>();
+            await Sequence.ForeachAsync(Enumerable.Range(1, 10), 2, i => i == 1 ? Sequence.Break() : Task.Delay(20).ContinueWith(_ => run.Add(i)));
+            await Task.Delay(300);
+            Assert.InRange(run.Count, 0, 1);
+
             var fault = Sequence.ForeachAsync(new[] { 1, 2 }, i => Task.Run(() => throw new InvalidDataException("bad")));
             await Assert.ThrowsAsync<InvalidDataException>(() => fault);
         }

@@ -161,6 +161,8 @@ namespace CA.Core.Tests
                 var inspector = new RecordingInspector();
                 var factory = (ChannelFactory<ICalculatorFacade>)TestHost.Resolve<IChannelFactoryInitializer>().CreateChannelFactory(
                     typeof(ICalculatorFacade), address + "/" + nameof(ICalculatorFacade), null, Options, inspector);
+                // The widened clock skew keeps timestamps, so replays are still detected (Mono's service side defaults to off).
+                Assert.True(((CustomBinding)factory.Endpoint.Binding).Elements.Find<SymmetricSecurityBindingElement>().LocalClientSettings.DetectReplays);
 
                 // The factory's endpoint keeps its address, contract and inspector; Mono carries it over a binding it supports.
                 factory.Endpoint.Binding = MonoBinding();

@@ -53,10 +53,9 @@ namespace CA.Core.Wcf.Private
                 securityElement.LocalClientSettings.SessionKeyRolloverInterval = maxClockSkew;
 
                 securityElement.IncludeTimestamp = false;
+                securityElement.LocalServiceSettings.DetectReplays = false;
+                securityElement.LocalClientSettings.DetectReplays = false;
             }
-
-            securityElement.LocalServiceSettings.DetectReplays = false;
-            securityElement.LocalClientSettings.DetectReplays = false;
         }
     }
 }

@@ -27,8 +27,6 @@ namespace CA.Core.ConfigurationSheets.XmlCreator.Private
             telemetrySection.AddSetting(
                 Elements.Telemetry.MayShareAnonymousData, 
                 this.telemetryRegistryIO.GetTelemetryEnabled().ToString());
-            // A null user id is logged and written as an empty value by AddSetting.
-            telemetrySection.AddSetting("Telemetry.UserId", this.telemetryRegistryIO.GetUserId());
         }
     }
 }
