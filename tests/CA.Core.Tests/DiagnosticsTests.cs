@@ -67,6 +67,10 @@ namespace CA.Core.Tests
             var handled = new List<Exception>();
             ExceptionHandler.ActivateExceptionListeners((exception, properties, dump) => handled.Add(exception));
 
+            // The listener above logs first; this later one only tells the loop below to stop.
+            var reported = new ManualResetEventSlim();
+            EventHandler<UnobservedTaskExceptionEventArgs> onReported = (sender, e) => reported.Set();
+            TaskScheduler.UnobservedTaskException += onReported;
             var lines = CaptureTrace(() =>
             {
                 // Mono scans stacks conservatively, so the task is dropped on a thread that ends,
@@ -74,13 +78,14 @@ namespace CA.Core.Tests
                 var faulting = new Thread(() => FaultAndForget("diag-1-unobserved"));
                 faulting.Start();
                 faulting.Join();
-                for (var round = 0; round < 50 && !handled.Any(); round++)
+                for (var round = 0; round < 50 && !reported.IsSet; round++)
                 {
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                     Thread.Sleep(10);
                 }
             });
+            TaskScheduler.UnobservedTaskException -= onReported;
 
             Assert.Contains(lines, l => l.Contains("TaskScheduler.UnobservedTaskException") && l.Contains("ERROR"));
             Assert.Contains(lines, l => l.Contains("diag-1-unobserved"));
